@@ -1,0 +1,9 @@
+using Entitas;
+
+namespace BrataRen.MergeKingdom.Components
+{
+    [Game]
+    public class ExpansionPieceComponent : IComponent
+    {
+    }
+}

@@ -1,0 +1,90 @@
+using Entitas;
+using BrataRen.Framework.GUI;
+using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom.Data;
+using UnityEngine;
+
+namespace BrataRen.MergeKingdom.Controllers
+{
+    public class DungeonCampaignDailyRewardPanel : IDraneDexController,IExecuteSystem
+    {
+        private DataProvider dataProvider;
+        private DraneDex draneDex;
+        private DraneDexPanelView panelView;
+        private PlayerData playerData;
+
+        public DungeonCampaignDailyRewardPanel()
+        {
+            dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
+            draneDex = ServiceLocator.Instance.GetService<DraneDex>();
+            panelView = draneDex.GetPanelView("dungeon_daily_reward_panel");
+            panelView.AssignController(this);
+            playerData = dataProvider.GetPlayerData();
+        }
+
+        public override void OnRefresh()
+        {
+        }
+
+        public override void OnAppear()
+        {
+            ShowDailyRewardContent();
+        }
+
+        public override void OnDisappear()
+        {
+        }
+
+        private void ShowDailyRewardContent()
+        {
+            DungeonCampaignData dungeonCampaignData =
+                dataProvider.GetDungeonCampaignData(playerData.playerDungeonCampaignData.dungeonCampaignLevel);
+            LootDataVO lootData = dataProvider.GetLootData(dungeonCampaignData.dailyLootId);
+            if (lootData != null)
+            {
+                for (int i = 0; i < lootData.item.Count; i++)
+                {
+                    string item = lootData.item[i];
+                    var count = lootData.count[i];
+                    string itemContextPath = "game.ui.dungeon_reward.daily.item." + i;
+                    ObjectDataVO displayItemData = dataProvider.GetObject(item);
+                    var imagePath = itemContextPath + ".imagePath";
+                    var amountPath = itemContextPath + ".amount";
+                    UIDataContext.instance.SetValue(imagePath, displayItemData.imagePath, false);
+                    UIDataContext.instance.SetValue(amountPath, $"x{count}", false);
+                }
+
+                var itemGroup =
+                    UIDataContext.BuildCommaSeparatedList("game.ui.dungeon_reward.daily.item",
+                        lootData.item.Count);
+                UIDataContext.instance.SetValue("game.ui.dungeon_reward.daily", itemGroup, false);
+            }
+        }
+
+        public void Execute()
+        {
+            if (draneDex.currentState.state == "dungeon_campaign")
+            {
+                if (Input.GetMouseButtonDown(0))
+                {
+                    Close();
+                }
+                else
+                {
+                    var timeStr = playerData.playerDungeonCampaignData.dungeonCampaignRefreshRemaining < 0
+                        ? "Ready to Collect"
+                        : MergeKingdomUtils.GetFormattedTime(
+                            playerData.playerDungeonCampaignData.dungeonCampaignRefreshRemaining);
+                    UIDataContext.instance.SetValue("game.ui.dungeon_team.daily_timer",
+                        timeStr,
+                        false);
+                }
+            }
+        }
+        
+        private void Close()
+        {
+            draneDex.ClosePanelView("dungeon_daily_reward_panel");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using BrataRen.Framework.BackendService.Interface;
+
+namespace BrataRen.MergeKingdom.Controllers
+{
+	public class GetTeamDetailsRequest
+	{
+		public int tryCount;
+		public Data.Member target;
+	}
+}

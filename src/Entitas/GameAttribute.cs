@@ -1,0 +1,8 @@
+using Entitas;
+using Entitas.CodeGenerator;
+
+public class GameAttribute : Entitas.CodeGenerator.PoolAttribute {
+
+	public GameAttribute() : base("Game") {
+	}
+}

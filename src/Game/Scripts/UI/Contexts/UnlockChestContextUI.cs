@@ -1,0 +1,51 @@
+using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.MergeKingdom.Data;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace BrataRen.MergeKingdom.UI.Context
+{
+    public class UnlockChestContextUI : ButtonContextUI
+    {
+        public TextMeshProUGUI objectName;
+        public TextMeshProUGUI price;
+        public GameObject NoKeyIcon;
+
+		public void ShowPreview(LootPreviewDataVO previewData)
+		{
+            int previewSlots = 0;
+			for (int i = 0; i < previewData.previewIcon.Count; ++i)
+			{
+				if (!string.IsNullOrEmpty(previewData.previewIcon[i]))
+				{
+					string imagePathKey = "chest.unlock.items_list." + i + ".imagePath";
+					string descriptionKey = "chest.unlock.items_list." + i + ".description";
+					string amountKey = "chest.unlock.items_list." + i + ".amount";
+					UIDataContext.instance.SetValue(imagePathKey, previewData.previewIcon[i]);
+					UIDataContext.instance.SetValue(descriptionKey, previewData.previewDescription[i]);
+					UIDataContext.instance.SetValue(amountKey, previewData.previewAmount[i] > 0 ? string.Format("x{0}", previewData.previewAmount[i]) : string.Empty);
+                    previewSlots++;
+                }
+			}
+            string slotTypes = UIDataContext.BuildCommaSeparatedList("chest.unlock.items_list", previewSlots);
+            UIDataContext.instance.SetValue("chest.unlock.items", slotTypes);
+        }
+
+        public void SetName(string name)
+        {
+            objectName.text = name;
+        }
+
+        public void SetPrice(string price)
+        {
+            this.price.text = price;
+        }
+
+        public void SetChestType(GameObjectType type)
+        {
+            NoKeyIcon.SetActive(type.Equals(GameObjectType.TIME_CHEST));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Entitas;
+
+namespace Game.Scripts.Components
+{
+    [Game]
+    public class EntityIsHealedComponent : IComponent
+    {        
+    }
+}

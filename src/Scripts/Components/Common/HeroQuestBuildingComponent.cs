@@ -1,0 +1,10 @@
+using UnityEngine;
+using Entitas;
+
+namespace Game.Scripts.Components
+{
+    [Game]
+    public class HeroQuestBuildingComponent : IComponent
+    {
+    }
+}
