@@ -1,0 +1,8 @@
+namespace BrataRen.Framework.GUI
+{
+    public interface IGramView
+    {
+        void Init();
+        string GetId();
+    }
+}

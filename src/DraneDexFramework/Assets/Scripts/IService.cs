@@ -1,0 +1,9 @@
+namespace BrataRen.Framework.Services
+{
+    public interface IService
+    {
+        void Awake();
+        void Start();
+        void Destroy();
+    }
+}
