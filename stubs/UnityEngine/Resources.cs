@@ -77,7 +77,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (field.IsNotSerialized || field.IsInitOnly) continue;
+                        if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly) continue;
                         if (field.IsPublic || field.IsDefined(typeof(SerializeField), false)) members.Add(field);
                     }
                 }

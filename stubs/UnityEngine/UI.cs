@@ -66,3 +66,91 @@ namespace UnityEngine.UI
         }
     }
 }
+
+namespace UnityEngine
+{
+    public class Canvas : Behaviour
+    {
+        public bool overrideSorting { get; set; }
+        public string sortingLayerName { get; set; }
+        public int sortingOrder { get; set; }
+        public Camera worldCamera { get; set; }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.Events;
+
+    public class Graphic : MonoBehaviour
+    {
+        public Color color { get; set; } = Color.white;
+        public Material material { get; set; }
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public class Image : Graphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public Sprite sprite { get; set; }
+        public float fillAmount { get; set; } = 1f;
+        public Type type { get; set; }
+        public void SetNativeSize() { }
+    }
+
+    public class Text : Graphic
+    {
+        public string text { get; set; } = "";
+    }
+
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged { get; private set; } = new SliderEvent();
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        [SerializeField] private float m_Value;
+        internal override void ResetClone() { base.ResetClone(); onValueChanged = new SliderEvent(); }
+
+        public float value
+        {
+            get { return m_Value; }
+            set
+            {
+                float clamped = Mathf.Clamp(value, minValue, maxValue);
+                if (m_Value == clamped) return;
+                m_Value = clamped;
+                onValueChanged.Invoke(clamped);
+            }
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        public class OnChangeEvent : UnityEvent<string> { }
+        public class SubmitEvent : UnityEvent<string> { }
+        public OnChangeEvent onValueChanged { get; private set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; private set; } = new SubmitEvent();
+        public int characterLimit { get; set; }
+        [SerializeField] private string m_Text = "";
+        internal override void ResetClone() { base.ResetClone(); onValueChanged = new OnChangeEvent(); onEndEdit = new SubmitEvent(); }
+
+        public string text
+        {
+            get { return m_Text; }
+            set
+            {
+                if (m_Text == value) return;
+                m_Text = value ?? "";
+                onValueChanged.Invoke(m_Text);
+            }
+        }
+    }
+}

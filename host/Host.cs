@@ -1,0 +1,123 @@
+// The host example: does Unity's part and no more. Builds the scene's few objects, adds the start
+// object, steps frames at a fixed rate and plays script commands as touches, clicks and app events.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MergeKingdom.Host
+{
+    public class Host
+    {
+        public const float FrameStep = 0.05f;
+        public GameObject startObject { get; private set; }
+        public bool quit { get; private set; }
+
+        public Host(string startClass, string saveDir)
+        {
+            PlayerLoop.Reset();
+            Application.persistentDataPath = Path.GetFullPath(saveDir);
+            Directory.CreateDirectory(Application.persistentDataPath);
+            Screen.width = 1080;
+            Screen.height = 1920;
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.transform.position = new Vector3(0, 0, -10);
+            Type type = AppDomain.CurrentDomain.GetAssemblies()
+                .Select(a => a.GetType(startClass))
+                .FirstOrDefault(t => t != null) ?? throw new ArgumentException("host: no start class " + startClass);
+            startObject = new GameObject(startClass);
+            startObject.AddComponent(type);
+            Frame();
+        }
+
+        public void Frame()
+        {
+            PlayerLoop.Step(FrameStep);
+        }
+
+        public void Wait(float seconds)
+        {
+            for (float t = 0; t < seconds - FrameStep / 2; t += FrameStep)
+                Frame();
+        }
+
+        public void Touch(TouchPhase phase, Vector2 position, Vector2 delta)
+        {
+            Input.SetTouches(new Touch { fingerId = 0, phase = phase, position = position, deltaPosition = delta, tapCount = 1 });
+            Input.SetMouse(position, phase != TouchPhase.Ended);
+            Frame();
+        }
+
+        public void Tap(float x, float y)
+        {
+            var at = new Vector2(x, y);
+            Touch(TouchPhase.Began, at, Vector2.zero);
+            Touch(TouchPhase.Ended, at, Vector2.zero);
+            Release();
+        }
+
+        public void Drag(float x1, float y1, float x2, float y2)
+        {
+            const int steps = 10;
+            Vector2 from = new Vector2(x1, y1), to = new Vector2(x2, y2), previous = from;
+            Touch(TouchPhase.Began, from, Vector2.zero);
+            for (int i = 1; i <= steps; i++)
+            {
+                Vector2 at = Vector2.Lerp(from, to, i / (float)steps);
+                Touch(TouchPhase.Moved, at, at - previous);
+                previous = at;
+            }
+            Touch(TouchPhase.Ended, to, Vector2.zero);
+            Release();
+        }
+
+        private void Release()
+        {
+            Input.SetTouches();
+            Input.SetMouse(Input.mousePosition, false);
+            Frame();
+        }
+
+        public bool Click(string path)
+        {
+            GameObject target = GameObject.Find(path);
+            Button button = target == null ? null : target.GetComponent<Button>();
+            if (button == null || !button.isActiveAndEnabled || !button.interactable)
+            {
+                Console.WriteLine("host: no active button at " + path);
+                return false;
+            }
+            button.onClick.Invoke();
+            Frame();
+            return true;
+        }
+
+        public void Run(TextReader script)
+        {
+            string line;
+            while (!quit && (line = script.ReadLine()) != null)
+                Command(line);
+        }
+
+        public void Command(string line)
+        {
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) return;
+            Func<int, float> number = i => float.Parse(words[i], CultureInfo.InvariantCulture);
+            switch (words[0])
+            {
+                case "wait": Wait(number(1)); break;
+                case "tap": Tap(number(1), number(2)); break;
+                case "drag": Drag(number(1), number(2), number(3), number(4)); break;
+                case "click": Click(line.Trim().Substring(5).Trim()); break;
+                case "pause": PlayerLoop.SendApplicationPause(true); Frame(); break;
+                case "resume": PlayerLoop.SendApplicationPause(false); Frame(); break;
+                case "quit": PlayerLoop.SendApplicationQuit(); quit = true; break;
+                default: Console.WriteLine("host: unknown command " + line); break;
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+// Stand-in for Unity's rendering, animation and effects components (Sprite, SpriteRenderer, Material,
+// Animator, ParticleSystem): they keep the values set on them and draw nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Sprite : Object { }
+
+    public class Material : Object
+    {
+        public Material() { }
+        public Material(Material source) { }
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled { get; set; } = true;
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public Material material { get; set; } = new Material();
+        public Material sharedMaterial { get { return material; } set { material = value; } }
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+    }
+
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        public float speed { get; set; } = 1f;
+        public string currentState { get; private set; }
+        public void SetTrigger(string name) { parameters[name] = true; }
+        public void ResetTrigger(string name) { parameters.Remove(name); }
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && (bool)v; }
+        public void SetInteger(string name, int value) { parameters[name] = value; }
+        public void SetFloat(string name, float value) { parameters[name] = value; }
+        public void Play(string stateName) { currentState = stateName; }
+        public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+        public void Clear() { }
+    }
+}
