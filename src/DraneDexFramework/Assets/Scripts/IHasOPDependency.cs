@@ -1,0 +1,7 @@
+namespace BrataRen.Framework.Services
+{
+	public interface IHasOPDependency<T>
+	{
+		void RegisterProvider(T provider);
+	}
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace BrataRen.Framework.Services
+{
+	public class ServiceLocator
+	{
+		private static ServiceLocator instance;
+		private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
+
+		public static ServiceLocator Instance
+		{
+			get
+			{
+				if (instance == null)
+				{
+					instance = new ServiceLocator();
+				}
+				return instance;
+			}
+		}
+
+		public void AddService<T>(T service) where T : class
+		{
+			services[typeof(T)] = service;
+
+			foreach (var other in services.Values.ToList())
+			{
+				ResolveDependencies(other);
+			}
+
+			IService iService = service as IService;
+			if (iService != null)
+			{
+				iService.Awake();
+				iService.Start();
+			}
+		}
+
+		public T GetService<T>() where T : class
+		{
+			return GetService(typeof(T)) as T;
+		}
+
+		public object GetService(Type type)
+		{
+			object service;
+			if (services.TryGetValue(type, out service))
+			{
+				return service;
+			}
+			return services.Values.FirstOrDefault(s => type.IsInstanceOfType(s));
+		}
+
+		public void Reset()
+		{
+			foreach (var service in services.Values.ToList())
+			{
+				IService iService = service as IService;
+				if (iService != null)
+				{
+					iService.Destroy();
+				}
+			}
+			services.Clear();
+		}
+
+		private void ResolveDependencies(object service)
+		{
+			AbstractService abstractService = service as AbstractService;
+			if (abstractService != null)
+			{
+				abstractService.ResolveDependencies();
+			}
+
+			foreach (var dependencyInterface in service.GetType().GetInterfaces())
+			{
+				if (dependencyInterface.IsGenericType && dependencyInterface.GetGenericTypeDefinition() == typeof(IHasOPDependency<>))
+				{
+					object provider = GetService(dependencyInterface.GetGenericArguments()[0]);
+					if (provider != null && provider != service)
+					{
+						dependencyInterface.GetMethod("RegisterProvider").Invoke(service, new object[] { provider });
+					}
+				}
+			}
+		}
+	}
+}
