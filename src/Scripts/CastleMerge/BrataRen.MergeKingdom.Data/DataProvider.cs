@@ -7,18 +7,13 @@ using BrataRen.Framework.Logger;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Tutorial;
-using BrataRen.MergeKingdom.Tuts;
 using BrataRen.MergeKingdom.Managers;
-using BrataRen.MergeKingdom.Env;
-using GameAnalyticsSDK;
 using BrataRen.MergeKingdom.Helpers;
-using BrataRen.MergeKingdom.Entity.Components;
 using BrataRen.MergeKingdom.Controllers;
 using Entitas;
 using BrataRen.MergeKingdom.Battle;
 using Newtonsoft.Json;
 using Game.Scripts.Data;
-using UnityEngine.Assertions;
 using Random = UnityEngine.Random;
 
 namespace BrataRen.MergeKingdom.Data

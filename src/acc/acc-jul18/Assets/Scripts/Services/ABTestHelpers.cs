@@ -1,6 +1,5 @@
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.ABTest;
-using BrataRen.MergeKingdom.Services.Database;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
