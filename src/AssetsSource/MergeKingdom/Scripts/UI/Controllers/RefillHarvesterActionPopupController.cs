@@ -60,7 +60,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 actionData.resultCount = 7122;
                 actionData.type = ActionType.WORKER_ACTION;
                 actionController.HandleAction(actionData, -1, -1, Vector3.zero, null, null);
-                EconomyTracker.TrackSpend("gem", "refill_worker", refillCost);
+                EconomyTracker.TrackSpend("gem", "refill_worker", refillCost, "null", "null", -1);
                 Close();
             }
             else

@@ -1,0 +1,7 @@
+namespace BrataRen.Framework.Tutorial
+{
+	public interface TutorialActionHandler
+	{
+		void Handle(string actionId, TutorialStep step);
+	}
+}

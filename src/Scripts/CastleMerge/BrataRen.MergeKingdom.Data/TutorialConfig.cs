@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace BrataRen.Framework.Tutorial
+{
+    public class TutorialConfig
+    {
+        public List<TutorialData> tutorials;
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace BrataRen.Framework.Tutorial
+{
+    public class TutorialData
+    {
+        public string id;
+        public string startEvent;
+        public List<TutorialStep> steps;
+    }
+}
