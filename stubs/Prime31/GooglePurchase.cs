@@ -1,0 +1,7 @@
+// Stand-in for Prime31's Google Play billing plug-in: a purchase the store reports.
+namespace Prime31
+{
+    public class GooglePurchase
+    {
+    }
+}
