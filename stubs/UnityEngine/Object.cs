@@ -403,4 +403,10 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Class)]
     public class CreateAssetMenuAttribute : Attribute { public string fileName; public string menuName; public int order; }
+
+    public class UnityException : Exception
+    {
+        public UnityException() { }
+        public UnityException(string message) : base(message) { }
+    }
 }
