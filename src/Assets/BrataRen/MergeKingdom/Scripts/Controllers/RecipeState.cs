@@ -1,0 +1,11 @@
+namespace BrataRen.MergeKingdom.Data
+{
+	public enum RecipeState
+	{
+		ACTIVE,
+		DEACTIVE,
+		COOLDOWN,
+		READY_TO_UPGRADE,
+		COMPLETE
+	}
+}

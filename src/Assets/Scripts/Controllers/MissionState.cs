@@ -1,0 +1,12 @@
+namespace BrataRen.MergeKingdom.Data
+{
+    public enum MissionState
+    {
+        NULL,
+        New,
+        Normal,
+        Completed,
+        COMPLETED,
+        Cooldown
+    }
+}

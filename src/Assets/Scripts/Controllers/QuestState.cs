@@ -1,0 +1,12 @@
+namespace BrataRen.MergeKingdom.Data
+{
+	public enum QuestState
+	{
+		Empty,
+		Available,
+		InProgress,
+		Complete,
+		Cooldown,
+		INACTIVE
+	}
+}

@@ -1,0 +1,6 @@
+namespace BrataRen.MergeKingdom.Core {
+	public enum PoolPolicy {
+		EXPLICIT,
+		ON_DISABLE
+	}
+}

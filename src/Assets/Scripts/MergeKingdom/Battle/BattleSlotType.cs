@@ -1,0 +1,6 @@
+namespace BrataRen.MergeKingdom.Battle
+{
+    public enum BattleSlotType
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrataRen.MergeKingdom.Data
+{
+    public enum SkillType
+    {
+        FIRE_AND_FORGET
+    }
+}

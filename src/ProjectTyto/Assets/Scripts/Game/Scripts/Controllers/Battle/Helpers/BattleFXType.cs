@@ -1,0 +1,8 @@
+namespace BrataRen.MergeKingdom.Battle
+{
+    public enum BattleFXType
+    {
+        PARTICLE,
+        TEXT
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrataRen.MergeKingdom.Data
+{
+    public enum SpawnType
+    {
+        NONE,
+        ONGROUND,
+        PHOENIX
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrataRen.MergeKingdom.Data
+{
+    public enum TileMapType
+    {
+        ELEVATION = 0
+    }
+}

@@ -1,0 +1,12 @@
+namespace BrataRen.MergeKingdom.Rendering
+{
+	public enum HighlightType
+	{
+		None,
+		Heal,
+		InvalidDrag,
+		Merging,
+		Merge,
+		Obstacle
+	}
+}

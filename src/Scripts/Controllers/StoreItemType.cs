@@ -1,0 +1,12 @@
+namespace BrataRen.MergeKingdom.Data
+{
+	public enum StoreItemType
+	{
+		CoinPack,
+		GemPack,
+		GemPack30Day,
+		StarterPack,
+		GOLD,
+		GEM
+	}
+}

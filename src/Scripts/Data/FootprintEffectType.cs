@@ -1,0 +1,6 @@
+namespace BrataRen.MergeKingdom.Data
+{
+    public enum FootprintEffectType
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Game.Scripts.Controllers.UI.HeroQuest
+{
+    public enum ChestStates
+    {
+        CLOSED,
+        OPEN
+    }
+}

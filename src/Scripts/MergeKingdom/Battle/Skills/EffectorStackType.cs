@@ -1,0 +1,11 @@
+namespace BrataRen.MergeKingdom.Data
+{
+	public enum EffectorStackType
+	{
+		NONE,
+		MULTIPLIER,
+		NEW_INSTANCE,
+		ADDITION,
+		REPLACE
+	}
+}

@@ -1,0 +1,7 @@
+namespace BrataRen.MergeKingdom.Controllers
+{
+	public enum ConstructArea
+	{
+		CLOUD = 2
+	}
+}

@@ -1,0 +1,9 @@
+namespace BrataRen.MergeKingdom.Data
+{
+    public enum CurrencyType
+    {
+        COIN,
+        GOLD,
+        GEM
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrataRen.MergeKingdom.Data
+{
+    public enum ShopItemCategory
+    {
+        TIMED_ITEM,
+        ITEM,
+        BUILDING,
+        HERO,
+        CHEST
+    }
+}
