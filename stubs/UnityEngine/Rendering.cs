@@ -1,5 +1,5 @@
-// Stand-in for Unity's rendering, animation and effects components (Sprite, SpriteRenderer, Material,
-// Animator, ParticleSystem): they keep the values set on them and draw nothing.
+// Stand-in for Unity's rendering, animation and effects components (Sprite, SpriteRenderer, Material, Shader,
+// Animator, ParticleSystem, SpriteAtlas): they keep the values set on them and draw nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +10,13 @@ namespace UnityEngine
     {
         public Material() { }
         public Material(Material source) { }
+        public Material(Shader shader) { }
         public Color color { get; set; } = Color.white;
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Renderer : Component
@@ -50,5 +56,22 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Clear() { }
+    }
+}
+
+namespace UnityEngine.U2D
+{
+    public class SpriteAtlas : Object
+    {
+        private readonly List<Sprite> sprites = new List<Sprite>();
+        public int spriteCount { get { return sprites.Count; } }
+        public Sprite GetSprite(string name) { return sprites.Find(s => s.name == name); }
+
+        public int GetSprites(Sprite[] result)
+        {
+            int count = System.Math.Min(result.Length, sprites.Count);
+            sprites.CopyTo(0, result, 0, count);
+            return count;
+        }
     }
 }

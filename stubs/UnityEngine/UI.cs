@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Events and UnityEngine.UI: events with listeners, and UI components that keep
-// their values (Button, Toggle, Slider, InputField) and draw nothing.
+// their values (Button, Toggle, Slider, InputField, ScrollRect, layout groups) and draw nothing.
 using System;
 using System.Collections.Generic;
 
@@ -153,4 +153,21 @@ namespace UnityEngine.UI
             }
         }
     }
+
+    public class ScrollRect : MonoBehaviour
+    {
+        public Vector2 normalizedPosition { get; set; }
+    }
+
+    public abstract class LayoutGroup : MonoBehaviour
+    {
+        public virtual void CalculateLayoutInputVertical() { }
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing { get; set; }
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 }
