@@ -11,7 +11,6 @@ namespace BrataRen.MergeKingdom {
 	using MergeKingdom.Core;
 	using MergeKingdom.Controllers;
 	using MergeKingdom.Controllers.Grid;
-	using MergeKingdom.Controllers.Buildables;
 	using MergeKingdom.Battle;
 	using MergeKingdom.Components;
 	using MergeKingdom.States;

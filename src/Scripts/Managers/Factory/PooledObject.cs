@@ -1,4 +1,3 @@
-using BrataRen.MergeKingdom.Utility;
 using UnityEngine;
 
 namespace BrataRen.MergeKingdom.Core
