@@ -1,7 +1,6 @@
 using System;
 using BrataRen.Framework.Context;
 using BrataRen.Framework.Services.Database;
-using BrataRen.Framework.Services.Environment;
 using BrataRen.Framework.Services.User;
 
 namespace BrataRen.Framework.Services.GameBackend

@@ -3,7 +3,6 @@ using UnityEngine;
 using GameSparks.Core;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
-using BrataRen.Framework.Services.LiveEvent;
 using Newtonsoft.Json;
 
 namespace BrataRen.Framework.Services.GameBackend.LiveEvent {

@@ -1,6 +1,5 @@
 using System;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Services.LiveEvent;
 
 namespace BrataRen.Framework.Services.GameBackend.LiveEvent {
 	public class LiveEventRemoteAdapterMockImpl : ILiveEventRemoteAdapter{

@@ -2,7 +2,6 @@ using System;
 using BrataRen.Framework.Context;
 using BrataRen.Framework.Logger;
 using BrataRen.Framework.Services.Analytics;
-using BrataRen.Framework.Services.Environment;
 using BrataRen.Framework.Services.User;
 
 using GameSparks.Core;

@@ -1,5 +1,4 @@
 using BrataRen.Framework.Services.Analytics;
-using BrataRen.Framework.Services.Environment;
 using BrataRen.Framework.Services.User;
 
 namespace BrataRen.Framework.Services.GameBackend.Common

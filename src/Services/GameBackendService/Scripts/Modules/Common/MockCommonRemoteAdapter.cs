@@ -1,6 +1,5 @@
 using System;
 using BrataRen.Framework.Services.Analytics;
-using BrataRen.Framework.Services.Environment;
 using BrataRen.Framework.Services.User;
 
 namespace BrataRen.Framework.Services.GameBackend.Common

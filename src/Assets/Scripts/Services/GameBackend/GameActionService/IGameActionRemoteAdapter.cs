@@ -1,0 +1,7 @@
+using System;
+
+namespace BrataRen.Framework.Services.GameBackend.GameAction{
+	public interface IGameActionRemoteAdapter{
+		void Do(GameActionRemoteRequest actionRequest, Action<GameActionRemoteResponse> onSuccess, Action<GameBackendServiceException> onError);
+	}
+}

@@ -1,0 +1,4 @@
+namespace BrataRen.Framework.Services.GameBackend.LiveEvent{
+	public enum EnumLiveEventStatus{
+	}
+}

@@ -1,0 +1,9 @@
+namespace BrataRen.Framework.Services.GameBackend
+{
+	public enum EnumModuleStatus
+	{
+		AWAKE,
+		STARTED,
+		DESTROYED
+	}
+}

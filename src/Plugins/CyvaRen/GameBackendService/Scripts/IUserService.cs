@@ -1,0 +1,7 @@
+namespace BrataRen.Framework.Services.User
+{
+	public interface IUserService
+	{
+		string GetUserID();
+	}
+}

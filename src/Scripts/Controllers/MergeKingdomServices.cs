@@ -1,0 +1,31 @@
+using BrataRen.Framework.Services;
+using BrataRen.Framework.Services.GameBackend;
+using BrataRen.Framework.Services.GameBackend.Common;
+using BrataRen.Framework.Services.GameBackend.GameAction;
+using BrataRen.Framework.Services.GameBackend.Persistency;
+
+namespace BrataRen.MergeKingdom
+{
+	public static class MergeKingdomServices
+	{
+		public static IGameBackendService GetGameBackendService()
+		{
+			return ServiceLocator.Instance.GetService<IGameBackendService>();
+		}
+
+		public static GameActionGBSModule GetGBSActionModule()
+		{
+			return GetGameBackendService().GetModule<GameActionGBSModule>();
+		}
+
+		public static CommonGBSModule GetGBSCommonModule()
+		{
+			return GetGameBackendService().GetModule<CommonGBSModule>();
+		}
+
+		public static PersistencyGBSModule GetGBSPersistenceModule()
+		{
+			return GetGameBackendService().GetModule<PersistencyGBSModule>();
+		}
+	}
+}

@@ -1,0 +1,61 @@
+// Stand-in for the GameSparks service (a game server, not rebuilt): each request is answered on the next frame
+// with the reply a run supplies for it, the JSON file <eventKey>.<attribute value>.json or <eventKey>.json
+// (LogEventRequest) or <RequestType>.json in the folder the GAMESPARKS_REPLIES environment variable names,
+// else with an empty successful reply. It holds no game logic.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using GameSparks.Api.Requests;
+using UnityEngine;
+
+namespace GameSparks.Core
+{
+    public static class GSService
+    {
+        public const string REPLIES_VARIABLE = "GAMESPARKS_REPLIES";
+        private static readonly Queue<Action> pending = new Queue<Action>();
+        private static GameSparksUnity updater;
+
+        internal static void Send(GSRequest request, Action<IDictionary<string, object>> onReply)
+        {
+            IDictionary<string, object> reply = GSJson.Parse(ReadReply(request));
+            if (updater == null)
+            {
+                updater = new GameObject("GameSparks").AddComponent<GameSparksUnity>();
+            }
+            pending.Enqueue(() => onReply(reply));
+        }
+
+        internal static void Deliver()
+        {
+            int count = pending.Count;
+            for (int i = 0; i < count; i++)
+                pending.Dequeue()();
+        }
+
+        internal static void Clear()
+        {
+            pending.Clear();
+        }
+
+        private static string ReadReply(GSRequest request)
+        {
+            string folder = Environment.GetEnvironmentVariable(REPLIES_VARIABLE);
+            if (string.IsNullOrEmpty(folder)) return null;
+            foreach (string name in request.ReplyNames())
+            {
+                string path = Path.Combine(folder, name + ".json");
+                if (File.Exists(path)) return File.ReadAllText(path);
+            }
+            return null;
+        }
+    }
+
+    public class GameSparksUnity : MonoBehaviour
+    {
+        void Update()
+        {
+            GSService.Deliver();
+        }
+    }
+}
