@@ -53,19 +53,6 @@ namespace BrataRen.Framework.Services
 			return services.Values.FirstOrDefault(s => type.IsInstanceOfType(s));
 		}
 
-		public void Reset()
-		{
-			foreach (var service in services.Values.ToList())
-			{
-				IService iService = service as IService;
-				if (iService != null)
-				{
-					iService.Destroy();
-				}
-			}
-			services.Clear();
-		}
-
 		private void ResolveDependencies(object service)
 		{
 			AbstractService abstractService = service as AbstractService;
