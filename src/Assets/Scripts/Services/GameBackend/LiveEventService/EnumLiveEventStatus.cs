@@ -1,4 +1,4 @@
-namespace BrataRen.Framework.Services.GameBackend.LiveEvent{
-	public enum EnumLiveEventStatus{
+namespace BrataRen.Framework.Services.GameBackend.LiveEvent {
+	public enum EnumLiveEventStatus {
 	}
 }
