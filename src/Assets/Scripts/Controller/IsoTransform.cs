@@ -1,24 +1,11 @@
-using BrataRen.Framework.Services;
 using UnityEngine;
 
 namespace BrataRen.Framework.IsoMath
 {
-	public class IsoTransform : IService
+	public class IsoTransform
 	{
 		private const float TILE_WIDTH = 1f;
 		private const float TILE_HEIGHT = 0.5f;
-
-		public void Awake()
-		{
-		}
-
-		public void Start()
-		{
-		}
-
-		public void Destroy()
-		{
-		}
 
 		public Vector2 ScreenToCart(Vector2 screenPos)
 		{
