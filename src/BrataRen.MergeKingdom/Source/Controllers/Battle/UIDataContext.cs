@@ -1,0 +1,472 @@
+using System.Collections.Generic;
+using System.Text;
+using BrataRen.Framework.DataBinding.Core;
+using BrataRen.Framework.DataBinding.UnityComponents;
+
+public class UIDataContext : Context
+{
+    public const string CONTEXT_ID = "UIContext";
+    private const int MAX_HERO_REWARDS = 4;
+
+    public static readonly string[] HERO_REWARD_IMAGE_PATHS = BuildChildPaths("reward_item", "imagePath", MAX_HERO_REWARDS);
+    public static readonly string[] HERO_REWARD_COUNT_PATHS = BuildChildPaths("reward_item", "count", MAX_HERO_REWARDS);
+
+    private static UIDataContext uiDataContext;
+
+    public UIDataContext() : base(CONTEXT_ID)
+    {
+    }
+
+    public static UIDataContext instance
+    {
+        get
+        {
+            if (uiDataContext == null)
+            {
+                uiDataContext = new UIDataContext();
+                ContextManager.Inst.RegisterContext(uiDataContext);
+            }
+            return uiDataContext;
+        }
+    }
+
+    private static string[] BuildChildPaths(string prefix, string child, int count)
+    {
+        string[] paths = new string[count];
+        for (int i = 0; i < count; ++i)
+        {
+            paths[i] = prefix + "." + i + "." + child;
+        }
+        return paths;
+    }
+
+    public static string BuildCommaSeparatedList(string prefix, int count)
+    {
+        StringBuilder list = new StringBuilder();
+        for (int i = 0; i < count; ++i)
+        {
+            if (i > 0)
+                list.Append(",");
+            list.Append(prefix).Append(".").Append(i);
+        }
+        return list.ToString();
+    }
+
+    public static string LoadObjectListIntoContext(List<object> items, string path)
+    {
+        instance.LoadObjectsIntoContext(path, items.ToArray());
+        return BuildCommaSeparatedList(path, items.Count);
+    }
+
+    public static void LoadAllDebugSavesIntoContext(List<string> saveFiles)
+    {
+        for (int i = 0; i < saveFiles.Count; ++i)
+        {
+            instance.SetValue("game.ui.debug.saves_list." + i + ".name", saveFiles[i]);
+        }
+        instance.SetValue("game.ui.debug.saves", BuildCommaSeparatedList("game.ui.debug.saves_list", saveFiles.Count), true);
+    }
+
+    #region Player
+
+    public static void SetAvailableSoftCurr(double amount)
+    {
+        instance.SetValue("game.ui.player.softCurrency", amount);
+    }
+
+    public static void SetAvailableHardCurr(double amount)
+    {
+        instance.SetValue("game.ui.player.hardCurrency", amount);
+    }
+
+    public static void SetPlayerExperience(int experience)
+    {
+        instance.SetValue("game.ui.player.experience", experience);
+    }
+
+    public static void SetPlayerExperience(int experience, BindingExperienceData data)
+    {
+        data.currentValue = experience;
+        instance.SetValue("game.ui.player.experience", experience);
+        instance.SetValue("game.ui.player.experience.data", data, true);
+    }
+
+    public static void SetLevelUpPopup(string level)
+    {
+        instance.SetValue("game.ui.level_up.level", level);
+    }
+
+    public static void SetLevelUpDialogText(List<string> texts)
+    {
+        for (int i = 0; i < texts.Count; ++i)
+        {
+            instance.SetValue("game.ui.level_up.items." + i + ".text", texts[i]);
+            instance.SetValue("game.ui.level_up.items." + i + ".enabled", !string.IsNullOrEmpty(texts[i]));
+        }
+    }
+
+    public static void SetLevelUpDialogImages(List<string> imagePaths)
+    {
+        for (int i = 0; i < imagePaths.Count; ++i)
+        {
+            instance.SetValue("game.ui.level_up.items." + i + ".image", imagePaths[i]);
+        }
+    }
+
+    public static void DisableAllLevelUpItems()
+    {
+        instance.SetValueForAllChildPaths("game.ui.level_up.items", "enabled", false);
+    }
+
+    public static void SetCastlePowerState(bool enabled)
+    {
+        instance.SetValue("game.ui.castle_power.enabled", enabled);
+    }
+
+    public static void SetShopAvailable(bool enabled, double startCoinAmount)
+    {
+        instance.SetValue("game.ui.shop.startCoins", startCoinAmount);
+        instance.SetValue("game.ui.shop.enabled", enabled);
+    }
+
+    public static void SetCraftingAvailable(bool enabled)
+    {
+        instance.SetValue("game.ui.crafting.enabled", enabled);
+    }
+
+    public static void SetPlayerFindOpponentPanelData(string name, int trophies, int softCurrency, int level, string keepImagePath)
+    {
+        SetFindOpponentPanelData("player", name, trophies, softCurrency, level, keepImagePath);
+    }
+
+    public static void SetOpponentFindOpponentPanelData(string name, int trophies, int softCurrency, int level, string keepImagePath)
+    {
+        SetFindOpponentPanelData("opponent", name, trophies, softCurrency, level, keepImagePath);
+    }
+
+    private static void SetFindOpponentPanelData(string side, string name, int trophies, int softCurrency, int level, string keepImagePath)
+    {
+        string path = "game.ui.find_opponent." + side;
+        instance.SetValue(path + ".name", name);
+        instance.SetValue(path + ".trophies", trophies, true);
+        instance.SetValue(path + ".softCurrency", softCurrency, true);
+        instance.SetValue(path + ".level", level, true);
+        instance.SetValue(path + ".keepImage", keepImagePath);
+    }
+
+    #endregion
+
+    #region Harvesters
+
+    public static void SetAvailableHarvestersState(bool enabled)
+    {
+        instance.SetValue("game.ui.player.worker_actions.enabled", enabled);
+    }
+
+    public static bool IsHarvesterHUDEnabled()
+    {
+        return instance.GetValue<bool>("game.ui.player.worker_actions.enabled");
+    }
+
+    public static void SetAvailableHarvesterActions(int currentActions, int maxActions)
+    {
+        instance.SetValue("game.ui.player.worker_actions.current", currentActions);
+        instance.SetValue("game.ui.player.worker_actions.max", maxActions);
+        instance.SetValue("game.ui.player.worker_actions.text", string.Format("{0}/{1}", currentActions, maxActions));
+        instance.SetValue("game.ui.player.worker_actions.progress", maxActions > 0 ? (float)currentActions / maxActions : 0f);
+    }
+
+    public static void SetAvailableHarvesterActionTimer(string timer)
+    {
+        instance.SetValue("game.ui.player.worker_actions.timer", timer);
+    }
+
+    public static void SetBoostHarvesterAction(string boostText)
+    {
+        instance.SetValue("game.ui.player.worker_actions.boost", boostText, true);
+    }
+
+    #endregion
+
+    #region Quests and missions
+
+    public static void SetCurrQuestObjectId(long uniqueId)
+    {
+        instance.SetValue("game.ui.quest.objectId", uniqueId);
+    }
+
+    public static long GetCurrQuestObjectId()
+    {
+        return instance.GetValue<long>("game.ui.quest.objectId");
+    }
+
+    public static string GetSelectedQuestID()
+    {
+        return instance.GetValue<string>("game.ui.quest.id");
+    }
+
+    public static void SetPlayerCanPerformQuest(bool canPerform)
+    {
+        instance.SetValue("game.ui.quest.canPerform", canPerform);
+    }
+
+    public static void SetCurrQuestActorList(string list)
+    {
+        instance.SetValue("game.ui.quest.actors", list);
+    }
+
+    public static void SetCurrQuestActorImage(string actorPath, string imagePath)
+    {
+        instance.SetValue(actorPath, imagePath);
+    }
+
+    public static void SetCurrPlayerQuestPower(float currentPower, float requiredPower)
+    {
+        instance.SetValue("game.ui.quest.power", currentPower);
+        instance.SetValue("game.ui.quest.powerText", string.Format("{0}/{1}", currentPower, requiredPower));
+        instance.SetValue("game.ui.quest.powerProgress", requiredPower > 0f ? currentPower / requiredPower : 1f);
+    }
+
+    public static void SetSelectedMissionDetailsId(string missionId)
+    {
+        instance.SetValue("game.ui.missions.details.id", missionId);
+    }
+
+    public static string GetSelectedMissionDetailsId()
+    {
+        return instance.GetValue<string>("game.ui.missions.details.id");
+    }
+
+    public static void SetMissionHUD(string idPath, string iconPath, string textPath, string enableCounterPath, string id, string icon, string text,
+        bool enableCounter, string progressPath, float progress, string progressTextPath, string progressText)
+    {
+        instance.SetValue(idPath, id);
+        instance.SetValue(iconPath, icon);
+        instance.SetValue(textPath, text);
+        instance.SetValue(enableCounterPath, enableCounter);
+        instance.SetValue(progressPath, progress);
+        instance.SetValue(progressTextPath, progressText);
+    }
+
+    public static void SetMissionSelectionPopup(string title, string description, string progressText, string icon, string referenceImagePath,
+        bool completed, float progress)
+    {
+        instance.SetValue("game.ui.missions.details.title", title);
+        instance.SetValue("game.ui.missions.details.description", description);
+        instance.SetValue("game.ui.missions.details.progressText", progressText);
+        instance.SetValue("game.ui.missions.details.icon", icon);
+        instance.SetValue("game.ui.missions.details.referenceImage", referenceImagePath);
+        instance.SetValue("game.ui.missions.details.completed", completed);
+        instance.SetValue("game.ui.missions.details.progress", progress);
+    }
+
+    public static void SetMissionSelectionLoot(string imagePathKey, string amountKey, string imagePath, string amount)
+    {
+        instance.SetValue(imagePathKey, imagePath);
+        instance.SetValue(amountKey, amount);
+    }
+
+    #endregion
+
+    #region Selection popup
+
+    public static void SetSelectionPopupState(bool enabled)
+    {
+        instance.SetValue("game.ui.selectionPopup.enabled", enabled);
+    }
+
+    public static void SetSelectionPopupItemState(bool enabled)
+    {
+        instance.SetValue("game.ui.selectionPopup.item.enabled", enabled);
+    }
+
+    public static void SetSelectedPopupConfirmation(bool enabled)
+    {
+        instance.SetValue("game.ui.selectionPopup.confirmation", enabled);
+    }
+
+    #endregion
+
+    #region Discovery journal
+
+    public static void SetDiscroveredItem(string imagePath, string displayName)
+    {
+        instance.SetValue("game.ui.discovered_item.imagePath", imagePath, true);
+        instance.SetValue("game.ui.discovered_item.displayName", displayName, true);
+    }
+
+    public static void SetActiveJournalHUDButton(bool enabled)
+    {
+        instance.SetValue("game.ui.discovery.enableButton", enabled);
+    }
+
+    public static void SetJournalHUDButtonState(string state)
+    {
+        instance.SetValue("game.ui.discovery.buttonState", state);
+    }
+
+    public static void SetTotalDiscoveredLockedObjects(int count)
+    {
+        instance.SetValue("game.ui.discovery.lockedCount", count);
+    }
+
+    public static void SetTotalDiscoveredObjects(int discovered, int total)
+    {
+        instance.SetValue("game.ui.discovery.objects.discovered", discovered);
+        instance.SetValue("game.ui.discovery.objects.total", total);
+        instance.SetValue("game.ui.discovery.objects.text", string.Format("{0}/{1}", discovered, total));
+        instance.SetValue("game.ui.discovery.objects.progress", total > 0 ? (float)discovered / total : 0f);
+    }
+
+    public static void SetTotalDiscoveredChains(int completed, int total)
+    {
+        instance.SetValue("game.ui.discovery.chains.completed", completed);
+        instance.SetValue("game.ui.discovery.chains.total", total);
+        instance.SetValue("game.ui.discovery.chains.text", string.Format("{0}/{1}", completed, total));
+        instance.SetValue("game.ui.discovery.chains.progress", total > 0 ? (float)completed / total : 0f);
+    }
+
+    public static void SetDiscoverAllChainsList(string list)
+    {
+        instance.SetValue("game.ui.discovery.chains", list);
+    }
+
+    public static void SetDiscoverChainList(string list)
+    {
+        instance.SetValue("game.ui.discover.chain", list);
+    }
+
+    public static void SetSelectedChainElement(string itemId)
+    {
+        instance.SetValue("game.ui.discovery.chain.element.id", itemId);
+    }
+
+    public static string GetSelectedChainElementId()
+    {
+        return instance.GetValue<string>("game.ui.discovery.chain.element.id");
+    }
+
+    public static void SetDiscoveryTitlePath(string titlePath)
+    {
+        instance.SetValue("game.ui.discovery.chain.element.titlePath", titlePath);
+    }
+
+    public static void SetDiscoverChainElement(string idPath, string imagePathPath, string displayNamePath, string descriptionPath,
+        string selectionButtonPath, string unlockButtonPath, string levelPath, string id, string imagePath, string displayName,
+        string description, bool selectionButton, bool unlockButton, string level)
+    {
+        instance.SetValue(idPath, id);
+        instance.SetValue(imagePathPath, imagePath);
+        instance.SetValue(displayNamePath, displayName);
+        instance.SetValue(descriptionPath, description);
+        instance.SetValue(selectionButtonPath, selectionButton);
+        instance.SetValue(unlockButtonPath, unlockButton);
+        instance.SetValue(levelPath, level);
+    }
+
+    public static void SetUIElementProperty(string imagePathPath, string quantityPath, string iconPath, string descriptionPath,
+        string imagePath, string quantity, string icon, string description)
+    {
+        SetIfPath(imagePathPath, imagePath);
+        SetIfPath(quantityPath, quantity);
+        SetIfPath(iconPath, icon);
+        SetIfPath(descriptionPath, description);
+    }
+
+    public static void SetVialOfKnowledge(int gathered, int max, int level, string name, string description)
+    {
+        instance.SetValue("game.ui.discovery.knowledge.gathered", gathered);
+        instance.SetValue("game.ui.discovery.knowledge.max", max);
+        instance.SetValue("game.ui.discovery.knowledge.text", string.Format("{0}/{1}", gathered, max));
+        instance.SetValue("game.ui.discovery.knowledge.progress", max > 0 ? (float)gathered / max : 1f);
+        instance.SetValue("game.ui.discovery.knowledge.level", level);
+        instance.SetValue("game.ui.discovery.knowledge.name", name);
+        instance.SetValue("game.ui.discovery.knowledge.description", description);
+    }
+
+    private static void SetIfPath(string path, object value)
+    {
+        if (!string.IsNullOrEmpty(path))
+            instance.SetValue(path, value);
+    }
+
+    #endregion
+
+    #region Recipes and crafting
+
+    public static void SetRecipeContextUI(string displayName, int level, bool complete, int cost, string cooldown)
+    {
+        instance.SetValue("game.ui.context.recipe_info.name", displayName);
+        instance.SetValue("game.ui.context.recipe_info.level", level);
+        instance.SetValue("game.ui.context.recipe_info.complete", complete);
+        instance.SetValue("game.ui.context.recipe_info.cost", cost);
+        instance.SetValue("game.ui.context.recipe_info.cooldown", cooldown);
+    }
+
+    public static void SetCraftingButtonEnabled(bool enabled)
+    {
+        instance.SetValue("ui.game.crafting.button_enabled", enabled);
+    }
+
+    public static void SetCraftingButtonGoldCost(int goldCost)
+    {
+        instance.SetValue("ui.game.crafting.gold_cost", goldCost);
+    }
+
+    public static void SetCraftingTimeCost(string time)
+    {
+        instance.SetValue("ui.game.crafting.time_cost", time);
+    }
+
+    public static void SetCraftingDetailsEnabled(bool enabled)
+    {
+        instance.SetValue("ui.game.crafting_details_enabled", enabled);
+    }
+
+    public static void SetCraftingDetailsImage(string imagePath)
+    {
+        instance.SetValue("ui.game.crafting_details_image", imagePath);
+    }
+
+    public static void SetCraftingDetailsName(string displayName)
+    {
+        instance.SetValue("ui.game.crafting_details_name", displayName);
+    }
+
+    public static void SetCraftingNumReadyText(string text)
+    {
+        instance.SetValue("ui.game.crafting.num_ready", text);
+    }
+
+    public static void SetCraftingNotificationEnabled(bool enabled)
+    {
+        instance.SetValue("ui.game.crafting.notification_enabled", enabled);
+    }
+
+    #endregion
+
+    #region Shop
+
+    public static void SetCurrencyItem(string idPath, string imagePathPath, string titlePath, string priceTextPath, string amountPath,
+        string dealTextPath, string amountIconPath, string enableAmountIconPath, string priceIconPath, string enablePriceIconPath,
+        string enableDealPath, string isLimitedPath, string limitedAmountPath, string id, string imagePath, string title, string priceText,
+        int amount, string dealText, string amountIcon, bool enableAmountIcon, string priceIcon, bool enablePriceIcon, bool enableDeal,
+        bool isLimited, int limitedPurchaseAmount)
+    {
+        instance.SetValue(idPath, id);
+        instance.SetValue(imagePathPath, imagePath);
+        instance.SetValue(titlePath, title);
+        instance.SetValue(priceTextPath, priceText);
+        instance.SetValue(amountPath, amount);
+        instance.SetValue(dealTextPath, dealText);
+        instance.SetValue(amountIconPath, amountIcon);
+        instance.SetValue(enableAmountIconPath, enableAmountIcon);
+        instance.SetValue(priceIconPath, priceIcon);
+        instance.SetValue(enablePriceIconPath, enablePriceIcon);
+        instance.SetValue(enableDealPath, enableDeal);
+        instance.SetValue(isLimitedPath, isLimited);
+        instance.SetValue(limitedAmountPath, limitedPurchaseAmount);
+    }
+
+    #endregion
+}
