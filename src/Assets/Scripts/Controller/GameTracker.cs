@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Analytics;
+using BrataRen.MergeKingdom.Data;
 
 namespace BrataRen.MergeKingdom.Tracker
 {
