@@ -4,6 +4,7 @@ using BrataRen.Framework.DataBinding.Utils;
 namespace BrataRen.Framework.DataBinding.UnityComponents
 {
 	using UnityEngine;
+	using Context = BrataRen.Framework.DataBinding.Core.Context;
 
 	/// <summary>
 	/// This is the component that finds and registers a context with a Unity Component
