@@ -4,7 +4,6 @@ using GameSparks.Core;
 using BrataRen.Framework.Logger;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.GameBackend.LiveEvent;
-using BrataRen.Framework.Services.Localization;
 using BrataRen.MergeKingdom.Events;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using com.ootii.Messages;
 using Entitas;
 using GameSparks.Api.Messages;
 using GameSparks.Core;
-using GameSparks.RT;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Tutorial;
