@@ -18,7 +18,9 @@ namespace GameSparks.Core
 
         internal static void Send(GSRequest request, Action<IDictionary<string, object>> onReply)
         {
-            IDictionary<string, object> reply = GSJson.Parse(ReadReply(request));
+            string replyJson = ReadReply(request);
+            Debug.Log("[GameSparks] " + request.GetType().Name + " " + GSJson.Serialize(request.JSONData) + " -> " + (replyJson == null ? "{}" : replyJson.Trim()));
+            IDictionary<string, object> reply = GSJson.Parse(replyJson);
             if (updater == null)
             {
                 updater = new GameObject("GameSparks").AddComponent<GameSparksUnity>();
