@@ -27,7 +27,7 @@ namespace BrataRen.Framework.Services
 
 			foreach (var other in services.Values.ToList())
 			{
-				ResolveDependencies(other);
+				ResolveDependencies(other, other == service ? null : service);
 			}
 
 			IService iService = service as IService;
@@ -53,7 +53,7 @@ namespace BrataRen.Framework.Services
 			return services.Values.FirstOrDefault(s => type.IsInstanceOfType(s));
 		}
 
-		private void ResolveDependencies(object service)
+		private void ResolveDependencies(object service, object added)
 		{
 			AbstractService abstractService = service as AbstractService;
 			if (abstractService != null)
@@ -65,8 +65,9 @@ namespace BrataRen.Framework.Services
 			{
 				if (dependencyInterface.IsGenericType && dependencyInterface.GetGenericTypeDefinition() == typeof(IHasOPDependency<>))
 				{
-					object provider = GetService(dependencyInterface.GetGenericArguments()[0]);
-					if (provider != null && provider != service)
+					Type providerType = dependencyInterface.GetGenericArguments()[0];
+					object provider = added ?? GetService(providerType);
+					if (provider != null && provider != service && providerType.IsInstanceOfType(provider))
 					{
 						dependencyInterface.GetMethod("RegisterProvider").Invoke(service, new object[] { provider });
 					}
