@@ -1,0 +1,17 @@
+namespace BrataRen.Framework.DataBinding.UnityComponents
+{
+    using UnityEngine;
+
+    public static class RectTransformExtensions
+    {
+        public static void SetX(this RectTransform rectTransform, float x)
+        {
+            rectTransform.anchoredPosition = new Vector2(x, rectTransform.anchoredPosition.y);
+        }
+
+        public static void SetY(this RectTransform rectTransform, float y)
+        {
+            rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, y);
+        }
+    }
+}
