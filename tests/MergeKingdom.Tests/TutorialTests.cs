@@ -26,7 +26,6 @@ namespace MergeKingdom.Tests
         private static RecordingActionHandler StartSession(string saveDir)
         {
             GameRun.Start("DraneDexMain", saveDir);
-            ServiceLocator.Instance.Reset();
             ServiceLocator.Instance.AddService<IPersistencyService>(new PersistencyService());
             ServiceLocator.Instance.AddService<IAnalyticsService>(new AnalyticsService());
             var config = JsonConvert.DeserializeObject<TutorialConfig>(

@@ -9,16 +9,9 @@ namespace BrataRen.MergeKingdom.Tracker
 	{
 		public static int mergeCount = 0;
 
-		private static IAnalyticsService analytics = null;
-
 		private static void Track(string eventName, Dictionary<string, string> args)
 		{
-			if (analytics == null)
-			{
-				analytics = ServiceLocator.Instance.GetService<IAnalyticsService>();
-			}
-
-			analytics.TrackEvent(eventName, args);
+			ServiceLocator.Instance.GetService<IAnalyticsService>().TrackEvent(eventName, args);
 		}
 
 		public static void Reset()
