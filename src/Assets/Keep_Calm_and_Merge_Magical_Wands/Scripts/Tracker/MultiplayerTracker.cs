@@ -4,9 +4,6 @@ using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
-using BrataRen.MergeKingdom.Models;
-using BrataRen.MergeKingdom.Services.BattleData;
-using BrataRen.MergeKingdom.Services.Heroes;
 
 namespace BrataRen.MergeKingdom.Tracker
 {
