@@ -1,4 +1,3 @@
-using DataBindingSystem;
 using Entitas;
 using BrataRen.Framework.Entitas.Extensions;
 using BrataRen.Framework.GUI;

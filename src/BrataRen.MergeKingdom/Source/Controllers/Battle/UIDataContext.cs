@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.MergeKingdom.Data;
 
 public class UIDataContext : Context
 {
@@ -132,6 +133,11 @@ public class UIDataContext : Context
     public static void SetCraftingAvailable(bool enabled)
     {
         instance.SetValue("game.ui.crafting.enabled", enabled);
+    }
+
+    public static void SetResourceAmount(GameObjectType type, int amount)
+    {
+        instance.SetValue("game.ui.player.resources." + type, amount);
     }
 
     public static void SetPlayerFindOpponentPanelData(string name, int trophies, int softCurrency, int level, string keepImagePath)
@@ -403,6 +409,11 @@ public class UIDataContext : Context
         instance.SetValue("game.ui.context.recipe_info.cooldown", cooldown);
     }
 
+    public static void SetCraftingSubbar(CraftingCategory category)
+    {
+        instance.SetValue("ui.game.crafting_subbar", category.ToString());
+    }
+
     public static void SetCraftingButtonEnabled(bool enabled)
     {
         instance.SetValue("ui.game.crafting.button_enabled", enabled);
@@ -446,6 +457,21 @@ public class UIDataContext : Context
     #endregion
 
     #region Shop
+
+    private static string ShopItemListPath(ShopItemCategory category)
+    {
+        return "game.ui.shop." + category.ToString().ToLower() + "_list";
+    }
+
+    public static void SetCurrShopTabState(ShopItemCategory category)
+    {
+        instance.SetValue("game.ui.shop.tab", category.ToString());
+    }
+
+    public static void ForceSetAllShopItemStates(ShopItemCategory category, string state)
+    {
+        instance.SetValueForAllChildPaths(ShopItemListPath(category), "state", state);
+    }
 
     public static void SetCurrencyItem(string idPath, string imagePathPath, string titlePath, string priceTextPath, string amountPath,
         string dealTextPath, string amountIconPath, string enableAmountIconPath, string priceIconPath, string enablePriceIconPath,

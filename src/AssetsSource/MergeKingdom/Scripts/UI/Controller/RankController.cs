@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DataBindingSystem;
 using BrataRen.Framework;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.GUI;

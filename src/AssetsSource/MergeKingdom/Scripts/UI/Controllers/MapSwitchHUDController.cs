@@ -1,4 +1,3 @@
-using DataBindingSystem;
 using Entitas;
 using GameSparks.Core;
 using BrataRen.Framework;

@@ -1,4 +1,3 @@
-using DataBindingSystem;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Data;

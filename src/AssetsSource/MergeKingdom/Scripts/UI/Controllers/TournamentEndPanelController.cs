@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DataBindingSystem;
 using Entitas;
 using GameSparks.Api.Messages;
 using BrataRen.Framework.GUI;
