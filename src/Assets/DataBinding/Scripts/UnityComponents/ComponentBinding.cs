@@ -5,6 +5,7 @@ using BrataRen.Framework.DataBinding.Utils;
 namespace BrataRen.Framework.DataBinding.UnityComponents
 {
 	using UnityEngine;
+	using Context = BrataRen.Framework.DataBinding.Core.Context;
 
 	public class ComponentBinding : MonoBehaviour
 	{
