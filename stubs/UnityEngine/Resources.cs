@@ -133,7 +133,7 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static string version { get; set; } = "1.0.0";
+        public static string version { get; set; } = "1.24.0";
         public static int targetFrameRate { get; set; }
         public static bool isQuitting { get; private set; }
         public static void Quit() { isQuitting = true; }
