@@ -1,4 +1,7 @@
 using UnityEngine;
+using BrataRen.Framework.IsoMath;
+using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 
 namespace Entitas {
@@ -39,6 +42,44 @@ namespace Entitas {
             Vector3 start = transform != null ? transform.position : GetPosition();
             tween.TweenToPosition(start, pos, duration, easeType, null);
             isDirtyTween = true;
+        }
+
+        public void TweenToTarget(WorldController worldController, Vector3 offset) {
+            Vector3 target = worldController.GetWorldPosOfCell(pathFinder.targetCell) + offset;
+            pathFinder.targetPos = target;
+            FlatZCoordinate();
+            float speed = hasKnight ? knight.moveSpeed : hasHarvester ? harvester.moveSpeed : 1f;
+            float duration = speed > 0f ? Vector3.Distance(GetPosition(), target) / speed : 0f;
+            MoveToPosition(target, duration, Easing.Functions.Linear);
+        }
+
+        public bool HasReachedDestination() {
+            if (isDirtyTween) {
+                return false;
+            }
+            Vector3 delta = pathFinder.targetPos - GetPosition();
+            delta.z = 0f;
+            return delta.sqrMagnitude <= Mathf.Epsilon;
+        }
+
+        public bool HasReachedDestination(Vector3 offset) {
+            if (pathFinder.targetCell == null) {
+                return false;
+            }
+            IsoTransform isoTransform = ServiceLocator.Instance.GetService<IsoTransform>();
+            Vector3 delta = (Vector3)isoTransform.CartToIsoCenter(pathFinder.targetCell.row, pathFinder.targetCell.column) + offset - GetPosition();
+            delta.z = 0f;
+            return delta.sqrMagnitude <= Mathf.Epsilon;
+        }
+
+        public void UpdateOrientation() {
+            if (transform == null) {
+                return;
+            }
+            bool shouldFaceRight = pathFinder.targetPos.x - GetPosition().x > 0f;
+            Vector3 ls = transform.localScale;
+            ls.x = Mathf.Abs(ls.x) * (shouldFaceRight ? 1 : -1);
+            transform.localScale = ls;
         }
 
         public void StopTween() {

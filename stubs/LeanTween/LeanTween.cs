@@ -122,7 +122,14 @@ public class LeanTween : MonoBehaviour
         return Add(null, delay, null).setOnComplete(callback);
     }
 
-    public static void cancel(GameObject gameObject) { tweens.RemoveAll(t => ReferenceEquals(t.target, gameObject)); }
+    public static void cancel(GameObject gameObject) { cancel(gameObject, false); }
+
+    public static void cancel(GameObject gameObject, bool callOnComplete)
+    {
+        List<LTDescr> cancelled = tweens.FindAll(t => ReferenceEquals(t.target, gameObject));
+        tweens.RemoveAll(t => ReferenceEquals(t.target, gameObject));
+        if (callOnComplete) cancelled.ForEach(t => t.onComplete?.Invoke());
+    }
     public static void cancel(int uniqueId) { cancel(uniqueId, false); }
 
     public static void cancel(int uniqueId, bool callOnComplete)

@@ -35,6 +35,8 @@ namespace UnityEngine
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position) { return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z); }
+
+        public Vector3 WorldToViewportPoint(Vector3 position) { return ScreenToViewportPoint(WorldToScreenPoint(position)); }
     }
 
     public static class Screen

@@ -4,7 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Sprite : Object { }
+    public class Sprite : Object
+    {
+        public Rect rect { get; set; }
+        public float pixelsPerUnit { get; set; } = 100f;
+    }
 
     public class Material : Object
     {

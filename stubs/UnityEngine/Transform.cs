@@ -113,5 +113,14 @@ namespace UnityEngine
         public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
         public Vector2 sizeDelta { get; set; }
         public Rect rect { get { return new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y); } }
+
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            Rect r = rect;
+            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0));
+            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0));
+            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0));
+            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0));
+        }
     }
 }

@@ -575,7 +575,7 @@ namespace BrataRen.MergeKingdom.Controllers.Grid
             }
         }
 
-        public Entity GetHighestPriorityFootprintEntity(Cell cell, Entity ignore)
+        public Entity GetHighestPriorityFootprintEntity(Cell cell, Entity ignore = null)
         {
             if (cell == null || cell.footprintObjects.Count == 0)
             {
@@ -593,7 +593,7 @@ namespace BrataRen.MergeKingdom.Controllers.Grid
             return cell.footprintObjects[0];
         }
 
-        public Entity GetHighestPriorityFootprintEntity(int row, int col, Entity ignore)
+        public Entity GetHighestPriorityFootprintEntity(int row, int col, Entity ignore = null)
         {
             Cell cell = GetCell(row, col);
             return GetHighestPriorityFootprintEntity(cell, ignore);

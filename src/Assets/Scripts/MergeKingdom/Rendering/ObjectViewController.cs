@@ -29,6 +29,14 @@ namespace BrataRen.MergeKingdom.Rendering
             }
         }
 
+        public void PickedUp()
+        {
+            if (animator != null)
+            {
+                animator.Play("PickedUp");
+            }
+        }
+
         public void Drop()
         {
             if (animator != null)

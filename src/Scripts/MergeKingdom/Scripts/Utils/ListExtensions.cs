@@ -36,7 +36,7 @@ internal static class ListExtensions
         return false;
     }            
 
-    public static bool AddDistinct<T>(this IList<T> list, T value, IEqualityComparer<T> comparer)
+    public static bool AddDistinct<T>(this IList<T> list, T value, IEqualityComparer<T> comparer = null)
     {
         if (list.ContainsValue(value, comparer))
             return false;
