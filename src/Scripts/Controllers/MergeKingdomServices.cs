@@ -1,4 +1,5 @@
 using BrataRen.Framework.Services;
+using BrataRen.Framework.Services.ABTest;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.GameBackend.Common;
 using BrataRen.Framework.Services.GameBackend.GameAction;
@@ -26,6 +27,11 @@ namespace BrataRen.MergeKingdom
 		public static PersistencyGBSModule GetGBSPersistenceModule()
 		{
 			return GetGameBackendService().GetModule<PersistencyGBSModule>();
+		}
+
+		public static IABTestService GetABTestService()
+		{
+			return ServiceLocator.Instance.GetService<IABTestService>();
 		}
 	}
 }
