@@ -13,5 +13,10 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
         {
             rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, y);
         }
+
+        public static void SetHeight(this RectTransform rectTransform, float height)
+        {
+            rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, height);
+        }
     }
 }
