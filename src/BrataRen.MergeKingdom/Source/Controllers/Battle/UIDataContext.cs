@@ -68,6 +68,18 @@ public class UIDataContext : Context
         instance.SetValue("game.ui.debug.saves", BuildCommaSeparatedList("game.ui.debug.saves_list", saveFiles.Count), true);
     }
 
+    public static void LoadAllInboxDataIntoContext(List<InboxMessageData> messages)
+    {
+        string list = LoadObjectListIntoContext(messages.ConvertAll(item => (object)item), "game.ui.inbox.items_list");
+        instance.SetValue("game.ui.inbox.items", list, true);
+    }
+
+    public static void LoadAllCombatLogDataIntoContext(List<InboxMessageData> combatLog)
+    {
+        string list = LoadObjectListIntoContext(combatLog.ConvertAll(item => (object)item), "game.ui.combat_log.items_list");
+        instance.SetValue("game.ui.combat_log.items", list, true);
+    }
+
     #region Player
 
     public static void SetAvailableSoftCurr(double amount)
@@ -206,6 +218,14 @@ public class UIDataContext : Context
         return instance.GetValue<long>("game.ui.quest.objectId");
     }
 
+    public static void SetCurrUIQuestObject(QuestDataVO questData)
+    {
+        instance.SetValue("game.ui.quest.id", questData.id);
+        instance.SetValue("game.ui.quest.title", questData.title);
+        instance.SetValue("game.ui.quest.level", questData.level);
+        instance.SetValue("game.ui.quest.minPowerReq", questData.minPowerReq);
+    }
+
     public static string GetSelectedQuestID()
     {
         return instance.GetValue<string>("game.ui.quest.id");
@@ -291,6 +311,16 @@ public class UIDataContext : Context
         instance.SetValue("game.ui.selectionPopup.confirmation", enabled);
     }
 
+    public static void SetSelectedPopupInfo(ObjectDataVO objectData)
+    {
+        instance.SetValue("game.ui.selectionPopup.id", objectData.id);
+        instance.SetValue("game.ui.selectionPopup.imagePath", objectData.imagePath);
+        instance.SetValue("game.ui.selectionPopup.displayName", objectData.displayName);
+        instance.SetValue("game.ui.selectionPopup.description", objectData.shortDescription);
+        instance.SetValue("game.ui.selectionPopup.level", objectData.level);
+        instance.SetValue("game.ui.selectionPopup.goldValue", objectData.goldValue);
+    }
+
     #endregion
 
     #region Discovery journal
@@ -352,6 +382,50 @@ public class UIDataContext : Context
         return instance.GetValue<string>("game.ui.discovery.chain.element.id");
     }
 
+    public static void UpdateSelectedChainObject(ObjectDataVO item)
+    {
+        instance.SetValue("game.ui.discovery.chain.element.imagePath", item.imagePath);
+        instance.SetValue("game.ui.discovery.chain.element.displayName", item.displayName);
+        instance.SetValue("game.ui.discovery.chain.element.description", item.description);
+        instance.SetValue("game.ui.discovery.chain.element.level", item.level);
+    }
+
+    public static void SetSelectedDiscoveryChain(DiscoveryChain chain)
+    {
+        instance.SetValue("game.ui.discovery.chain.data", chain);
+        instance.SetValue("game.ui.discovery.chain.path", chain.displayName);
+        instance.SetValue("game.ui.discovery.chain.description", chain.shortDescription);
+    }
+
+    public static DiscoveryChain GetSelectedDiscoveryChain()
+    {
+        return instance.GetValue<DiscoveryChain>("game.ui.discovery.chain.data");
+    }
+
+    public static void SetSelectedDiscoveryChainAndCount(DiscoveryChain chain, int discoveredCount)
+    {
+        SetSelectedDiscoveryChain(chain);
+        instance.SetValue("game.ui.discovery.chain.discovered", discoveredCount);
+        instance.SetValue("game.ui.discovery.chain.count", string.Format("{0}/{1}", discoveredCount, chain.elementsId.Count));
+    }
+
+    public static void SetDiscoveryChainGroup(string previewPath, string lockedPath, string namePath, string descriptionPath, string progressPath,
+        string progressTextPath, string completePath, string discoveredCountPath, string chainDataPath, string lockedItemsPath, string preview,
+        bool locked, string name, string description, float progress, string progressText, bool complete, int discoveredCount,
+        DiscoveryChain chainData, bool hasLockedItems)
+    {
+        instance.SetValue(previewPath, preview);
+        instance.SetValue(lockedPath, locked);
+        instance.SetValue(namePath, name);
+        instance.SetValue(descriptionPath, description);
+        instance.SetValue(progressPath, progress);
+        instance.SetValue(progressTextPath, progressText);
+        instance.SetValue(completePath, complete);
+        instance.SetValue(discoveredCountPath, discoveredCount);
+        instance.SetValue(chainDataPath, chainData);
+        instance.SetValue(lockedItemsPath, hasLockedItems);
+    }
+
     public static void SetDiscoveryTitlePath(string titlePath)
     {
         instance.SetValue("game.ui.discovery.chain.element.titlePath", titlePath);
@@ -399,6 +473,26 @@ public class UIDataContext : Context
     #endregion
 
     #region Recipes and crafting
+
+    public static void SetRecipeIngredient(string imageKey, string amountKey, string completeKey, string enableKey, string disableKey,
+        string progressKey, string ingredientKey, string imagePath, string amount, float progress, bool complete, bool canCollect,
+        ObjectDataVO ingredient)
+    {
+        instance.SetValue(imageKey, imagePath);
+        instance.SetValue(amountKey, amount);
+        instance.SetValue(progressKey, progress);
+        instance.SetValue(completeKey, complete);
+        instance.SetValue(enableKey, canCollect);
+        instance.SetValue(disableKey, !canCollect);
+        instance.SetValue(ingredientKey, ingredient);
+    }
+
+    public static void LoadMissingCraftingResourceList(CraftingData craftingData, List<CraftingResourceData> resources)
+    {
+        string list = LoadObjectListIntoContext(resources.ConvertAll(item => (object)item), "ui.crafting.missing_res_list");
+        instance.SetValue("ui.crafting.missing_res_item", craftingData.id);
+        instance.SetValue("ui.crafting.missing_res", list, true);
+    }
 
     public static void SetRecipeContextUI(string displayName, int level, bool complete, int cost, string cooldown)
     {
