@@ -8,23 +8,18 @@ using System.Collections.Generic;
 
 namespace BrataRen.MergeKingdom.Controllers
 {
-	public class WorldController : IInitializeSystem
+	public class WorldController
 	{
 		DataProvider dataProvider;
 		IsoTransform isoTransform;
 		GridController gridController;
-		Group gridEntities;
+		IMatcher gridEntityMatcher = Matcher.AllOf(GameMatcher.GameObject, GameMatcher.Grid);
 
 		public WorldController(GridController gridController)
 		{
 			this.gridController = gridController;
-		}
-
-		public void Initialize()
-		{
 			dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
 			isoTransform = ServiceLocator.Instance.GetService<IsoTransform>();
-			gridEntities = Pools.sharedInstance.game.GetGroup(Matcher.AllOf(GameMatcher.GameObject, GameMatcher.Grid));
 		}
 
 		public Cell GetCell(int row, int column)
@@ -267,7 +262,7 @@ namespace BrataRen.MergeKingdom.Controllers
 		private List<Entity> FindGridEntities(System.Predicate<Entity> match, bool spawnedOnly)
 		{
 			List<Entity> entities = new List<Entity>();
-			foreach (Entity entity in gridEntities.GetEntities())
+			foreach (Entity entity in Pools.sharedInstance.game.GetGroup(gridEntityMatcher).GetEntities())
 			{
 				if ((!spawnedOnly || IsSpawned(entity)) && match(entity))
 				{

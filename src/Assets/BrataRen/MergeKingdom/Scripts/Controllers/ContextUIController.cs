@@ -8,7 +8,7 @@ using BrataRen.MergeKingdom.UI.Context;
 
 namespace BrataRen.MergeKingdom.Controllers
 {
-	public class ContextUIController : IInitializeSystem, IExecuteSystem
+	public class ContextUIController : IExecuteSystem
 	{
 		private DataProvider dataProvider;
 
@@ -18,7 +18,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		private List<Transform> released = new List<Transform>();
 
-		public void Initialize()
+		public ContextUIController()
 		{
 			dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
 			objectFactory = ServiceLocator.Instance.GetService<ObjectFactory>();
