@@ -127,6 +127,8 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXEditor, WindowsEditor, LinuxEditor, IPhonePlayer, Android }
 
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
     public static class Application
     {
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "MergeKingdom");
@@ -135,8 +137,11 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static string version { get; set; } = "1.24.0";
         public static int targetFrameRate { get; set; }
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool isQuitting { get; private set; }
         public static void Quit() { isQuitting = true; }
+        public static string openedURL { get; private set; }
+        public static void OpenURL(string url) { openedURL = url; }
     }
 
     public static class PlayerPrefs

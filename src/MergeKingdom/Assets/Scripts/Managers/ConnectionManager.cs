@@ -14,6 +14,7 @@ using GameSparks.Core;
 
 namespace BrataRen.MergeKingdom.Controllers
 {
+	using Version = System.Version;
 	public class ConnectionManager : AbstractService
 	{
 

@@ -4,6 +4,7 @@ using BrataRen.MergeKingdom.Components;
 using UnityEngine;
 
 namespace BrataRen.MergeKingdom.Data{
+    using Version = System.Version;
     public static class VersionUpdateBlockManager{
         public static List<VersionUpdateBlock> GetVersionUpdateBlocks()
         {
@@ -691,9 +692,9 @@ namespace BrataRen.MergeKingdom.Data{
 
             var playerData = persistenceManager.playerData;
 
-            var knight = playerData.GetPlayerKnightObjects().Find((o) => { return IsWarriorType(dataProvider, o, GameObjectType.KNIGHT); });
-            var bard = playerData.GetPlayerKnightObjects().Find((o) => { return IsWarriorType(dataProvider, o, GameObjectType.BARD); });
-            var wizard = playerData.GetPlayerKnightObjects().Find((o) => { return IsWarriorType(dataProvider, o, GameObjectType.WIZARD); });
+            var knight = playerData.GetPlayerKnightObjects(playerData.currWorld, playerData.currLevel).Find((o) => { return IsWarriorType(dataProvider, o, GameObjectType.KNIGHT); });
+            var bard = playerData.GetPlayerKnightObjects(playerData.currWorld, playerData.currLevel).Find((o) => { return IsWarriorType(dataProvider, o, GameObjectType.BARD); });
+            var wizard = playerData.GetPlayerKnightObjects(playerData.currWorld, playerData.currLevel).Find((o) => { return IsWarriorType(dataProvider, o, GameObjectType.WIZARD); });
 
             if (knight == null)
             {
