@@ -1,5 +1,6 @@
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
+using BrataRen.Framework.Services.ABTest;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
@@ -22,12 +23,16 @@ namespace MergeKingdom.Tests
             GameRun.Start("DraneDexMain");
             Pools.sharedInstance.SetAllPools();
             ServiceLocator services = ServiceLocator.Instance;
-            services.AddService(new IsoTransform());
-            services.AddService(new DataProvider());
-            services.AddService(new TiledDataManager());
+            if (services.GetService<DataProvider>() == null)
+            {
+                services.AddService(new IsoTransform());
+                services.AddService<IABTestService>(new ABTestService());
+                services.AddService(new DataProvider());
+                services.AddService(new TiledDataManager());
+            }
             PersistenceManager persistenceManager = new PersistenceManager();
             services.AddService(persistenceManager);
-            persistenceManager.LoadPlayerData(true).Wait();
+            System.Threading.Tasks.Task.Run(() => persistenceManager.LoadPlayerData(true)).Wait();
             objectFactory = new ObjectFactory();
             services.AddService(objectFactory);
             dataProvider = services.GetService<DataProvider>();
