@@ -4,7 +4,9 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using BrataRen.MergeKingdom.Controllers;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace MergeKingdom.Host
@@ -22,9 +24,19 @@ namespace MergeKingdom.Host
             Directory.CreateDirectory(Application.persistentDataPath);
             Screen.width = 1080;
             Screen.height = 1920;
+            var container = new GameObject("CameraContainer");
+            container.SetActive(false);
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>();
+            camera.transform.SetParent(container.transform);
             camera.transform.position = new Vector3(0, 0, -10);
+            var cameraController = camera.AddComponent<CameraController>();
+            cameraController.activeSystemId = "camp";
+            cameraController.lerpAmount = 10f;
+            cameraController.Boundaries = new Rect(-50, -50, 100, 100);
+            cameraController.ParallaxLayers = new ParallaxLayer[0];
+            container.AddComponent<CameraContainerController>().cameraControllers = new[] { cameraController };
+            container.SetActive(true);
+            new GameObject("EventSystem").AddComponent<EventSystem>();
             Type type = AppDomain.CurrentDomain.GetAssemblies()
                 .Select(a => a.GetType(startClass))
                 .FirstOrDefault(t => t != null) ?? throw new ArgumentException("host: no start class " + startClass);

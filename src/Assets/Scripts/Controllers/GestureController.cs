@@ -1,11 +1,9 @@
 using Entitas;
-using Entitas.Unity;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Helpers;
-using BrataRen.MergeKingdom.Services;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -53,7 +53,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		public bool Pinch(Vector2 firstTouchPos, Vector2 secondTouchPos)
 		{
-			VacationCamera cam = cameraContainerController.activeController;
+			CameraController cam = cameraContainerController.activeController;
 			
 			Touch firstTouch = Input.GetTouch(0);
 			Touch secondTouch = Input.GetTouch(1);
