@@ -3,11 +3,9 @@ namespace BrataRen.MergeKingdom.Controllers {
 	using UnityEngine;
 	using BrataRen.MergeKingdom.Data;
 	using BrataRen.Framework.Services;
-	using BrataRen.Framework.Utils;
     using BrataRen.MergeKingdom.Rendering;
     using BrataRen.MergeKingdom.Controllers.Grid;
     using System.Collections.Generic;
-    using BrataRen.MergeKingdom.Rendering.Renderers;
 
 	public class DraggingController : DragHandler
 	{
