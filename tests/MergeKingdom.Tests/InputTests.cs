@@ -6,6 +6,7 @@ using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
+using BrataRen.MergeKingdom.Managers;
 using Entitas;
 using UnityEngine;
 using Xunit;
@@ -40,14 +41,25 @@ namespace MergeKingdom.Tests
             }
         }
 
-        private static Host.Host StartInput(out GestureController gestures)
+        private static Host.Host StartInput(out GestureController gestures, out Vector2 emptyLand)
         {
             var host = GameRun.Start("DraneDexMain");
             TutorialSystem.enable = false;
-            ServiceLocator.Instance.AddService(new IsoTransform());
-            ServiceLocator.Instance.AddService(new DataProvider());
-            ServiceLocator.Instance.AddService(new PersistenceManager());
-            var world = new WorldController(new GridController());
+            Pools.sharedInstance.SetAllPools();
+            ServiceLocator services = ServiceLocator.Instance;
+            services.AddService(new IsoTransform());
+            services.AddService(new DataProvider());
+            services.AddService(new TiledDataManager());
+            PersistenceManager persistenceManager = new PersistenceManager();
+            services.AddService(persistenceManager);
+            persistenceManager.LoadPlayerData(true).Wait();
+            ObjectFactory objectFactory = new ObjectFactory();
+            services.AddService(objectFactory);
+            GridController gridController = new GridController();
+            WorldController world = new WorldController(gridController);
+            objectFactory.Initialize(gridController, persistenceManager, null, null, world, null, new ContextUIController(), null);
+            gridController.Initialize();
+
             var container = Object.FindObjectOfType<CameraContainerController>();
             var pinch = new PinchController(container);
             gestures = new GestureController(world);
@@ -59,6 +71,9 @@ namespace MergeKingdom.Tests
             SystemsAdapter.Initialise();
             new GameObject("SystemsDriver").AddComponent<SystemsDriver>();
             host.Wait(1f);
+
+            Cell cell = world.GetClosestEmptyCell(world.GetClosestHealedCell(0, 0));
+            emptyLand = Camera.main.WorldToScreenPoint(world.GetWorldPosOfCell(cell));
             return host;
         }
 
@@ -76,12 +91,13 @@ namespace MergeKingdom.Tests
         [Fact]
         public void DragOnEmptyLandMovesTheCameraAgainstTheDrag()
         {
-            var host = StartInput(out _);
+            var host = StartInput(out _, out Vector2 from);
             Camera camera = Camera.main;
             Vector3 start = camera.transform.position;
-            Vector3 finger = camera.ScreenToWorldPoint(new Vector3(240, 960, 0)) - camera.ScreenToWorldPoint(new Vector3(840, 960, 0));
+            Vector2 to = from - new Vector2(600, 0);
+            Vector3 finger = camera.ScreenToWorldPoint(to) - camera.ScreenToWorldPoint(from);
 
-            host.Drag(840, 960, 240, 960);
+            host.Drag(from.x, from.y, to.x, to.y);
             host.Wait(2f);
 
             Vector3 moved = camera.transform.position - start;
@@ -92,7 +108,7 @@ namespace MergeKingdom.Tests
         [Fact]
         public void PinchApartZoomsInDownToTheMinimumAndTogetherZoomsOut()
         {
-            var host = StartInput(out _);
+            var host = StartInput(out _, out _);
             Camera camera = Camera.main;
             GameConfig config = Config();
             Assert.Equal(config.initCameraZoom, camera.orthographicSize);
@@ -129,14 +145,14 @@ namespace MergeKingdom.Tests
         [Fact]
         public void TapReachesTheTapHandlerWithTheTappedPosition()
         {
-            var host = StartInput(out GestureController gestures);
+            var host = StartInput(out GestureController gestures, out Vector2 land);
             var taps = new RecordingTapHandler();
             gestures.AddTapHandler(taps);
 
-            host.Tap(300, 500);
+            host.Tap(land.x, land.y);
 
-            Assert.Equal(new[] { new Vector2(300, 500) }, taps.downs);
-            Assert.Equal(new[] { new Vector2(300, 500) }, taps.ups);
+            Assert.Equal(new[] { land }, taps.downs);
+            Assert.Equal(new[] { land }, taps.ups);
         }
     }
 }
