@@ -38,9 +38,9 @@ namespace Entitas {
             SetPosition(pos);
         }
 
-        public void MoveToPosition(Vector3 pos, float duration, Easing.Functions easeType) {
+        public void MoveToPosition(Vector3 pos, float duration, Easing.Functions easeType, System.Action onComplete = null) {
             Vector3 start = transform != null ? transform.position : GetPosition();
-            tween.TweenToPosition(start, pos, duration, easeType, null);
+            tween.TweenToPosition(start, pos, duration, easeType, onComplete);
             isDirtyTween = true;
         }
 

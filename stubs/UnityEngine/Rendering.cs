@@ -54,6 +54,10 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; }
     }
 
+    public class ParticleSystemRenderer : Renderer
+    {
+    }
+
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }

@@ -1,4 +1,3 @@
-using com.ootii.Messages;
 using Entitas;
 using GameSparks.Api.Messages;
 using GameSparks.Core;

@@ -172,7 +172,7 @@ public class BattleRewardPanelController : IDraneDexController
                 if (playerData.passedRanks.Contains(newRank.rankId) == false)
                 {
                     playerData.passedRanks.Add(newRank.rankId);
-                    actionController.HandleAction(newRank.oneTimeRewardAction, position: new Vector3(-9, 25, 0));
+                    actionController.HandleAction(newRank.oneTimeRewardAction, null, new Vector3(-9, 25, 0));
                 }
 
                 string oldRankId = playerData.rankId;
@@ -354,7 +354,7 @@ public class BattleRewardPanelController : IDraneDexController
             string id = reward.displayObject[i];
             string rewardAction = reward.rewardAction[i];
 
-            actionController.HandleAction(rewardAction, position: new Vector3(-9, 25, 0));
+            actionController.HandleAction(rewardAction, null, new Vector3(-9, 25, 0));
             ObjectDataVO objectData = dataProvider.GetObject(id);
 
             if (!this.mock)

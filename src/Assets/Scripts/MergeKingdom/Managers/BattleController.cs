@@ -4,17 +4,10 @@ using BrataRen.MergeKingdom.Tracker;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using UnityEngine.SceneManagement;
 using Entitas;
-using BrataRen.MergeKingdom.Util;
-using BrataRen.MergeKingdom.Message;
-using BrataRen.MergeKingdom.Input;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Services.ConfigManager;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.MergeKingdom.Managers;
-using BrataRen.MergeKingdom.Skills;
-using BrataRen.Framework.Input;
 
 namespace BrataRen.MergeKingdom.Controllers
 {

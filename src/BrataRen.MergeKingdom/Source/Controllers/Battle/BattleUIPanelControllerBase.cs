@@ -4,7 +4,6 @@ using Game.Scripts.Controllers.Battle.ExpeditionItems;
 using BrataRen.Framework;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.GUI;
-using BrataRen.Framework.GUI.Data;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Tutorial;

@@ -1,7 +1,7 @@
 namespace BrataRen.MergeKingdom.UI.Controller
 {
     using System.Collections.Generic;
-    using Easing;
+    using static Easing;
     using Framework.DataBinding.UnityComponents;
     using Framework.GUI;
     using Framework.Services;

@@ -337,7 +337,7 @@ namespace BrataRen.MergeKingdom.Battle.Skills
 		public virtual void OnUpdateIdle()
 		{
 			float lowestMultiplier = 0f;
-			NextAttackTime -= Time.deltaTime * heroController.GetAllBaseAttackSpeedBuffs(out lowestMultiplier);
+			NextAttackTime -= Time.deltaTime * heroController.GetAllBaseAttackSpeedBuffs(ref lowestMultiplier);
 		}
 
 		public virtual void OnUpdatePaused()

@@ -1,6 +1,4 @@
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Signals;
-using BrataRen.MergeKingdom.Battle.Signals;
 using BrataRen.MergeKingdom.Controllers;
 
 namespace BrataRen.MergeKingdom.States

@@ -1,4 +1,4 @@
-using Easing;
+using static Easing;
 using BrataRen.MergeKingdom.Battle;
 using UnityEngine;
 

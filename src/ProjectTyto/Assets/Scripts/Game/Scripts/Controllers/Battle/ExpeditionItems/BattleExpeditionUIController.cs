@@ -3,21 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Microsoft.Scripts.Serialization;
 using Game.Scripts.Controllers.Battle;
-using I2.Loc;
 using BrataRen.Framework;
-using BrataRen.Framework.DataBinding.Binding;
 using BrataRen.Framework.DataBinding.Core;
-using BrataRen.Framework.DataBinding.Transformers;
-using BrataRen.Framework.Managers;
-using BrataRen.Framework.Managers.BCL;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Events;
-using BrataRen.MergeKingdom.Layers;
 using BrataRen.MergeKingdom.Utils;
 
 namespace Game.Scripts.Controllers.Battle.ExpeditionItems
