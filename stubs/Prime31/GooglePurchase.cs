@@ -3,5 +3,10 @@ namespace Prime31
 {
     public class GooglePurchase
     {
+        public string orderId;
+        public string productId;
+        public string purchaseToken;
+        public string signature;
+        public string originalJson;
     }
 }

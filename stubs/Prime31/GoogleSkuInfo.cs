@@ -3,6 +3,7 @@ namespace Prime31
 {
     public class GoogleSkuInfo
     {
+        public string productId;
         public string price;
         public string priceCurrencyCode;
     }

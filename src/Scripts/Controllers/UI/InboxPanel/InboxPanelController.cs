@@ -5,9 +5,7 @@ using BrataRen.Framework.Logger;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.MergeKingdom.Data;
-using BrataRen.MergeKingdom.Rest;
 using Newtonsoft.Json;
-using P31.RestKit;
 using UnityEngine;
 using UnityEngine.Events;
 
