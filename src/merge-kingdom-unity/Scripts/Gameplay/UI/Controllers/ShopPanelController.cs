@@ -11,7 +11,6 @@ using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Tracker;
 
-using BrataRen.Framework.Achievement;
 using UnityEngine.UI;
 
 namespace BrataRen.MergeKingdom.UI.Controller
