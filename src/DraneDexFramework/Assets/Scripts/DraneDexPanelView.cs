@@ -23,6 +23,11 @@ namespace BrataRen.Framework.GUI
             return found as T;
         }
 
+        public MonoBehaviour GetView(string viewId)
+        {
+            return GetView<IGramView>(viewId) as MonoBehaviour;
+        }
+
         public void AssignController(IDraneDexController controller)
         {
             if (!controllers.Contains(controller))

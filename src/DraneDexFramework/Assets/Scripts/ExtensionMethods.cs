@@ -25,5 +25,10 @@ namespace BrataRen.Framework.GUI
             }
             return list;
         }
+
+        public static float GetWidth(this RectTransform rectTransform)
+        {
+            return rectTransform.rect.width;
+        }
     }
 }
