@@ -74,7 +74,6 @@ namespace Prime31
                     {
                         orderId = orderId,
                         productId = sku,
-                        purchaseToken = "token." + orderId,
                         signature = string.Empty,
                         originalJson = "{\"orderId\":\"" + orderId + "\",\"productId\":\"" + sku + "\",\"purchaseState\":0}"
                     };

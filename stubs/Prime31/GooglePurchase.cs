@@ -5,7 +5,6 @@ namespace Prime31
     {
         public string orderId;
         public string productId;
-        public string purchaseToken;
         public string signature;
         public string originalJson;
     }

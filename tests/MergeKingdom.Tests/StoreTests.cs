@@ -1,7 +1,12 @@
-using System.Collections.Generic;
+using System;
+using BrataRen.DungeonRaiders.Shopping;
+using BrataRen.Framework.Services;
+using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.Store;
+using BrataRen.Framework.Services.User;
 using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json;
+using GameSparks.Core;
 using Prime31;
 using UnityEngine;
 using Xunit;
@@ -56,6 +61,33 @@ namespace MergeKingdom.Tests
             store.PurchaseStoreItemWithID("gem_pack_0", item => true, e => error = e, (item, transactionId) => bought = item);
             Assert.Equal(StoreError.PurchaseFailed, error);
             Assert.Null(bought);
+            store.Destroy();
+        }
+    
+        [Fact]
+        public void PaidPurchaseIsNotVerifiedWithoutAVerificationServer()
+        {
+            Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
+            var host = GameRun.Start("DraneDexMain");
+            GS.Reset();
+            ServiceLocator.Instance.AddService<IUserService>(new UserService());
+            ServiceLocator.Instance.AddService<IGameBackendService>(new GameBackendService());
+            host.Frame();
+
+            var store = FetchedStore();
+            StoreItemData bought = null;
+            string transaction = null;
+            GoogleIAB.markPaid("gem_pack_0");
+            store.PurchaseStoreItemWithID("gem_pack_0", item => true, e => { }, (item, transactionId) => { bought = item; transaction = transactionId; });
+
+            bool? forged = null;
+            new PurchaseVerifier().VerifyPurchase(bought, "GPA.forged", success => forged = success);
+            Assert.Equal(false, forged);
+
+            bool? verified = null;
+            new PurchaseVerifier().VerifyPurchase(bought, transaction, success => verified = success);
+            host.Frame();
+            Assert.Equal(false, verified);
             store.Destroy();
         }
     }
