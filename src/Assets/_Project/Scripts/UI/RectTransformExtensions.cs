@@ -14,11 +14,6 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
             rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, y);
         }
 
-        public static float GetWidth(this RectTransform rectTransform)
-        {
-            return rectTransform.rect.width;
-        }
-
         public static void SetHeight(this RectTransform rectTransform, float height)
         {
             rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, height);
