@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Entitas;
@@ -93,9 +92,15 @@ namespace BrataRen.MergeKingdom.Controllers
         {
             dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
             gameConfig = dataProvider.GetGameConfig();
-            allSlots = new List<BattleSlot>(UnityEngine.Object.FindObjectsOfType<BattleSlot>());
+            FindBattleSlots();
             BattleResolverController.Init(dataProvider, worldController, battleTargetingController);
             ConnectionManager.OnConnectionLost += OnConnectionLost;
+        }
+
+        private void FindBattleSlots()
+        {
+            allSlots.Clear();
+            allSlots.AddRange(UnityEngine.Object.FindObjectsOfType<BattleSlot>());
         }
 
         private void OnConnectionLost()
@@ -212,6 +217,11 @@ namespace BrataRen.MergeKingdom.Controllers
 
         public void AssignOpponentHeroes()
         {
+            if (allSlots.Count == 0)
+            {
+                FindBattleSlots();
+            }
+
             enemyReserves.Clear();
             if (memberToAttack == null || memberToAttack.combatData == null)
             {
@@ -323,7 +333,8 @@ namespace BrataRen.MergeKingdom.Controllers
             }
 
             HeroController heroController = heroes.Find(h => h.UniqueId == uniqueId && !deadHeroes.Contains(h) && !pendingDeadHeroes.Contains(h));
-            if (heroController == null || !heroController.CanCurrStateTriggerSkill() || !heroController.HasEnoughManaToTriggerSkill(skillId))
+            if (heroController == null || !heroController.heroStateMachine.currentState.CanTriggerSkill()
+                || !heroController.HasEnoughManaToTriggerSkill(skillId))
             {
                 return false;
             }
