@@ -59,7 +59,7 @@ namespace UnityEngine
         public int tapCount { get; set; }
     }
 
-    public enum KeyCode { None, Escape, Space, Return, Backspace }
+    public enum KeyCode { None, Escape, Space, Return, Backspace, R }
 
     public static class Input
     {

@@ -16,6 +16,8 @@ namespace UnityEngine
         public Material(Material source) { }
         public Material(Shader shader) { }
         public Color color { get; set; } = Color.white;
+        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        public void SetFloat(string name, float value) { floats[name] = value; }
     }
 
     public class Shader : Object
@@ -51,7 +53,13 @@ namespace UnityEngine
         public void SetInteger(string name, int value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public void Play(string stateName) { currentState = stateName; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
         public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        public float length { get; private set; }
     }
 
     public class ParticleSystemRenderer : Renderer

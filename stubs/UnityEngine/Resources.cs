@@ -184,6 +184,15 @@ namespace UnityEngine
     {
         private static System.Random random = new System.Random();
         public static float value { get { return (float)random.NextDouble(); } }
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                float angle = Range(0f, 2f * Mathf.PI), radius = Mathf.Sqrt(value);
+                return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
+            }
+        }
         public static void InitState(int seed) { random = new System.Random(seed); }
         public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
         public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
