@@ -3,5 +3,9 @@ namespace Prime31
 {
     public class GooglePurchase
     {
+        public string orderId;
+        public string productId;
+        public string signature;
+        public string originalJson;
     }
 }
