@@ -6,6 +6,7 @@ using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Managers;
+using BrataRen.MergeKingdom.UI.Context;
 using Entitas;
 using Xunit;
 
@@ -17,6 +18,7 @@ namespace MergeKingdom.Tests
         private ObjectFactory objectFactory;
         private GridController gridController;
         private WorldController worldController;
+        private ContextUIController contextUIController;
 
         private void BuildFirstLevel()
         {
@@ -39,7 +41,7 @@ namespace MergeKingdom.Tests
 
             gridController = new GridController();
             worldController = new WorldController(gridController);
-            ContextUIController contextUIController = new ContextUIController();
+            contextUIController = new ContextUIController();
             objectFactory.Initialize(gridController, persistenceManager, null, null, worldController, null, contextUIController, null);
             gridController.Initialize();
         }
@@ -107,6 +109,23 @@ namespace MergeKingdom.Tests
             Assert.Same(first, cell.GetOccupant());
             Assert.True(worldController.SetEntityPosition(second, cell.row, cell.column, first));
             Assert.Same(second, cell.GetOccupant());
+        }
+
+        [Fact]
+        public void ContextUIAssignedOverAnEntityIsFoundUntilDisabled()
+        {
+            BuildFirstLevel();
+            Entity tree = Place("pine_tree_1", worldController.GetClosestHealedCell(0, 0));
+
+            FillBarContextUI fillBar = contextUIController.AssignContextUI<FillBarContextUI>("deadLandHp", tree.transform);
+            fillBar.SetFill(5f, 20f);
+
+            Assert.Same(fillBar, contextUIController.GetContextUI<FillBarContextUI>(tree.transform));
+            Assert.Equal(0.25f, fillBar.fillBar.fillAmount, 3);
+            contextUIController.DisableContextUI(tree.transform);
+            Assert.Null(contextUIController.GetContextUI<FillBarContextUI>(tree.transform));
+            Assert.False(fillBar.gameObject.activeSelf);
+            Assert.Same(fillBar, contextUIController.AssignContextUI<FillBarContextUI>("deadLandHp", tree.transform));
         }
     }
 }
