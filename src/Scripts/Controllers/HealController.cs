@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Entitas;
-using BrataRen.Framework.ErrorResolver;
-using BrataRen.Framework.Events;
 using BrataRen.Framework.Logger;
 using BrataRen.Framework.SceneAttach;
 using BrataRen.Framework.Services;
@@ -18,7 +16,6 @@ using BrataRen.Framework.GUI;
 using System;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.SceneAttach;
-using BrataRen.MergeKingdom.CustomAction;
 using BrataRen.Framework.Tutorial;
 
 namespace BrataRen.MergeKingdom.Controllers

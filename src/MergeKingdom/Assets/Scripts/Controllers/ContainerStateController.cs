@@ -6,7 +6,6 @@ namespace BrataRen.MergeKingdom.Controllers {
 	using System.Collections.Generic;
 	using BrataRen.MergeKingdom.Controllers.Grid;
 	using BrataRen.Framework.Services;
-	using BrataRen.MergeKingdom.Rendering.Renderers;
 
 	public class ContainerStateController : Entitas.IInitializeSystem
 	{
@@ -30,7 +29,7 @@ namespace BrataRen.MergeKingdom.Controllers {
 
         private void SetupAllContainersView()
         {
-            Entitas.Entity[] containers = Pools.sharedInstance.game.GetEntities( GameMatcher.ObjectContainer );
+            Entitas.Entity[] containers = Entitas.Pools.sharedInstance.game.GetEntities( GameMatcher.ObjectContainer );
             foreach(Entitas.Entity container in containers)
             {
                 UpdateContainerView( container );
