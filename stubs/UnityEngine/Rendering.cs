@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering, animation and effects components (Sprite, SpriteRenderer, Material, Shader,
+// Stand-in for Unity's rendering, animation, effects and audio components (Sprite, SpriteRenderer, Material,
 // Animator, ParticleSystem, SpriteAtlas): they keep the values set on them and draw nothing.
 using System.Collections.Generic;
 
@@ -89,5 +89,21 @@ namespace UnityEngine.U2D
             sprites.CopyTo(0, result, 0, count);
             return count;
         }
+    }
+}
+
+namespace UnityEngine
+{
+    public class AudioClip : Object { }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using GameSparks.Core;
-using BrataRen.Framework.Dispatcher;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.GameBackend;

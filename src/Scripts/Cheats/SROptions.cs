@@ -284,7 +284,7 @@ public class SROptions
 	[Category("Remote Functions")]
 	public void GetCurrentPlayerAwards() {
 	    BrataRen.MergeKingdom.Controllers.RemoteMessageController.GetCurrentPlayerAwards((data) => {
-			MelvoLia.GetLogWriter("Global").Info(string.Format("Award data: {0}", data));
+			GGLogger.GetLogWriter("Global").Info(string.Format("Award data: {0}", data));
             
         },(exception) => {});
 	}
@@ -293,7 +293,7 @@ public class SROptions
     public void GetCurrentTournamentData()
     {
         BrataRen.MergeKingdom.Controllers.RemoteMessageController.GetTournamentData((data) => {
-            MelvoLia.GetLogWriter("Global").Info(string.Format("Tournament data: {0}", data));
+            GGLogger.GetLogWriter("Global").Info(string.Format("Tournament data: {0}", data));
 
         }, (exception) => { });
     }
@@ -312,7 +312,7 @@ public class SROptions
 	[Category("Remote Functions")]
 	public void StartAttackOnPlayerId() {
 		BrataRen.MergeKingdom.Controllers.RemoteMessageController.StartAttackOnPlayer(userId, new System.Collections.Generic.List<string>(), (json) => {
-			MelvoLia.GetLogWriter("Global").Info(string.Format("Inbox data: {0}", json));
+			GGLogger.GetLogWriter("Global").Info(string.Format("Inbox data: {0}", json));
 		}, () => {
 			Debug.Log("Error");
 		});
@@ -321,7 +321,7 @@ public class SROptions
 	[Category("Remote Functions")]
 	public void GetPlayerInboxData() {
 		BrataRen.MergeKingdom.Controllers.RemoteMessageController.GetPlayerInboxData((json) => {
-			MelvoLia.GetLogWriter("Global").Info(string.Format("Inbox data: {0}", json));
+			GGLogger.GetLogWriter("Global").Info(string.Format("Inbox data: {0}", json));
 		}, () => {
 			Debug.Log("Error");
 		});
@@ -357,7 +357,7 @@ public class SROptions
     {
         BrataRen.MergeKingdom.Controllers.RemoteMessageController.ResetPlayerTrophyCount((data) =>
         {
-            MelvoLia.GetLogWriter("Global").Info("Success: trophies reset.");
+            GGLogger.GetLogWriter("Global").Info("Success: trophies reset.");
             _persistenceManager.LoadServerTrophyDataDebug();
         }, (exception) => { });
     }
@@ -375,7 +375,7 @@ public class SROptions
 	{
 		BrataRen.MergeKingdom.Controllers.RemoteMessageController.SetPlayerTrophyCount(trophyCount, (data) =>
 		{
-            MelvoLia.GetLogWriter("Global").Info("Success: trophy count set to: " + trophyCount);
+            GGLogger.GetLogWriter("Global").Info("Success: trophy count set to: " + trophyCount);
             _persistenceManager.LoadServerTrophyDataDebug();
 		}, (exception) => {});
 	}

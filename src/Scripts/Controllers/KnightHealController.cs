@@ -12,7 +12,6 @@ using GameSparks.Core;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using System.Collections;
 using System.Collections.Generic;
-using BrataRen.Framework.Events;
 using BrataRen.Framework.Services;
 using GameSparks.Api.Requests;
 

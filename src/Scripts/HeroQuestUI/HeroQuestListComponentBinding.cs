@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using BrataRen.Framework.DataBinding.Bindings;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.DataBinding;
-using BrataRen.Framework.Config;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.Framework.Services;
 using TMPro;

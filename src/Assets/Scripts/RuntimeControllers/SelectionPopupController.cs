@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Entitas;
-using BrataRen.Framework.DI;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;

@@ -1,6 +1,5 @@
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Services.Security;
 using BrataRen.Framework.Services.User;
 using UnityEngine.UI;
 

@@ -3,9 +3,7 @@ using UnityEngine.UI;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Data;
-using Game.Gameplay.Mechanism.Outline;
 using BrataRen.MergeKingdom.Components;
-using BrataRen.Framework.DataBinding.Bindings;
 using BrataRen.Framework.DataBinding;
 using Context = BrataRen.MergeKingdom.UI.Context;
 using System;
@@ -14,7 +12,6 @@ using Entitas;
 using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom.Battle;
 using System.Linq;
-using BrataRen.Framework.Sound;
 
 namespace BrataRen.MergeKingdom.Controllers
 {

@@ -10,7 +10,6 @@ using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.SceneAttach;
 using BrataRen.Framework.Services.GameBackend;
 using Newtonsoft.Json;
-using BrataRen.Framework.Services.Utilities;
 using Newtonsoft.Json.Linq;
 
 namespace BrataRen.MergeKingdom.Controllers

@@ -1,4 +1,3 @@
-using BrataRen.Framework.Services.Event;
 using UnityEngine;
 
 public class SubSortingController:MonoBehaviour

@@ -4,7 +4,6 @@ using UnityEngine;
 using BrataRen.MergeKingdom.Tracker;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Data;
-using BrataRen.MergeKingdom.UI.Popup;
 using BrataRen.MergeKingdom.UI.Context;
 using BrataRen.Framework.GUI;
 using BrataRen.MergeKingdom.Controllers;

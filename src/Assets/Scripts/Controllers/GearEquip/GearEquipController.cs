@@ -1,9 +1,7 @@
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.IsoMath;
-using BrataRen.Framework.Network.RestManager;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.GameBackend;
-using BrataRen.Framework.UiEnum;
 using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Components;
 using BrataRen.MergeKingdom.Controllers;

@@ -1,4 +1,3 @@
-using BrataRen.Framework.BackendService.Interface;
 
 namespace BrataRen.MergeKingdom.Controllers
 {

@@ -1,5 +1,4 @@
 using BrataRen.MergeKingdom.Data;
-using BrataRen.MergeKingdom.Systems;
 
 namespace BrataRen.MergeKingdom.Controllers
 {

@@ -1,5 +1,4 @@
 using Entitas;
-using BrataRen.Framework.Entitas.Extensions;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Database;

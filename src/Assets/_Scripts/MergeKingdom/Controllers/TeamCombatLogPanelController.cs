@@ -4,7 +4,6 @@ using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Logger;
-using BrataRen.MergeKingdom.Services;
 using UnityEngine.UI;
 using GameSparks.Core;
 

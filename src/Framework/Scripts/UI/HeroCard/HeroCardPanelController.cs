@@ -7,7 +7,6 @@ using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Battle;
 using BrataRen.Framework.GUI;
 using BrataRen.MergeKingdom.Components;
-using BrataRen.Framework.DataBinding.Bindings;
 using BrataRen.Framework.DataBinding;
 using BrataRen.MergeKingdom.Tracker;
 using BrataRen.MergeKingdom.UI.Controller;

@@ -13,7 +13,6 @@ namespace BrataRen.MergeKingdom.UI.Controller
     using MergeKingdom;
     using Controllers;
     using Controllers.Grid;
-    using Extensions;
 
     public class CraftingPanelController : IDraneDexController
     {

@@ -6,14 +6,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Data;
-using BrataRen.MergeKingdom.GUI;
 using BrataRen.MergeKingdom.DataBinding.UnityComponents;
 using BrataRen.MergeKingdom.Tracker;
 using BrataRen.Framework.DataBinding;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Dialog;
 using BrataRen.Framework.Tutorial;
 
 namespace BrataRen.MergeKingdom.Controllers

@@ -2,7 +2,6 @@ namespace BrataRen.MergeKingdom.Controllers {
 
 	using UnityEngine;
 	using System.Collections;
-	using SimpleJSON;
 	using System.Collections.Generic;
     using BrataRen.Framework.DataBinding.UnityComponents;
     using BrataRen.Framework.GUI;
@@ -11,12 +10,9 @@ namespace BrataRen.MergeKingdom.Controllers {
     using BrataRen.Framework.Services;
     using BrataRen.MergeKingdom.Controllers.Grid;
     using BrataRen.MergeKingdom.Rendering;
-    using BrataRen.MergeKingdom.Controllers.Tweens;
     using BrataRen.Framework.SceneAttach;
 	using BrataRen.Framework.IsoMath;
-	using BrataRen.MergeKingdom.Rendering.Renderers;
     using BrataRen.MergeKingdom.UI;
-    using BrataRen.MergeKingdom.Rendering.Effects;
 
 
     public class DebugController : IDraneDexController, Entitas.IInitializeSystem, Entitas.IExecuteSystem

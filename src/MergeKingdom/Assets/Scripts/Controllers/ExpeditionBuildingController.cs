@@ -10,7 +10,6 @@ using BrataRen.Framework.Services.GameBackend;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Rendering;
-using BrataRen.MergeKingdom.Rendering.Renderers;
 using BrataRen.MergeKingdom.Tracker;
 using UnityEngine;
 

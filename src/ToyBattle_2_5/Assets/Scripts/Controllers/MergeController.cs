@@ -6,7 +6,6 @@ namespace BrataRen.MergeKingdom.Controllers
     using Framework.IsoMath;
     using Framework.SceneAttach;
     using Framework.Services;
-    using Actions;
     using Data;
     using Rendering;
     using UnityEngine;

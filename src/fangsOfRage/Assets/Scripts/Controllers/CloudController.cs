@@ -3,8 +3,6 @@ using System.Collections;
 using System;
 using Entitas;
 using BrataRen.Framework.Services;
-using BrataRen.MergeKingdom.FX;
-using BrataRen.MergeKingdom.Tap;
 using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.UI.Context;

@@ -4,7 +4,6 @@ using Entitas;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.DataBinding.UnityComponents;
-using BrataRen.Framework.Input;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Components;
 using BrataRen.Framework.Logger;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Entitas;
-using Events;
 using BrataRen.Framework.DataBinding.Core;
-using BrataRen.Framework.DataBinding.Extensions;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;

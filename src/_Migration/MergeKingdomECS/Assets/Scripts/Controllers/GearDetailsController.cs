@@ -1,7 +1,6 @@
 using System;
 using Entitas;
 using BrataRen.Framework.DataBinding.Core;
-using BrataRen.Framework.DataBinding.Extensions;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Components;
 using BrataRen.MergeKingdom.Data;

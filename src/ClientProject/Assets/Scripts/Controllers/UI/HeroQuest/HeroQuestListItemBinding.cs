@@ -3,7 +3,6 @@ using Entitas;
 using BrataRen.Framework.DataBinding;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.UI;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Meta;

@@ -1,0 +1,20 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BrataRen.MergeKingdom.UI.Context
+{
+    public class ButtonContextUI : ContextUI
+    {
+        public Button button;
+
+        public void AddCallback(Action<object, Transform> callback, object data = null, bool removeOthers = false)
+        {
+            if (removeOthers)
+            {
+                button.onClick.RemoveAllListeners();
+            }
+            button.onClick.AddListener(() => callback(data, anchor));
+        }
+    }
+}
