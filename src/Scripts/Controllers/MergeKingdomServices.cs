@@ -4,6 +4,7 @@ using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.GameBackend.Common;
 using BrataRen.Framework.Services.GameBackend.GameAction;
 using BrataRen.Framework.Services.GameBackend.Persistency;
+using BrataRen.MergeKingdom.Managers;
 
 namespace BrataRen.MergeKingdom
 {
@@ -32,6 +33,11 @@ namespace BrataRen.MergeKingdom
 		public static IABTestService GetABTestService()
 		{
 			return ServiceLocator.Instance.GetService<IABTestService>();
+		}
+
+		public static TiledDataManager GetTiledDataManager()
+		{
+			return ServiceLocator.Instance.GetService<TiledDataManager>();
 		}
 	}
 }

@@ -171,7 +171,7 @@ namespace BrataRen.MergeKingdom.Controllers
             }
             else
             {
-                objectFactory.ShowFloatingTextInWorld("No Space!", DungeonBuilding.GetPosition());
+                objectFactory.ShowFloatingTextInWorld("No Space!", DungeonBuilding.GetPosition(), 2f, Color.white);
             }
         }
 
@@ -233,7 +233,7 @@ namespace BrataRen.MergeKingdom.Controllers
                     }
                     else
                     {
-                        objectFactory.ShowFloatingTextInWorld("No Space!", DungeonBuilding.GetPosition());
+                        objectFactory.ShowFloatingTextInWorld("No Space!", DungeonBuilding.GetPosition(), 2f, Color.white);
                         break;
                     }
                 }

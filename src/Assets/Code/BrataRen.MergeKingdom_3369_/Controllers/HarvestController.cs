@@ -538,7 +538,7 @@ namespace BrataRen.MergeKingdom.Controllers
 			Animate (harvester, "harvest", false);
 		}
 
-		public void UpdateHarvesterBar(Transform anchored, float currentValue, float maxValue, string iconState, bool lerp = false, float duration = 0.2f)
+		public void UpdateHarvesterBar(Transform anchored, float currentValue, float maxValue, string iconState = null, bool lerp = false, float duration = 0.2f)
 		{
 			IconFillBarContextUI contextUi = contextUIController.AssignContextUI<IconFillBarContextUI>("harvestContext", anchored);
 			contextUi.EnableIcon(iconState);

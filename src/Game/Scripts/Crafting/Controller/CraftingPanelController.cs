@@ -650,7 +650,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
                 RectTransform rt = slotController.GetComponent<RectTransform>();
                 Vector3 postion = rt.TransformPoint(rt.rect.center);
 
-                this.objectFactory.ShowFloatingTextInWorld("No Free Space!", postion, 1f, Color.red, rise: 45, size: 100f, animationType: LeanTweenType.easeInOutQuad, layer: "floatingTextAboveUI", dynamicBg: true);
+                this.objectFactory.ShowFloatingTextInWorld("No Free Space!", postion, 1f, Color.red, 100f, 45, LeanTweenType.easeInOutQuad, "floatingTextAboveUI", true);
             }
         }
 

@@ -40,7 +40,7 @@ namespace BrataRen.MergeKingdom.Controllers {
 
         public void Execute()
 		{
-            Entitas.Entity[] dupeObjects = Pools.sharedInstance.game.GetEntities(GameMatcher.Dupe);
+            Entitas.Entity[] dupeObjects = Entitas.Pools.sharedInstance.game.GetEntities(GameMatcher.Dupe);
 
             foreach(Entitas.Entity dupeObject in dupeObjects)
             {

@@ -192,7 +192,7 @@ namespace BrataRen.MergeKingdom.Controllers
                     {
                         this.worldController.RemoveEntityFromEntityFootprint(mergeable);
                         this.worldController.RemoveFootprintOverride(mergeable, true);
-                        this.gridRenderController.SetGridCellDefaultRenderForFootprint(mergeable);
+                        this.gridRenderController.SetGridCellDefaultRenderForFootprint(mergeable, true);
                     }
                     this.worldController.RemoveEntity(mergeable);
                     if (mergeable.grid.cell != null)
