@@ -1,5 +1,6 @@
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.ABTest;
+using BrataRen.Framework.Services.GDPR;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.GameBackend.Common;
 using BrataRen.Framework.Services.GameBackend.GameAction;
@@ -32,6 +33,11 @@ namespace BrataRen.MergeKingdom
 		public static IABTestService GetABTestService()
 		{
 			return ServiceLocator.Instance.GetService<IABTestService>();
+		}
+
+		public static IGDPRClientService GetGDPRClientService()
+		{
+			return ServiceLocator.Instance.GetService<IGDPRClientService>();
 		}
 	}
 }

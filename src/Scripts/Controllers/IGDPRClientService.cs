@@ -1,0 +1,7 @@
+namespace BrataRen.Framework.Services.GDPR
+{
+	public interface IGDPRClientService
+	{
+		void ShowPrivacyPolicySettings();
+	}
+}
