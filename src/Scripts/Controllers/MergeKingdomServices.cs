@@ -1,5 +1,6 @@
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.ABTest;
+using BrataRen.Framework.Services.GDPR;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.GameBackend.Common;
 using BrataRen.Framework.Services.GameBackend.GameAction;
@@ -38,6 +39,11 @@ namespace BrataRen.MergeKingdom
 		public static TiledDataManager GetTiledDataManager()
 		{
 			return ServiceLocator.Instance.GetService<TiledDataManager>();
+		}
+
+		public static IGDPRClientService GetGDPRClientService()
+		{
+			return ServiceLocator.Instance.GetService<IGDPRClientService>();
 		}
 	}
 }
