@@ -291,7 +291,7 @@ namespace Game.Scripts.Controllers.UI.HeroQuest
             {
                 if (quest.questState == "locked")
                 {
-                    HeroQuest heroQuest = this.dataProvider.GetHeroQuestById(quest.id);
+                    BrataRen.MergeKingdom.Data.HeroQuest heroQuest = this.dataProvider.GetHeroQuestById(quest.id);
                     quest.questState = heroQuest.level <= this.dataProvider.GetPlayerLevelForUI() ? "unlocked" : "locked";
                 }
             }
@@ -359,7 +359,7 @@ namespace Game.Scripts.Controllers.UI.HeroQuest
 
         private void GiveAllRewards(PlayerHeroQuestObject phqo)
         {
-            HeroQuest questData = this.dataProvider.GetHeroQuestById(phqo.id);
+            BrataRen.MergeKingdom.Data.HeroQuest questData = this.dataProvider.GetHeroQuestById(phqo.id);
             List<string> lootItems = new List<string>();
 
             for (int i = 0; i < questData.rewardsList.Count; ++i)
