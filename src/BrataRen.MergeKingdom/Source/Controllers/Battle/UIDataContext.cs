@@ -2,7 +2,11 @@ using System.Collections.Generic;
 using System.Text;
 using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
+using Entitas;
+using UnityEngine;
 
 public class UIDataContext : Context
 {
@@ -29,6 +33,11 @@ public class UIDataContext : Context
             }
             return uiDataContext;
         }
+    }
+
+    private static DataProvider GetDataProvider()
+    {
+        return ServiceLocator.Instance.GetService<DataProvider>();
     }
 
     private static string[] BuildChildPaths(string prefix, string child, int count)
@@ -90,6 +99,19 @@ public class UIDataContext : Context
     public static void SetAvailableHardCurr(double amount)
     {
         instance.SetValue("game.ui.player.hardCurrency", amount);
+    }
+
+    public static void UpdateAvailableSoftCurrState()
+    {
+        DataProvider dataProvider = GetDataProvider();
+        if (dataProvider == null)
+            return;
+
+        double amount = dataProvider.GetSoftCurrency();
+        double max = dataProvider.GetMaxSoftCurrCapacity();
+        instance.SetValue("game.ui.player.softCurrency.max", max);
+        instance.SetValue("game.ui.player.softCurrency.progress", max > 0 ? (float)(amount / max) : 1f);
+        instance.SetValue("game.ui.player.softCurrency.state", amount >= max ? "full" : "normal");
     }
 
     public static void SetPlayerExperience(int experience)
@@ -487,6 +509,122 @@ public class UIDataContext : Context
         instance.SetValue(ingredientKey, ingredient);
     }
 
+    public static void LoadAllCraftingItemsOfItemType(CraftingCategory category, CraftingType type, string gearIdFilter)
+    {
+        DataProvider dataProvider = GetDataProvider();
+        List<CraftingData> items = dataProvider.GetAllCraftingData().FindAll(o => string.IsNullOrEmpty(gearIdFilter)
+            ? o.category == category && o.type == type
+            : o.id == gearIdFilter);
+
+        foreach (CraftingData item in items)
+        {
+            item.itemState = GetCraftingItemState(dataProvider, item);
+        }
+
+        string list = LoadObjectListIntoContext(items.ConvertAll(item => (object)item), "ui.game.crafting_list_items");
+        instance.SetValue("ui.game.crafting_list", list, true);
+    }
+
+    private static string GetCraftingItemState(DataProvider dataProvider, CraftingData craftingData)
+    {
+        if (!dataProvider.HasCraftingItemDiscoveryPreReqs(craftingData.id))
+            return "notdiscovered";
+
+        for (int i = 0; i < craftingData.requiredResource.Count; ++i)
+        {
+            int cost = i < craftingData.resourceCost.Count ? craftingData.resourceCost[i] : 0;
+            if (dataProvider.GetResourceOfTypeAmount(craftingData.requiredResource[i]) < cost)
+                return "invalidState";
+        }
+
+        return dataProvider.HasAllRequiredItems(craftingData) && dataProvider.HasGoldToCraftItem(craftingData) ? "validState" : "invalidState";
+    }
+
+    public static void LoadAllCraftingSlotItems()
+    {
+        DataProvider dataProvider = GetDataProvider();
+        List<PlayerCraftingObject> slots = dataProvider.GetAllSavedCraftingData();
+
+        foreach (PlayerCraftingObject slot in slots)
+        {
+            slot.imagePath = dataProvider.GetObject(slot.id).imagePath;
+            slot.remainTimeFriendly = slot.remainingTime > 0d ? MergeKingdomUtils.GetFormattedTime((float)slot.remainingTime) : "Complete";
+        }
+
+        string path = "ui.game.crafting_slots_list_items";
+        string list = LoadObjectListIntoContext(slots.ConvertAll(item => (object)item), path);
+        for (int i = 0; i < slots.Count; ++i)
+        {
+            instance.SetValue(path + "." + i + ".itemState", slots[i].remainingTime <= 0d ? "ready" : "crafting");
+        }
+        instance.SetValue("ui.game.crafting_slots_list", list, true);
+    }
+
+    public static void LoadCraftingResourceList(CraftingData craftingData)
+    {
+        DataProvider dataProvider = GetDataProvider();
+        List<CraftingResourceData> resources = new List<CraftingResourceData>();
+
+        foreach (string itemId in craftingData.craftingItem)
+        {
+            if (resources.Find(o => o.id == itemId) != null)
+                continue;
+
+            ObjectDataVO objectData = dataProvider.GetObject(itemId);
+            int required = craftingData.craftingItem.FindAll(o => o == itemId).Count;
+            int owned = dataProvider.GetNumEntityWithId(itemId);
+            Entity hero = owned < required ? GetHeroWithItemId(itemId) : null;
+            if (hero != null)
+                ++owned;
+
+            CraftingResourceData resource = new CraftingResourceData();
+            resource.id = itemId;
+            resource.imagePath = objectData.imagePath;
+            resource.isObjectResource = true;
+            resource.isFromKnight = hero != null;
+            resource.isFromKnightImagePath = hero != null && hero.hasHut ? dataProvider.GetObject(hero.hut.harvestersId).imagePath : null;
+            AddCraftingResource(resources, resource, owned, required);
+        }
+
+        for (int i = 0; i < craftingData.requiredResource.Count; ++i)
+        {
+            GameObjectType type = craftingData.requiredResource[i];
+            int cost = i < craftingData.resourceCost.Count ? craftingData.resourceCost[i] : 0;
+            ObjectDataVO objectData = dataProvider.GetObjectOfTypeAndLevel(type, 1);
+
+            CraftingResourceData resource = new CraftingResourceData();
+            resource.id = objectData.id;
+            resource.imagePath = objectData.imagePath;
+            AddCraftingResource(resources, resource, dataProvider.GetResourceOfTypeAmount(type), cost);
+        }
+
+        string list = LoadObjectListIntoContext(resources.ConvertAll(item => (object)item), "ui.game.crafting_res_list_items");
+        instance.SetValue("ui.game.crafting_res_list", list, true);
+    }
+
+    private static void AddCraftingResource(List<CraftingResourceData> resources, CraftingResourceData resource, int owned, int required)
+    {
+        resource.missing = Mathf.Max(0, required - owned);
+        resource.itemCount = string.Format("{0}/{1}", Mathf.Min(owned, required), required);
+        resource.itemState = resource.missing > 0 ? "invalidState" : "validState";
+        resources.Add(resource);
+    }
+
+    public static Entity GetHeroWithItemId(string itemId)
+    {
+        foreach (Entity entity in Pools.sharedInstance.game.GetEntities(Matcher.AllOf(GameMatcher.GearHolder, GameMatcher.HeroLevel)))
+        {
+            if (entity.gearHolder.HasGear(itemId))
+                return entity;
+        }
+        return null;
+    }
+
+    public static bool GetIsCraftingReqOnWarrior(string itemId)
+    {
+        return GetHeroWithItemId(itemId) != null;
+    }
+
     public static void LoadMissingCraftingResourceList(CraftingData craftingData, List<CraftingResourceData> resources)
     {
         string list = LoadObjectListIntoContext(resources.ConvertAll(item => (object)item), "ui.crafting.missing_res_list");
@@ -564,7 +702,163 @@ public class UIDataContext : Context
 
     public static void ForceSetAllShopItemStates(ShopItemCategory category, string state)
     {
-        instance.SetValueForAllChildPaths(ShopItemListPath(category), "state", state);
+        instance.SetValueForAllChildPaths(ShopItemListPath(category), "itemState", state);
+    }
+
+    public static List<ShopItemDataVO> LoadAllShopItemsOfItemType(ShopItemCategory category, List<ShopItemDataVO> items)
+    {
+        DataProvider dataProvider = GetDataProvider();
+        if (category == ShopItemCategory.TIMED_ITEM)
+        {
+            FillTimedShopSlots(dataProvider);
+        }
+
+        items.Clear();
+        items.AddRange(GetShopItemsOfCategory(dataProvider, category));
+
+        string path = ShopItemListPath(category);
+        string list = LoadObjectListIntoContext(items.ConvertAll(item => (object)item), path);
+        for (int i = 0; i < items.Count; ++i)
+        {
+            instance.SetValue(path + "." + i + ".slotNum", items[i].timedSlotNum, true);
+        }
+        instance.SetValue("game.ui.shop.items", list, true);
+        return items;
+    }
+
+    public static List<ShopItemDataVO> UpdateItemStatesForShopCategory(ShopItemCategory category, List<ShopItemDataVO> items)
+    {
+        DataProvider dataProvider = GetDataProvider();
+        string path = ShopItemListPath(category);
+        for (int i = 0; i < items.Count; ++i)
+        {
+            string itemPath = path + "." + i;
+            instance.SetValue(itemPath + ".cost", dataProvider.GetPurchaseCostOfObjectId(items[i].id));
+            if (category == ShopItemCategory.TIMED_ITEM)
+            {
+                instance.SetValue(itemPath + ".numRemaining", dataProvider.GetNumTimedObjectRemaining(items[i].timedSlotNum));
+            }
+            instance.SetValue(itemPath + ".itemState", GetShopItemState(dataProvider, items[i]));
+        }
+        return items;
+    }
+
+    public static void UpdateItemStatesForSelectedTab()
+    {
+        DataProvider dataProvider = GetDataProvider();
+        string tab = instance.GetValue<string>("game.ui.shop.tab");
+        ShopItemCategory category;
+        if (dataProvider == null || string.IsNullOrEmpty(tab) || !System.Enum.TryParse(tab, out category))
+            return;
+
+        UpdateItemStatesForShopCategory(category, GetShopItemsOfCategory(dataProvider, category));
+    }
+
+    public static void UpdateNumPurchasableItems()
+    {
+        DataProvider dataProvider = GetDataProvider();
+        if (dataProvider == null)
+            return;
+
+        int count = 0;
+        foreach (ShopItemCategory category in System.Enum.GetValues(typeof(ShopItemCategory)))
+        {
+            foreach (ShopItemDataVO item in GetShopItemsOfCategory(dataProvider, category))
+            {
+                if (GetShopItemState(dataProvider, item) == "canAfford")
+                    ++count;
+            }
+        }
+        instance.SetValue("game.ui.shop.numPurchasable", count);
+        instance.SetValue("game.ui.shop.numPurchasableEnabled", count > 0);
+    }
+
+    public static void UpdateShopItemAmountNotifications()
+    {
+        DataProvider dataProvider = GetDataProvider();
+        if (dataProvider == null)
+            return;
+
+        foreach (ShopItemCategory category in System.Enum.GetValues(typeof(ShopItemCategory)))
+        {
+            int count = GetShopItemsOfCategory(dataProvider, category).FindAll(o => GetShopItemState(dataProvider, o) == "waitingForUnlock").Count;
+            string path = "game.ui.shop.notifications." + category.ToString().ToLower();
+            instance.SetValue(path + ".amount", count);
+            instance.SetValue(path + ".enabled", count > 0);
+        }
+    }
+
+    private static List<ShopItemDataVO> GetShopItemsOfCategory(DataProvider dataProvider, ShopItemCategory category)
+    {
+        if (category != ShopItemCategory.TIMED_ITEM)
+            return dataProvider.GetAllDiscoveredShopItemsOfCategory(category);
+
+        List<ShopItemDataVO> items = new List<ShopItemDataVO>();
+        foreach (TimedShopSlotData slot in dataProvider.GetTimedShopSlotData())
+        {
+            ShopItemDataVO item = dataProvider.GetShopItemById(slot.shopItemId);
+            item.timedSlotNum = slot.slotNumber;
+            items.Add(item);
+        }
+        return items;
+    }
+
+    private static string GetShopItemState(DataProvider dataProvider, ShopItemDataVO item)
+    {
+        if (item.shopCategory == ShopItemCategory.TIMED_ITEM)
+        {
+            if (dataProvider.GetNumTimedObjectRemaining(item.timedSlotNum) <= 0)
+                return "soldOut";
+        }
+        else if (!dataProvider.HasUnlockedItemInShop(item.objectToSpawn))
+        {
+            return "waitingForUnlock";
+        }
+
+        double cost = dataProvider.GetPurchaseCostOfObjectId(item.id);
+        bool canAfford = item.currencyType == CurrencyType.GEM ? dataProvider.HasHC(cost) : dataProvider.GetSoftCurrency() >= cost;
+        return canAfford ? "canAfford" : "cantAfford";
+    }
+
+    private static void FillTimedShopSlots(DataProvider dataProvider)
+    {
+        if (dataProvider.GetTimedShopSlotData().Count > 0)
+            return;
+
+        List<ShopItemDataVO> timedItems = dataProvider.GetAllDiscoveredShopItemsOfCategory(ShopItemCategory.TIMED_ITEM);
+        List<int> slotNums = new List<int>();
+        foreach (ShopItemDataVO item in timedItems)
+        {
+            if (!slotNums.Contains(item.timedSlotNum))
+                slotNums.Add(item.timedSlotNum);
+        }
+        slotNums.Sort();
+
+        foreach (int slotNum in slotNums)
+        {
+            ShopItemDataVO picked = PickWeightedShopItem(timedItems.FindAll(o => o.timedSlotNum == slotNum));
+            int numRemaining = picked.stackValueRange != null ? picked.stackValueRange.GetRange() : 1;
+            dataProvider.SetTimedShopItemSlot(slotNum, picked, numRemaining);
+        }
+        dataProvider.SetTimedShopItemsRemainingTime(dataProvider.GetGameConfig().timedShopRefresh);
+    }
+
+    private static ShopItemDataVO PickWeightedShopItem(List<ShopItemDataVO> items)
+    {
+        float totalWeight = 0f;
+        foreach (ShopItemDataVO item in items)
+        {
+            totalWeight += item.weight;
+        }
+
+        float roll = UnityEngine.Random.Range(0f, totalWeight);
+        foreach (ShopItemDataVO item in items)
+        {
+            roll -= item.weight;
+            if (roll <= 0f)
+                return item;
+        }
+        return items[items.Count - 1];
     }
 
     public static void SetCurrencyItem(string idPath, string imagePathPath, string titlePath, string priceTextPath, string amountPath,
@@ -586,6 +880,102 @@ public class UIDataContext : Context
         instance.SetValue(enableDealPath, enableDeal);
         instance.SetValue(isLimitedPath, isLimited);
         instance.SetValue(limitedAmountPath, limitedPurchaseAmount);
+    }
+
+    #endregion
+
+    #region Heroes
+
+    public static int GetHeroPower(WorldController worldController, string heroId)
+    {
+        Entity hut = worldController.GetEntitiyHutInSceneFast(heroId, true);
+        if (hut == null || !hut.hasHeroLevel)
+            return 0;
+
+        return GetHutHeroPower(GetDataProvider(), hut);
+    }
+
+    private static int GetHutHeroPower(DataProvider dataProvider, Entity hut)
+    {
+        ObjectDataVO heroData = dataProvider.GetObject(hut.hut.harvestersId);
+        List<string> gearIds = hut.hasGearHolder ? hut.gearHolder.GetAllGearsId(true) : new List<string>();
+        return dataProvider.GetHeroPower(heroData.objectType, hut.heroLevel.experience, hut.heroLevel.promotionLevel, hut.heroLevel.starLevel, gearIds);
+    }
+
+    public static void LoadAllHeroQuestsIntoContext()
+    {
+        DataProvider dataProvider = GetDataProvider();
+        int playerLevel = dataProvider.GetPlayerLevelForUI();
+        List<object> quests = new List<object>();
+        List<string> questStates = new List<string>();
+
+        foreach (HeroQuest quest in dataProvider.GetAllHeroQuests())
+        {
+            dataProvider.AddInProgressHeroQuest(quest);
+            PlayerHeroQuestObject playerQuest = dataProvider.GetPlayerQuestObjectByID(quest.id);
+            quests.Add(quest);
+            questStates.Add(quest.level <= playerLevel ? playerQuest.questState : "locked");
+        }
+
+        string path = "game.ui.hero_quest.quests_list";
+        string list = LoadObjectListIntoContext(quests, path);
+        for (int i = 0; i < questStates.Count; ++i)
+        {
+            instance.SetValue(path + "." + i + ".quest_state", questStates[i], true);
+        }
+        instance.SetValue("game.ui.hero_quest.quests", list, true);
+    }
+
+    public static void LoadAllHeroesForHeroQuestIntoContext(WorldController worldController, string slotAffinity)
+    {
+        DataProvider dataProvider = GetDataProvider();
+        PlayerData playerData = dataProvider.GetPlayerData();
+        List<object> heroes = new List<object>();
+
+        foreach (Entity hut in worldController.GetAllHutObjects(true))
+        {
+            if (!hut.hasHeroLevel || worldController.GetHeroInScene(hut.hut.harvestersId) == null)
+                continue;
+
+            ObjectDataVO heroData = dataProvider.GetObject(hut.hut.harvestersId);
+            string heroAffinity = dataProvider.GetHeroStatsIncresePerLevelData(heroData.objectType).heroAffinity;
+            AffinityData affinityData = dataProvider.GetAffinityData(heroAffinity);
+            StarLevelData starLevelData = dataProvider.GetStarLevelData(hut.heroLevel.starLevel + 1) ?? dataProvider.GetStarLevelData(hut.heroLevel.starLevel);
+            CummulativeHeroStone stone = playerData.cummulativeHeroStones.Find(c => c.stoneId == heroData.rootStoneId);
+            int stoneAmount = stone != null ? stone.amount : 0;
+            int stonesReq = starLevelData != null ? starLevelData.stonesReq : 0;
+
+            HeroQuestHeroListData data = new HeroQuestHeroListData();
+            data.id = heroData.id;
+            data.type = heroData.objectType;
+            data.imagePath = heroData.imagePath;
+            data.uniqueId = hut.gameObject.uniqueId;
+            data.heroPower = GetHutHeroPower(dataProvider, hut);
+            data.affinityPath = affinityData != null ? affinityData.iconPath : null;
+            data.stoneAmount = string.Format("{0}/{1}", stoneAmount, stonesReq);
+            data.stoneNormal = stonesReq > 0 ? Mathf.Clamp01((float)stoneAmount / stonesReq) : 1f;
+            if (dataProvider.IsHeroWithTypeInQuestObject(heroData.objectType))
+                data.state = "assigned";
+            else if (string.IsNullOrEmpty(slotAffinity) || slotAffinity == "none" || slotAffinity == heroAffinity)
+                data.state = "available";
+            else
+                data.state = "wrongAffinity";
+            heroes.Add(data);
+        }
+
+        foreach (Entity pedestal in worldController.GetAllHeroPedestalObjects(true))
+        {
+            HeroQuestHeroListData data = new HeroQuestHeroListData();
+            data.id = pedestal.gameObject.id;
+            data.imagePath = dataProvider.GetObject(pedestal.gameObject.id).imagePath;
+            data.uniqueId = pedestal.gameObject.uniqueId;
+            data.isPedestal = true;
+            data.state = "pedestal";
+            heroes.Add(data);
+        }
+
+        string list = LoadObjectListIntoContext(heroes, "game.ui.hero_quest.heroes_list");
+        instance.SetValue("game.ui.hero_quest.heroes", list, true);
     }
 
     #endregion
