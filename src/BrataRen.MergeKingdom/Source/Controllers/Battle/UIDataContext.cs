@@ -651,7 +651,7 @@ public class UIDataContext : Context
         instance.SetValue("ui.game.crafting.button_enabled", enabled);
     }
 
-    public static void SetCraftingButtonGoldCost(int goldCost)
+    public static void SetCraftingButtonGoldCost(double goldCost)
     {
         instance.SetValue("ui.game.crafting.gold_cost", goldCost);
     }
