@@ -1,5 +1,5 @@
 // The host example: does Unity's part and no more. Builds the scene's few objects, adds the start
-// object, steps frames at a fixed rate and plays script commands as touches, clicks and app events.
+// object, steps frames at a fixed rate in real time (as background saves take real time) and plays script commands as touches, clicks and app events.
 using System;
 using System.Globalization;
 using System.IO;
@@ -47,7 +47,11 @@ namespace MergeKingdom.Host
 
         public void Frame()
         {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             PlayerLoop.Step(FrameStep);
+            int rest = (int)(FrameStep * 1000 - clock.ElapsedMilliseconds);
+            if (rest > 0)
+                System.Threading.Thread.Sleep(rest);
         }
 
         public void Wait(float seconds)

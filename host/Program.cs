@@ -5,7 +5,7 @@ namespace MergeKingdom.Host
 {
     public static class Program
     {
-        public const string DefaultStart = "DraneDexMain";
+        public const string DefaultStart = "MergeKingdomMain";
 
         public static int Main(string[] args)
         {

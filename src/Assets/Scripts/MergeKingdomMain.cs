@@ -1,0 +1,122 @@
+using System.Collections;
+using BrataRen.Framework.GUI;
+using BrataRen.Framework.IsoMath;
+using BrataRen.Framework.Services;
+using BrataRen.Framework.Services.ABTest;
+using BrataRen.Framework.Services.Analytics;
+using BrataRen.Framework.Services.Database;
+using BrataRen.Framework.Services.GameBackend;
+using BrataRen.Framework.Services.User;
+using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Controllers;
+using BrataRen.MergeKingdom.Controllers.Grid;
+using BrataRen.MergeKingdom.Data;
+using BrataRen.MergeKingdom.Managers;
+using BrataRen.MergeKingdom.Rendering;
+using BrataRen.MergeKingdom.States;
+using Entitas;
+using UnityEngine;
+
+public class MergeKingdomMain : MonoBehaviour
+{
+    private PersistenceManager persistenceManager;
+
+    IEnumerator Start()
+    {
+        ServiceLocator services = ServiceLocator.Instance;
+        Pools.sharedInstance.SetAllPools();
+        services.AddService<IAnalyticsService>(new AnalyticsService());
+        services.AddService<IABTestService>(new ABTestService());
+        services.AddService<IPersistencyService>(new PersistencyService());
+        services.AddService<IUserService>(new UserService());
+        services.AddService(new IsoTransform());
+        persistenceManager = new PersistenceManager();
+        services.AddService(persistenceManager);
+        services.AddService(new DataProvider());
+        services.AddService(new TiledDataManager());
+        services.AddService<IGameBackendService>(new GameBackendService());
+        DraneDex draneDex = new DraneDex("dranedex_game_config");
+        services.AddService(draneDex);
+        ObjectFactory objectFactory = new ObjectFactory();
+        services.AddService(objectFactory);
+        new VersionManager().Init();
+
+        persistenceManager.SetupPlayer();
+        while (!persistenceManager.IsDataLoadComplete())
+            yield return null;
+
+        CameraContainerController cameraContainerController = FindObjectOfType<CameraContainerController>();
+        GridController gridController = new GridController();
+        WorldController worldController = new WorldController(gridController);
+        ContextUIController contextUIController = new ContextUIController();
+        GridRenderController gridRenderController = new GridRenderController(gridController, contextUIController, worldController);
+        ObjectUITweenController objectUITweenController = new ObjectUITweenController();
+        MissionController missionController = new MissionController(objectUITweenController);
+        HealController healController = new HealController(gridController, gridRenderController, worldController, missionController, persistenceManager);
+        ContainerStateController containerStateController = new ContainerStateController(gridRenderController, gridController);
+        ActionController actionController = new ActionController(worldController, gridController, healController, missionController, containerStateController, persistenceManager, gridRenderController, objectUITweenController);
+        gridRenderController.actionController = actionController;
+        HarvestController harvestController = new HarvestController(worldController, actionController, contextUIController, missionController);
+        QuestController questController = new QuestController(contextUIController, actionController, worldController, persistenceManager);
+        objectFactory.Initialize(gridController, persistenceManager, actionController, harvestController, worldController, questController, contextUIController, containerStateController);
+        GestureController gestureController = new GestureController(worldController);
+        PinchController pinchController = new PinchController(cameraContainerController);
+        VersionUpdateActionController versionUpdateActionController = new VersionUpdateActionController(actionController);
+
+        draneDex.Instantiate(transform, false);
+        new TopBarController(persistenceManager);
+
+        gestureController.AddTapHandler(actionController);
+        gestureController.AddTapHandler(healController);
+        gestureController.AddTapHandler(harvestController);
+        gestureController.AddTapHandler(questController);
+        gestureController.AddDragHandler(actionController);
+        gestureController.AddDragHandler(healController);
+        gestureController.AddDragHandler(harvestController);
+        gestureController.AddDragHandler(new DraggingController(cameraContainerController));
+        gestureController.AddDoubleTapHanlder(harvestController);
+        gestureController.AddPinchHandler(pinchController);
+
+        Systems systems = new Systems()
+            .Add(gridController)
+            .Add(objectUITweenController)
+            .Add(missionController)
+            .Add(containerStateController)
+            .Add(actionController)
+            .Add(healController)
+            .Add(harvestController)
+            .Add(questController)
+            .Add(versionUpdateActionController)
+            .Add(gridRenderController)
+            .Add(new GameBackgroundController())
+            .Add(contextUIController)
+            .Add(gestureController)
+            .Add(pinchController)
+            .Add(new TweenController())
+            .Add(new StateMachineController());
+        SystemsAdapter.Add("camp", systems);
+        SystemsAdapter.SetCurrent("camp");
+        SystemsAdapter.Initialise();
+        versionUpdateActionController.ExecuteStoredActions();
+        draneDex.ChangeState("game");
+    }
+
+    void Update()
+    {
+        SystemsAdapter.Execute();
+        SystemsAdapter.Cleanup();
+        if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
+            persistenceManager.Update();
+    }
+
+    void OnApplicationPause(bool pauseStatus)
+    {
+        if (pauseStatus)
+            persistenceManager.SavePlayerData(true);
+    }
+
+    void OnApplicationQuit()
+    {
+        persistenceManager.SavePlayerData(true);
+    }
+}
