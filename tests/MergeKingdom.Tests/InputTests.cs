@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Tutorial;
@@ -6,23 +10,14 @@ using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
-using BrataRen.MergeKingdom.Managers;
 using Entitas;
 using UnityEngine;
 using Xunit;
 
 namespace MergeKingdom.Tests
 {
-    public class InputTests
+    public class InputTests : IDisposable
     {
-        private class SystemsDriver : MonoBehaviour
-        {
-            private void Update()
-            {
-                SystemsAdapter.Execute();
-            }
-        }
-
         private class RecordingTapHandler : TapHandler
         {
             public readonly List<Vector2> downs = new List<Vector2>();
@@ -41,46 +36,50 @@ namespace MergeKingdom.Tests
             }
         }
 
-        private static Host.Host StartInput(out GestureController gestures, out Vector2 emptyLand)
+        public void Dispose()
         {
-            var host = GameRun.Start("DraneDexMain");
-            TutorialSystem.enable = false;
-            Pools.sharedInstance.SetAllPools();
-            ServiceLocator services = ServiceLocator.Instance;
-            services.AddService(new IsoTransform());
-            services.AddService(new DataProvider());
-            services.AddService(new TiledDataManager());
-            PersistenceManager persistenceManager = new PersistenceManager();
-            services.AddService(persistenceManager);
-            persistenceManager.LoadPlayerData(true).Wait();
-            ObjectFactory objectFactory = new ObjectFactory();
-            services.AddService(objectFactory);
-            GridController gridController = new GridController();
-            WorldController world = new WorldController(gridController);
-            objectFactory.Initialize(gridController, persistenceManager, null, null, world, null, new ContextUIController(), null);
-            gridController.Initialize();
-
-            var container = Object.FindObjectOfType<CameraContainerController>();
-            var pinch = new PinchController(container);
-            gestures = new GestureController(world);
-            gestures.AddDragHandler(new DraggingController(container));
-            gestures.AddPinchHandler(pinch);
-            ResetSystemsAdapter();
-            SystemsAdapter.Add("camp", new Systems().Add(gestures).Add(pinch));
-            SystemsAdapter.SetCurrent("camp");
-            SystemsAdapter.Initialise();
-            new GameObject("SystemsDriver").AddComponent<SystemsDriver>();
-            host.Wait(1f);
-
-            Cell cell = world.GetClosestEmptyCell(world.GetClosestHealedCell(0, 0));
-            emptyLand = Camera.main.WorldToScreenPoint(world.GetWorldPosOfCell(cell));
-            return host;
+            DataProvider.DATA_DIR = "Data/";
         }
 
-        private static void ResetSystemsAdapter()
+        private static Host.Host StartGame(out Vector2 emptyLand)
         {
             ((Dictionary<string, Systems>)GameRun.Static(typeof(SystemsAdapter), "systems")).Clear();
             typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);
+            TutorialSystem.enable = false;
+            DataProvider.DATA_DIR = "Data/";
+            var host = GameRun.Start("MergeKingdomMain");
+            var clock = Stopwatch.StartNew();
+            while (SystemsAdapter.currentId != "camp" && clock.Elapsed < TimeSpan.FromSeconds(30))
+                host.Frame();
+            Assert.Equal("camp", SystemsAdapter.currentId);
+            host.Wait(0.5f);
+            emptyLand = EmptyLandOnScreen();
+            return host;
+        }
+
+        private static Vector2 EmptyLandOnScreen()
+        {
+            GridController grid = ServiceLocator.Instance.GetService<PersistenceManager>().gridController;
+            IsoTransform iso = ServiceLocator.Instance.GetService<IsoTransform>();
+            var screen = new Rect(200, 300, Screen.width - 400, Screen.height - 600);
+            for (int row = 0; row < grid.rows; row++)
+            {
+                for (int col = 0; col < grid.columns; col++)
+                {
+                    Cell cell = grid.GetCell(row, col);
+                    Vector2 at = Camera.main.WorldToScreenPoint(iso.CartToIsoCenter(row, col));
+                    if (cell != null && cell.IsEmpty() && !cell.IsLocked && !cell.IsVoidCell() && screen.Contains(at))
+                        return at;
+                }
+            }
+            throw new InvalidOperationException("no empty land on screen");
+        }
+
+        private static T CampSystem<T>()
+        {
+            Systems camp = ((Dictionary<string, Systems>)GameRun.Static(typeof(SystemsAdapter), "systems"))["camp"];
+            var systems = (List<IExecuteSystem>)typeof(Systems).GetField("executeSystems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(camp);
+            return systems.OfType<T>().First();
         }
 
         private static GameConfig Config()
@@ -91,7 +90,7 @@ namespace MergeKingdom.Tests
         [Fact]
         public void DragOnEmptyLandMovesTheCameraAgainstTheDrag()
         {
-            var host = StartInput(out _, out Vector2 from);
+            var host = StartGame(out Vector2 from);
             Camera camera = Camera.main;
             Vector3 start = camera.transform.position;
             Vector2 to = from - new Vector2(600, 0);
@@ -108,7 +107,7 @@ namespace MergeKingdom.Tests
         [Fact]
         public void PinchApartZoomsInDownToTheMinimumAndTogetherZoomsOut()
         {
-            var host = StartInput(out _, out _);
+            var host = StartGame(out _);
             Camera camera = Camera.main;
             GameConfig config = Config();
             Assert.Equal(config.initCameraZoom, camera.orthographicSize);
@@ -116,7 +115,7 @@ namespace MergeKingdom.Tests
             Pinch(host, 20f, 5);
             Assert.InRange(camera.orthographicSize, config.minCameraZoom, config.initCameraZoom - 0.01f);
 
-            Pinch(host, 20f, 200);
+            Pinch(host, 60f, 20);
             Assert.Equal(config.minCameraZoom, camera.orthographicSize);
 
             Pinch(host, -20f, 5);
@@ -145,9 +144,9 @@ namespace MergeKingdom.Tests
         [Fact]
         public void TapReachesTheTapHandlerWithTheTappedPosition()
         {
-            var host = StartInput(out GestureController gestures, out Vector2 land);
+            var host = StartGame(out Vector2 land);
             var taps = new RecordingTapHandler();
-            gestures.AddTapHandler(taps);
+            CampSystem<GestureController>().AddTapHandler(taps);
 
             host.Tap(land.x, land.y);
 
