@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Data;
+using Entitas;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,15 +13,36 @@ namespace MergeKingdom.Tests
 {
     public static class GameRun
     {
+        public static string NewSaveDir()
+        {
+            return Path.Combine(Path.GetTempPath(), "mk-test-" + Guid.NewGuid().ToString("N"));
+        }
+
         public static Host.Host Start(string startClass, string saveDir = null)
         {
-            saveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "mk-test-" + Guid.NewGuid().ToString("N"));
-            return new Host.Host(startClass, saveDir);
+            return new Host.Host(startClass, saveDir ?? NewSaveDir());
+        }
+
+        public static Host.Host StartGame(string saveDir)
+        {
+            DataProvider.DATA_DIR = "Data/";
+            ((Dictionary<string, Systems>)Static(typeof(SystemsAdapter), "systems")).Clear();
+            typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);
+            Host.Host host = Start("MergeKingdomMain", saveDir);
+            for (int i = 0; i < 200 && SystemsAdapter.currentId != "camp"; i++)
+                host.Frame();
+            Assert.Equal("camp", SystemsAdapter.currentId);
+            return host;
         }
 
         public static object Static(Type type, string field)
         {
             return type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
+        }
+
+        public static T Field<T>(object owner, string field)
+        {
+            return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
     }
 }

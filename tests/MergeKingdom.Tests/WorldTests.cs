@@ -22,28 +22,13 @@ namespace MergeKingdom.Tests
 
         private void BuildFirstLevel()
         {
-            GameRun.Start("DraneDexMain");
-            Pools.sharedInstance.SetAllPools();
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
             ServiceLocator services = ServiceLocator.Instance;
-            if (services.GetService<DataProvider>() == null)
-            {
-                services.AddService(new IsoTransform());
-                services.AddService<IABTestService>(new ABTestService());
-                services.AddService(new DataProvider());
-                services.AddService(new TiledDataManager());
-            }
-            PersistenceManager persistenceManager = new PersistenceManager();
-            services.AddService(persistenceManager);
-            System.Threading.Tasks.Task.Run(() => persistenceManager.LoadPlayerData(true)).Wait();
-            objectFactory = new ObjectFactory();
-            services.AddService(objectFactory);
+            objectFactory = services.GetService<ObjectFactory>();
             dataProvider = services.GetService<DataProvider>();
-
-            gridController = new GridController();
-            worldController = new WorldController(gridController);
-            contextUIController = new ContextUIController();
-            objectFactory.Initialize(gridController, persistenceManager, null, null, worldController, null, contextUIController, null);
-            gridController.Initialize();
+            worldController = GameRun.Field<WorldController>(host.startObject.GetComponent<MergeKingdomMain>(), "worldController");
+            gridController = GameRun.Field<GridController>(worldController, "gridController");
+            contextUIController = GameRun.Field<ContextUIController>(objectFactory, "contextUIController");
         }
 
         private Entity Place(string id, Cell cell)

@@ -20,6 +20,7 @@ using UnityEngine;
 public class MergeKingdomMain : MonoBehaviour
 {
     private PersistenceManager persistenceManager;
+    private WorldController worldController;
 
     IEnumerator Start()
     {
@@ -47,7 +48,7 @@ public class MergeKingdomMain : MonoBehaviour
 
         CameraContainerController cameraContainerController = FindObjectOfType<CameraContainerController>();
         GridController gridController = new GridController();
-        WorldController worldController = new WorldController(gridController);
+        worldController = new WorldController(gridController);
         ContextUIController contextUIController = new ContextUIController();
         GridRenderController gridRenderController = new GridRenderController(gridController, contextUIController, worldController);
         ObjectUITweenController objectUITweenController = new ObjectUITweenController();

@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrataRen.Framework.GUI;
+using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom.Data;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MergeKingdom.Tests
+{
+    public class GameStartTests
+    {
+        private static readonly string[] FirstLevel = { "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5" };
+
+        private static PersistenceManager Persistence()
+        {
+            return ServiceLocator.Instance.GetService<PersistenceManager>();
+        }
+
+        private static List<string> Entities()
+        {
+            return Entitas.Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject)
+                .Where(e => e.hasGrid && e.grid.cell != null)
+                .Select(e => e.gameObject.id + "@" + e.grid.cell.row + "," + e.grid.cell.column)
+                .OrderBy(s => s).ToList();
+        }
+
+        private static JObject Quit(Host.Host host, string saveDir)
+        {
+            host.Command("quit");
+            host.Wait(0.5f);
+            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
+        }
+
+        private static List<string> Saved(JObject save)
+        {
+            return save["playerMapData"][0]["playerMapObjects"]
+                .Select(o => (string)o["id"] + "@" + (int)o["row"] + "," + (int)o["col"])
+                .OrderBy(s => s).ToList();
+        }
+
+        [Fact]
+        public void NewPlayerGetsTheFirstLevelSavedAndReloadedIntoTheSameCells()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            Assert.True(Persistence().WasFreshInstall);
+            Assert.Equal("game", ServiceLocator.Instance.GetService<DraneDex>().currentState.state);
+            Assert.Equal(FirstLevel, Entities());
+            JObject save = Quit(host, saveDir);
+            Assert.Equal(FirstLevel, Saved(save));
+            Assert.Equal(50, (int)save["playerHardCurrency"]);
+            Assert.Equal(64, save["playerMapData"][0]["playerCellData"].Count());
+
+            GameRun.StartGame(saveDir);
+            Assert.False(Persistence().WasFreshInstall);
+            Assert.Equal(FirstLevel, Entities());
+        }
+
+        [Fact]
+        public void OlderSaveIsMigratedByTheVersionBlocksAndBackedUp()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            JObject old = Quit(GameRun.StartGame(saveDir), saveDir);
+            old["saveVersion"] = "1.21.0";
+            ((JArray)old["playerMapData"][0]["playerMapObjects"]).Add(JObject.FromObject(new { id = "wizard_pedestal", row = 7, col = 7, uniqueId = 94 }));
+            old["teamHeroes"] = new JArray("knight_0");
+            old["playerMapData"][0]["playerKnightObjects"] = JArray.FromObject(new[]
+            {
+                new { id = "knight_0", uniqueId = 90, homeUniqueId = 91 },
+                new { id = "wizard_0", uniqueId = 92, homeUniqueId = 93 }
+            });
+            string oldSave = old.ToString(Formatting.None);
+            File.WriteAllText(Path.Combine(saveDir, "playerData.json"), oldSave);
+
+            GameRun.StartGame(saveDir);
+            PlayerData migrated = Persistence().playerData;
+            Assert.Equal(new[] { "knight_0", "wizard_0" }, migrated.teamHeroes);
+            Assert.DoesNotContain(Persistence().GetPlayerMapObjects(), o => o.id == "wizard_pedestal");
+            Assert.Equal(oldSave, File.ReadAllText(Path.Combine(saveDir, "playerData_backup_1.24.0.json")));
+        }
+
+        [Fact]
+        public void UnreadableSaveIsRecoveredFromTheBackup()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            Quit(GameRun.StartGame(saveDir), saveDir);
+            string savePath = Path.Combine(saveDir, "playerData.json");
+            string backup = File.ReadAllText(Path.Combine(saveDir, "playerData_backup_1.24.0.json"));
+            File.WriteAllBytes(savePath, new byte[new FileInfo(savePath).Length]);
+
+            GameRun.StartGame(saveDir);
+            Assert.False(Persistence().WasFreshInstall);
+            Assert.Equal(backup, File.ReadAllText(savePath));
+            Assert.Equal(FirstLevel, Entities());
+        }
+    }
+}
