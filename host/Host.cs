@@ -90,6 +90,27 @@ namespace MergeKingdom.Host
             Release();
         }
 
+        public void Pinch(float x, float y, float fromDistance, float toDistance)
+        {
+            const int steps = 10;
+            Func<float, TouchPhase, float, Touch[]> fingers = (distance, phase, delta) => new[]
+            {
+                new Touch { fingerId = 0, phase = phase, position = new Vector2(x - distance / 2, y), deltaPosition = new Vector2(-delta / 2, 0) },
+                new Touch { fingerId = 1, phase = phase, position = new Vector2(x + distance / 2, y), deltaPosition = new Vector2(delta / 2, 0) }
+            };
+            Input.SetTouches(fingers(fromDistance, TouchPhase.Began, 0));
+            Frame();
+            float step = (toDistance - fromDistance) / steps;
+            for (int i = 1; i <= steps; i++)
+            {
+                Input.SetTouches(fingers(fromDistance + step * i, TouchPhase.Moved, step));
+                Frame();
+            }
+            Input.SetTouches(fingers(toDistance, TouchPhase.Ended, 0));
+            Frame();
+            Release();
+        }
+
         private void Release()
         {
             Input.SetTouches();
@@ -128,10 +149,11 @@ namespace MergeKingdom.Host
                 case "wait": Wait(number(1)); break;
                 case "tap": Tap(number(1), number(2)); break;
                 case "drag": Drag(number(1), number(2), number(3), number(4)); break;
+                case "pinch": Pinch(number(1), number(2), number(3), number(4)); break;
                 case "click": Click(line.Trim().Substring(5).Trim()); break;
                 case "pause": PlayerLoop.SendApplicationPause(true); Frame(); break;
                 case "resume": PlayerLoop.SendApplicationPause(false); Frame(); break;
-                case "quit": PlayerLoop.SendApplicationQuit(); quit = true; break;
+                case "quit": PlayerLoop.SendApplicationQuit(); System.Threading.Thread.Sleep(500); quit = true; break;
                 default: Console.WriteLine("host: unknown command " + line); break;
             }
         }
