@@ -1,10 +1,12 @@
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
+using BrataRen.Framework.Services.ABTest;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Managers;
+using BrataRen.MergeKingdom.UI.Context;
 using Entitas;
 using Xunit;
 
@@ -16,25 +18,30 @@ namespace MergeKingdom.Tests
         private ObjectFactory objectFactory;
         private GridController gridController;
         private WorldController worldController;
+        private ContextUIController contextUIController;
 
         private void BuildFirstLevel()
         {
             GameRun.Start("DraneDexMain");
             Pools.sharedInstance.SetAllPools();
             ServiceLocator services = ServiceLocator.Instance;
-            services.AddService(new IsoTransform());
-            services.AddService(new DataProvider());
-            services.AddService(new TiledDataManager());
+            if (services.GetService<DataProvider>() == null)
+            {
+                services.AddService(new IsoTransform());
+                services.AddService<IABTestService>(new ABTestService());
+                services.AddService(new DataProvider());
+                services.AddService(new TiledDataManager());
+            }
             PersistenceManager persistenceManager = new PersistenceManager();
             services.AddService(persistenceManager);
-            persistenceManager.LoadPlayerData(true).Wait();
+            System.Threading.Tasks.Task.Run(() => persistenceManager.LoadPlayerData(true)).Wait();
             objectFactory = new ObjectFactory();
             services.AddService(objectFactory);
             dataProvider = services.GetService<DataProvider>();
 
             gridController = new GridController();
             worldController = new WorldController(gridController);
-            ContextUIController contextUIController = new ContextUIController();
+            contextUIController = new ContextUIController();
             objectFactory.Initialize(gridController, persistenceManager, null, null, worldController, null, contextUIController, null);
             gridController.Initialize();
         }
@@ -102,6 +109,23 @@ namespace MergeKingdom.Tests
             Assert.Same(first, cell.GetOccupant());
             Assert.True(worldController.SetEntityPosition(second, cell.row, cell.column, first));
             Assert.Same(second, cell.GetOccupant());
+        }
+
+        [Fact]
+        public void ContextUIAssignedOverAnEntityIsFoundUntilDisabled()
+        {
+            BuildFirstLevel();
+            Entity tree = Place("pine_tree_1", worldController.GetClosestHealedCell(0, 0));
+
+            FillBarContextUI fillBar = contextUIController.AssignContextUI<FillBarContextUI>("deadLandHp", tree.transform);
+            fillBar.SetFill(5f, 20f);
+
+            Assert.Same(fillBar, contextUIController.GetContextUI<FillBarContextUI>(tree.transform));
+            Assert.Equal(0.25f, fillBar.fillBar.fillAmount, 3);
+            contextUIController.DisableContextUI(tree.transform);
+            Assert.Null(contextUIController.GetContextUI<FillBarContextUI>(tree.transform));
+            Assert.False(fillBar.gameObject.activeSelf);
+            Assert.Same(fillBar, contextUIController.AssignContextUI<FillBarContextUI>("deadLandHp", tree.transform));
         }
     }
 }

@@ -1,9 +1,11 @@
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.ABTest;
+using BrataRen.Framework.Services.GDPR;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.GameBackend.Common;
 using BrataRen.Framework.Services.GameBackend.GameAction;
 using BrataRen.Framework.Services.GameBackend.Persistency;
+using BrataRen.MergeKingdom.Managers;
 
 namespace BrataRen.MergeKingdom
 {
@@ -32,6 +34,16 @@ namespace BrataRen.MergeKingdom
 		public static IABTestService GetABTestService()
 		{
 			return ServiceLocator.Instance.GetService<IABTestService>();
+		}
+
+		public static TiledDataManager GetTiledDataManager()
+		{
+			return ServiceLocator.Instance.GetService<TiledDataManager>();
+		}
+
+		public static IGDPRClientService GetGDPRClientService()
+		{
+			return ServiceLocator.Instance.GetService<IGDPRClientService>();
 		}
 	}
 }
