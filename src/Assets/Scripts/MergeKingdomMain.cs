@@ -14,6 +14,7 @@ using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
+using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
 
@@ -25,7 +26,7 @@ public class MergeKingdomMain : MonoBehaviour
     {
         ServiceLocator services = ServiceLocator.Instance;
         Pools.sharedInstance.SetAllPools();
-        services.AddService<IAnalyticsService>(new AnalyticsService());
+        services.AddService<IAnalyticsService>(new AnalyticsService(new AdjustAnalyticsAdapter()));
         services.AddService<IABTestService>(new ABTestService());
         services.AddService<IPersistencyService>(new PersistencyService());
         services.AddService<IUserService>(new UserService());
