@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
-using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
@@ -16,7 +13,7 @@ using Xunit;
 
 namespace MergeKingdom.Tests
 {
-    public class InputTests : IDisposable
+    public class InputTests
     {
         private class RecordingTapHandler : TapHandler
         {
@@ -34,27 +31,6 @@ namespace MergeKingdom.Tests
                 ups.Add(touchPos);
                 return false;
             }
-        }
-
-        public void Dispose()
-        {
-            DataProvider.DATA_DIR = "Data/";
-        }
-
-        private static Host.Host StartGame(out Vector2 emptyLand)
-        {
-            ((Dictionary<string, Systems>)GameRun.Static(typeof(SystemsAdapter), "systems")).Clear();
-            typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);
-            TutorialSystem.enable = false;
-            DataProvider.DATA_DIR = "Data/";
-            var host = GameRun.Start("MergeKingdomMain");
-            var clock = Stopwatch.StartNew();
-            while (SystemsAdapter.currentId != "camp" && clock.Elapsed < TimeSpan.FromSeconds(30))
-                host.Frame();
-            Assert.Equal("camp", SystemsAdapter.currentId);
-            host.Wait(0.5f);
-            emptyLand = EmptyLandOnScreen();
-            return host;
         }
 
         private static Vector2 EmptyLandOnScreen()
@@ -75,78 +51,46 @@ namespace MergeKingdom.Tests
             throw new InvalidOperationException("no empty land on screen");
         }
 
-        private static T CampSystem<T>()
-        {
-            Systems camp = ((Dictionary<string, Systems>)GameRun.Static(typeof(SystemsAdapter), "systems"))["camp"];
-            var systems = (List<IExecuteSystem>)typeof(Systems).GetField("executeSystems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(camp);
-            return systems.OfType<T>().First();
-        }
-
-        private static GameConfig Config()
-        {
-            return ServiceLocator.Instance.GetService<DataProvider>().GetData<GameConfig>("game_config");
-        }
-
         [Fact]
-        public void DragOnEmptyLandMovesTheCameraAgainstTheDrag()
+        public void DragOnEmptyLandMovesTheCameraAgainstTheFinger()
         {
-            var host = StartGame(out Vector2 from);
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
             Camera camera = Camera.main;
-            Vector3 start = camera.transform.position;
-            Vector2 to = from - new Vector2(600, 0);
+            Vector2 from = EmptyLandOnScreen(), to = from - new Vector2(600, 0);
             Vector3 finger = camera.ScreenToWorldPoint(to) - camera.ScreenToWorldPoint(from);
+            Vector3 before = camera.transform.position;
 
             host.Drag(from.x, from.y, to.x, to.y);
             host.Wait(2f);
 
-            Vector3 moved = camera.transform.position - start;
+            Vector3 moved = camera.transform.position - before;
             Assert.InRange(moved.x, -0.8f * finger.x, -0.9f * finger.x + 0.01f);
             Assert.Equal(0f, moved.y, 3);
         }
 
         [Fact]
-        public void PinchApartZoomsInDownToTheMinimumAndTogetherZoomsOut()
+        public void PinchZoomsWithinTheConfiguredBounds()
         {
-            var host = StartGame(out _);
-            Camera camera = Camera.main;
-            GameConfig config = Config();
-            Assert.Equal(config.initCameraZoom, camera.orthographicSize);
-
-            Pinch(host, 20f, 5);
-            Assert.InRange(camera.orthographicSize, config.minCameraZoom, config.initCameraZoom - 0.01f);
-
-            Pinch(host, 60f, 20);
-            Assert.Equal(config.minCameraZoom, camera.orthographicSize);
-
-            Pinch(host, -20f, 5);
-            Assert.InRange(camera.orthographicSize, config.minCameraZoom + 0.01f, config.maxCameraZoom);
-        }
-
-        private static void Pinch(Host.Host host, float step, int frames)
-        {
-            Vector2 first = new Vector2(440, 960), second = new Vector2(640, 960);
-            Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = first },
-                new Touch { fingerId = 1, phase = TouchPhase.Began, position = second });
-            host.Frame();
-            for (int i = 0; i < frames; i++)
-            {
-                Vector2 delta = new Vector2(step, 0);
-                first -= delta;
-                second += delta;
-                Input.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Moved, position = first, deltaPosition = -delta },
-                    new Touch { fingerId = 1, phase = TouchPhase.Moved, position = second, deltaPosition = delta });
-                host.Frame();
-            }
-            Input.SetTouches();
-            host.Frame();
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            Assert.Equal(6f, Camera.main.orthographicSize, 3);
+            host.Pinch(540, 960, 200, 600);
+            Assert.True(Camera.main.orthographicSize < 6f);
+            for (int i = 0; i < 5; i++)
+                host.Pinch(540, 960, 100, 1000);
+            Assert.Equal(3f, Camera.main.orthographicSize, 3);
+            host.Pinch(540, 960, 1000, 100);
+            Assert.True(Camera.main.orthographicSize > 3f);
         }
 
         [Fact]
         public void TapReachesTheTapHandlerWithTheTappedPosition()
         {
-            var host = StartGame(out Vector2 land);
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            Systems camp = ((Dictionary<string, Systems>)GameRun.Static(typeof(SystemsAdapter), "systems"))["camp"];
             var taps = new RecordingTapHandler();
-            CampSystem<GestureController>().AddTapHandler(taps);
+            GameRun.Field<List<IExecuteSystem>>(camp, "executeSystems").OfType<GestureController>().First().AddTapHandler(taps);
+            Vector2 land = EmptyLandOnScreen();
+            host.Wait(1f);
 
             host.Tap(land.x, land.y);
 

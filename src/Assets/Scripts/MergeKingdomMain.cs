@@ -14,18 +14,20 @@ using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
+using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
 
 public class MergeKingdomMain : MonoBehaviour
 {
     private PersistenceManager persistenceManager;
+    private WorldController worldController;
 
     IEnumerator Start()
     {
         ServiceLocator services = ServiceLocator.Instance;
         Pools.sharedInstance.SetAllPools();
-        services.AddService<IAnalyticsService>(new AnalyticsService());
+        services.AddService<IAnalyticsService>(new AnalyticsService(new AdjustAnalyticsAdapter()));
         services.AddService<IABTestService>(new ABTestService());
         services.AddService<IPersistencyService>(new PersistencyService());
         services.AddService<IUserService>(new UserService());
@@ -47,7 +49,7 @@ public class MergeKingdomMain : MonoBehaviour
 
         CameraContainerController cameraContainerController = FindObjectOfType<CameraContainerController>();
         GridController gridController = new GridController();
-        WorldController worldController = new WorldController(gridController);
+        worldController = new WorldController(gridController);
         ContextUIController contextUIController = new ContextUIController();
         GridRenderController gridRenderController = new GridRenderController(gridController, contextUIController, worldController);
         ObjectUITweenController objectUITweenController = new ObjectUITweenController();
