@@ -4,6 +4,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using BrataRen.Framework.IsoMath;
+using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Controllers;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -69,7 +71,11 @@ namespace MergeKingdom.Host
 
         public void Tap(float x, float y)
         {
-            var at = new Vector2(x, y);
+            Tap(new Vector2(x, y));
+        }
+
+        public void Tap(Vector2 at)
+        {
             Touch(TouchPhase.Began, at, Vector2.zero);
             Touch(TouchPhase.Ended, at, Vector2.zero);
             Release();
@@ -77,8 +83,13 @@ namespace MergeKingdom.Host
 
         public void Drag(float x1, float y1, float x2, float y2)
         {
+            Drag(new Vector2(x1, y1), new Vector2(x2, y2));
+        }
+
+        public void Drag(Vector2 from, Vector2 to)
+        {
             const int steps = 10;
-            Vector2 from = new Vector2(x1, y1), to = new Vector2(x2, y2), previous = from;
+            Vector2 previous = from;
             Touch(TouchPhase.Began, from, Vector2.zero);
             for (int i = 1; i <= steps; i++)
             {
@@ -132,6 +143,11 @@ namespace MergeKingdom.Host
             return true;
         }
 
+        public Vector2 CellOnScreen(int row, int column)
+        {
+            return Camera.main.WorldToScreenPoint(ServiceLocator.Instance.GetService<IsoTransform>().CartToIsoCenter(row, column));
+        }
+
         public void Run(TextReader script)
         {
             string line;
@@ -144,11 +160,14 @@ namespace MergeKingdom.Host
             string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#")) return;
             Func<int, float> number = i => float.Parse(words[i], CultureInfo.InvariantCulture);
+            Func<int, Vector2> point = i => words[i] == "cell"
+                ? CellOnScreen((int)number(i + 1), (int)number(i + 2))
+                : new Vector2(number(i), number(i + 1));
             switch (words[0])
             {
                 case "wait": Wait(number(1)); break;
-                case "tap": Tap(number(1), number(2)); break;
-                case "drag": Drag(number(1), number(2), number(3), number(4)); break;
+                case "tap": Tap(point(1)); break;
+                case "drag": Drag(point(1), point(words[1] == "cell" ? 4 : 3)); break;
                 case "pinch": Pinch(number(1), number(2), number(3), number(4)); break;
                 case "click": Click(line.Trim().Substring(5).Trim()); break;
                 case "pause": PlayerLoop.SendApplicationPause(true); Frame(); break;

@@ -14,6 +14,7 @@ using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
+using BrataRen.MergeKingdom.Tracker;
 using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
@@ -35,6 +36,7 @@ public class MergeKingdomMain : MonoBehaviour
         persistenceManager = new PersistenceManager();
         services.AddService(persistenceManager);
         services.AddService(new DataProvider());
+        services.AddService(new AudioService());
         services.AddService(new TiledDataManager());
         services.AddService<IGameBackendService>(new GameBackendService());
         DraneDex draneDex = new DraneDex("dranedex_game_config");
@@ -42,6 +44,9 @@ public class MergeKingdomMain : MonoBehaviour
         ObjectFactory objectFactory = new ObjectFactory();
         services.AddService(objectFactory);
         new VersionManager().Init();
+        EconomyTracker.Initialize();
+        TrackerPayload.Initialize();
+        TutorialTracker.Initialize();
 
         persistenceManager.SetupPlayer();
         while (!persistenceManager.IsDataLoadComplete())
@@ -64,18 +69,33 @@ public class MergeKingdomMain : MonoBehaviour
         GestureController gestureController = new GestureController(worldController);
         PinchController pinchController = new PinchController(cameraContainerController);
         VersionUpdateActionController versionUpdateActionController = new VersionUpdateActionController(actionController);
+        MergeController mergeController = new MergeController(actionController, persistenceManager, worldController, missionController, gridRenderController);
+        HighlightController highlightController = new HighlightController(gridRenderController, worldController, gridController);
+        GameController gameController = new GameController(worldController, mergeController, persistenceManager, gridRenderController, highlightController);
+        MergePreviewController mergePreviewController = new MergePreviewController(worldController, mergeController, gridRenderController);
+        FootprintEffectController footprintEffectController = new FootprintEffectController(gridController, gridRenderController);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
+        SelectionPopupController selectionPopupController = new SelectionPopupController();
+        objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
 
+        gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);
         gestureController.AddTapHandler(healController);
         gestureController.AddTapHandler(harvestController);
         gestureController.AddTapHandler(questController);
+        gestureController.AddTapHandler(gameController);
+        gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
         gestureController.AddDragHandler(harvestController);
+        gestureController.AddDragHandler(mergePreviewController);
+        gestureController.AddDragHandler(highlightController);
+        gestureController.AddDragHandler(footprintEffectController);
+        gestureController.AddDragHandler(gameController);
         gestureController.AddDragHandler(new DraggingController(cameraContainerController));
+        gestureController.AddDoubleTapHanlder(selectionPopupController);
         gestureController.AddDoubleTapHanlder(harvestController);
         gestureController.AddPinchHandler(pinchController);
 
@@ -85,6 +105,10 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(missionController)
             .Add(containerStateController)
             .Add(actionController)
+            .Add(mergeController)
+            .Add(highlightController)
+            .Add(gameController)
+            .Add(footprintEffectController)
             .Add(healController)
             .Add(harvestController)
             .Add(questController)

@@ -81,7 +81,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		private HighlightType GetCellHighlightType(Entity dragged, Cell currCell)
 		{
-			if (dragged.gameObject.type == GameObjectType.PHOENIX_SPIRIT && worldController.IsCellDeadAndAdjentToHealedLand(currCell))
+			if (dragged != null && dragged.hasGameObject && dragged.gameObject.type == GameObjectType.PHOENIX_SPIRIT && worldController.IsCellDeadAndAdjentToHealedLand(currCell))
 			{
 				return HighlightType.Heal;
 			}

@@ -6,7 +6,6 @@ namespace BrataRen.MergeKingdom.Rendering
 		Heal,
 		InvalidDrag,
 		Merging,
-		Merge,
 		Obstacle
 	}
 }

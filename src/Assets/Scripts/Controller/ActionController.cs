@@ -599,7 +599,7 @@ namespace BrataRen.MergeKingdom.Controllers
 			else if(harvestedEntity != null)
 			{
 				moveToPos = harvestedEntity.GetPosition();
-				data.AddHeroStone(trigger.gameObject.id, (actionData.resultCount > 0) ? actionData.resultCount : 1);
+				data.AddHeroStone(harvesterdObjectData.rootStoneId, (actionData.resultCount > 0) ? actionData.resultCount : 1);
 
 				var stoneData = data.cummulativeHeroStones.Find(c => c.stoneId == harvesterdObjectData.rootStoneId);
 				var heroPower = dataProvider.GetHeroPower(harvesterdObjectData.objectType, harvestedEntity.heroLevel.experience,
@@ -615,7 +615,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
 			if (data.cummulativeHeroStones.Find(c => c.stoneId == harvesterdObjectData.rootStoneId) == null)
 			{
-				data.AddHeroStone(trigger.gameObject.id, 0);
+				data.AddHeroStone(harvesterdObjectData.rootStoneId, 0);
 			}
 
 			if (trigger.hasTimedAction)

@@ -41,7 +41,7 @@ namespace BrataRen.MergeKingdom.Controllers {
         }
 
         ~SelectionPopupController() {
-            ObjectFactory.OnCreateGridEntity -= UpdateSelectionPopupWhenDestroyingEntity;
+            ObjectFactory.OnDestroyEntity -= UpdateSelectionPopupWhenDestroyingEntity;
         }
 
         private void UpdateSelectionPopupWhenDestroyingEntity(Entity entity) {

@@ -80,13 +80,12 @@ namespace BrataRen.MergeKingdom.Controllers {
             if (entity.hasView)
             {
                 ObjectViewController viewController = entity.viewObject.GetComponent<ObjectViewController>();
-                Transform dragAnchor = viewController.dragAnchor;
 
                 // position new position
                 Vector3 worldPos = Camera.main.ScreenToWorldPoint(touchPos);
                 worldPos.z = Camera.main.transform.position.z + 1;
-                if (dragAnchor != null)
-                    worldPos = worldPos - dragAnchor.localPosition;
+                if (viewController != null && viewController.dragAnchor != null)
+                    worldPos = worldPos - viewController.dragAnchor.localPosition;
 
 				entity.SetPosition(worldPos);
 				entity.FlatZCoordinate();

@@ -115,7 +115,7 @@ namespace BrataRen.MergeKingdom.Controllers
                     this.mergeTweens.Add(entity);
                     // Highlight as merge
                     var cellController = this.gridRenderController.GetCellController(entity.grid.cell);
-                    cellController.Highlight(Rendering.HighlightType.Merge);
+                    cellController.Highlight(Rendering.HighlightType.Merging);
                 }
             }
         }
