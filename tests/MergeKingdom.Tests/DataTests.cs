@@ -65,7 +65,7 @@ namespace MergeKingdom.Tests
             Assert.Null(tiledDataManager.GetObjectIDFromObjectLayer(0, 1, 0, 0));
             Assert.Equal(1, tiledDataManager.GetTileIDFromTileMap(0, (int)TileMapType.ELEVATION, 3, 3));
             Assert.Equal(10f, dataProvider.GetTileDeadHPFromLevelData(0, 3, 7));
-            Assert.Equal(8, tiledDataManager.GetMapLayerNumRows(0, 0));
+            Assert.Equal(16, tiledDataManager.GetMapLayerNumRows(0, 0));
         }
 
         [Fact]

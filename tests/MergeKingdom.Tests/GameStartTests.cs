@@ -52,7 +52,7 @@ namespace MergeKingdom.Tests
             JObject save = Quit(host, saveDir);
             Assert.Equal(FirstLevel, Saved(save));
             Assert.Equal(50, (int)save["playerHardCurrency"]);
-            Assert.Equal(64, save["playerMapData"][0]["playerCellData"].Count());
+            Assert.Equal(256, save["playerMapData"][0]["playerCellData"].Count());
 
             GameRun.StartGame(saveDir);
             Assert.False(Persistence().WasFreshInstall);
