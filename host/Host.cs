@@ -39,6 +39,7 @@ namespace MergeKingdom.Host
             container.AddComponent<CameraContainerController>().cameraControllers = new[] { cameraController };
             container.SetActive(true);
             new GameObject("EventSystem").AddComponent<EventSystem>();
+            new GameObject("FloatingTextRoot", typeof(RectTransform)) { tag = "FloatingTextRoot" };
             Type type = AppDomain.CurrentDomain.GetAssemblies()
                 .Select(a => a.GetType(startClass))
                 .FirstOrDefault(t => t != null) ?? throw new ArgumentException("host: no start class " + startClass);

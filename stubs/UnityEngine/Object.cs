@@ -130,9 +130,9 @@ namespace UnityEngine
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
 
-        public GameObject(string name, params Type[] components) : this(name, true)
+        public GameObject(string name, params Type[] components) : this(name, true, Array.IndexOf(components, typeof(RectTransform)) >= 0)
         {
-            foreach (Type type in components) AddComponent(type);
+            foreach (Type type in components) if (type != typeof(RectTransform)) AddComponent(type);
         }
 
         internal GameObject(string name, bool inScene)

@@ -12,7 +12,12 @@ namespace MergeKingdom.Tests
 {
     public class GameStartTests
     {
-        private static readonly string[] FirstLevel = { "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5" };
+        private static readonly List<string> FirstLevel = new[]
+        {
+            "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5",
+            "pine_tree_2@5,6", "pine_tree_1@10,2", "pine_tree_3@14,1", "bush_0@8,1", "coin_0@8,3", "experience_0@8,5",
+            "sundial_0@12,3", "hourglass_0@12,4"
+        }.OrderBy(s => s).ToList();
 
         private static PersistenceManager Persistence()
         {
