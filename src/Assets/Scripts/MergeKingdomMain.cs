@@ -74,12 +74,21 @@ public class MergeKingdomMain : MonoBehaviour
         GameController gameController = new GameController(worldController, mergeController, persistenceManager, gridRenderController, highlightController);
         MergePreviewController mergePreviewController = new MergePreviewController(worldController, mergeController, gridRenderController);
         FootprintEffectController footprintEffectController = new FootprintEffectController(gridController, gridRenderController);
+        healController.actionController = actionController;
+        CloudController cloudController = new CloudController(contextUIController, gridController);
+        SessionTracker.Initialize(gridController, cloudController);
+        TowerHealController towerHealController = new TowerHealController(worldController, actionController, persistenceManager);
+        KnightHealController knightHealController = new KnightHealController(contextUIController);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
-        objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        VialOfKnowledgeController vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        objectFactory.vialOfKnowledgeController = vialOfKnowledgeController;
+        healController.vialOfKnowledgeController = vialOfKnowledgeController;
+        new KeepFootprintExplanationPanelController();
 
+        gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);
         gestureController.AddTapHandler(healController);
@@ -114,6 +123,9 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(questController)
             .Add(versionUpdateActionController)
             .Add(gridRenderController)
+            .Add(cloudController)
+            .Add(towerHealController)
+            .Add(knightHealController)
             .Add(new GameBackgroundController())
             .Add(contextUIController)
             .Add(gestureController)

@@ -87,6 +87,10 @@ namespace BrataRen.MergeKingdom.Controllers
             while (leftOver > 0f)
             {
                 ObjectDataVO objectData = GetPhoenixWithHealingPower(leftOver);
+                if (objectData.landHealingPower <= 0f)
+                {
+                    break;
+                }
                 leftOver -= objectData.landHealingPower;
                 IEnumerator iterator = Heal(objectData, objectData.landHealingPower, healingCell, healingCell);
                 SceneAttachment.AttachCoroutine(iterator);

@@ -52,6 +52,7 @@ namespace BrataRen.MergeKingdom.States {
             if (owner.HasReachedDestination()) {
                 owner.StopTween();
                 controller.SetState("HeroIdle");
+                return;
             }
 
             if (owner.pathFinder.targetCell == null) SetNewPath(null);

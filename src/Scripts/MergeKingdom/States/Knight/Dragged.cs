@@ -11,7 +11,7 @@ namespace BrataRen.MergeKingdom.States.Knight {
 
         public override void OnEnter() {
             owner.StopTween();
-            hutOffset = dataProvider.GetGameConfig().harvesterOffsetFromHome.ToVector3();
+            hutOffset = dataProvider.GetGameConfig().knightOffsetFromHome.ToVector3();
         }
 
         public override void OnUpdate() {
