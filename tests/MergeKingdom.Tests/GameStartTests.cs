@@ -12,7 +12,7 @@ namespace MergeKingdom.Tests
 {
     public class GameStartTests
     {
-        private static readonly string[] FirstLevel = { "cursed_stump@3,8", "phoenix_spirit@3,9", "phoenix_spirit@5,9", "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5", "tower_1@7,9" };
+        private static readonly string[] FirstLevel = { "cursed_stump@3,8", "empty_knight_hut_1@9,8", "phoenix_spirit@3,9", "phoenix_spirit@5,9", "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5", "tower_1@7,9" };
 
         private static PersistenceManager Persistence()
         {
