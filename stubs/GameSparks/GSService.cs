@@ -1,7 +1,8 @@
 // Stand-in for the GameSparks service (a game server, not rebuilt): each request is answered on the next frame
 // with the reply a run supplies for it, the JSON file <eventKey>.<attribute value>.json or <eventKey>.json
 // (LogEventRequest) or <RequestType>.json in the folder the GAMESPARKS_REPLIES environment variable names,
-// else with an empty successful reply. It holds no game logic.
+// else with an empty successful reply; getCurrentServerUTC with no such file gets this machine's clock, the time a server
+// would give. It holds no game logic.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +19,7 @@ namespace GameSparks.Core
 
         internal static void Send(GSRequest request, Action<IDictionary<string, object>> onReply)
         {
-            string replyJson = ReadReply(request);
+            string replyJson = ReadReply(request) ?? ServerTimeReply(request);
             Debug.Log("[GameSparks] " + request.GetType().Name + " " + GSJson.Serialize(request.JSONData) + " -> " + (replyJson == null ? "{}" : replyJson.Trim()));
             IDictionary<string, object> reply = GSJson.Parse(replyJson);
             if (updater == null)
@@ -38,6 +39,17 @@ namespace GameSparks.Core
         internal static void Clear()
         {
             pending.Clear();
+        }
+
+        private static string ServerTimeReply(GSRequest request)
+        {
+            object eventKey;
+            if (!request.JSONData.TryGetValue("eventKey", out eventKey) || !"getCurrentServerUTC".Equals(eventKey)) return null;
+            object payload;
+            request.JSONData.TryGetValue("callbackPayload", out payload);
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            var data = new Dictionary<string, object> { { "callbackPayload", payload }, { "serverUTCAsS", now / 1000.0 }, { "serverUTCAsMS", now } };
+            return GSJson.Serialize(new Dictionary<string, object> { { "scriptData", new Dictionary<string, object> { { "result", new Dictionary<string, object> { { "data", data } } } } } });
         }
 
         private static string ReadReply(GSRequest request)

@@ -23,6 +23,7 @@ public class MergeKingdomMain : MonoBehaviour
 {
     private PersistenceManager persistenceManager;
     private WorldController worldController;
+    private ConnectionManager connectionManager;
 
     IEnumerator Start()
     {
@@ -43,10 +44,13 @@ public class MergeKingdomMain : MonoBehaviour
         services.AddService(draneDex);
         ObjectFactory objectFactory = new ObjectFactory();
         services.AddService(objectFactory);
+        connectionManager = new ConnectionManager();
+        services.AddService(connectionManager);
         new VersionManager().Init();
         EconomyTracker.Initialize();
         TrackerPayload.Initialize();
         TutorialTracker.Initialize();
+        StartCoroutine(connectionManager.SetupGame(null, null));
 
         persistenceManager.SetupPlayer();
         while (!persistenceManager.IsDataLoadComplete())
@@ -74,6 +78,11 @@ public class MergeKingdomMain : MonoBehaviour
         GameController gameController = new GameController(worldController, mergeController, persistenceManager, gridRenderController, highlightController);
         MergePreviewController mergePreviewController = new MergePreviewController(worldController, mergeController, gridRenderController);
         FootprintEffectController footprintEffectController = new FootprintEffectController(gridController, gridRenderController);
+        TimedActionController timedActionController = new TimedActionController(actionController);
+        UnlockTimedChestContextUIController unlockTimedChestContextUIController = new UnlockTimedChestContextUIController(contextUIController);
+        UnlockChestContextUIController unlockChestContextUIController = new UnlockChestContextUIController(contextUIController, actionController, unlockTimedChestContextUIController);
+        SpeedUpContextUIController speedUpContextUIController = new SpeedUpContextUIController(contextUIController);
+        GemChest30DayController gemChest30DayController = new GemChest30DayController(actionController, contextUIController);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
@@ -86,6 +95,10 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(harvestController);
         gestureController.AddTapHandler(questController);
         gestureController.AddTapHandler(gameController);
+        gestureController.AddTapHandler(unlockTimedChestContextUIController);
+        gestureController.AddTapHandler(unlockChestContextUIController);
+        gestureController.AddTapHandler(speedUpContextUIController);
+        gestureController.AddTapHandler(gemChest30DayController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -95,6 +108,9 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddDragHandler(footprintEffectController);
         gestureController.AddDragHandler(gameController);
         gestureController.AddDragHandler(new DraggingController(cameraContainerController));
+        gestureController.AddDragHandler(unlockTimedChestContextUIController);
+        gestureController.AddDragHandler(unlockChestContextUIController);
+        gestureController.AddDragHandler(speedUpContextUIController);
         gestureController.AddDoubleTapHanlder(selectionPopupController);
         gestureController.AddDoubleTapHanlder(harvestController);
         gestureController.AddPinchHandler(pinchController);
@@ -113,6 +129,11 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(harvestController)
             .Add(questController)
             .Add(versionUpdateActionController)
+            .Add(timedActionController)
+            .Add(unlockTimedChestContextUIController)
+            .Add(unlockChestContextUIController)
+            .Add(speedUpContextUIController)
+            .Add(gemChest30DayController)
             .Add(gridRenderController)
             .Add(new GameBackgroundController())
             .Add(contextUIController)
@@ -131,6 +152,7 @@ public class MergeKingdomMain : MonoBehaviour
     {
         SystemsAdapter.Execute();
         SystemsAdapter.Cleanup();
+        connectionManager.Execute();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
     }

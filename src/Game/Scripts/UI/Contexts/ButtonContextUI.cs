@@ -8,7 +8,7 @@ namespace BrataRen.MergeKingdom.UI.Context
     {
         public Button button;
 
-        public void AddCallback(Action<object, Transform> callback, object data = null, bool removeOthers = false)
+        public void AddCallback(Action<object, Transform> callback, object data = null, bool removeOthers = true)
         {
             if (removeOthers)
             {

@@ -92,7 +92,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 ObjectDataVO objectData = dataProvider.GetObject(selected.gameObject.id);
                 if (objectData.objectType.Equals(GameObjectType.TIME_CHEST) && objectData.HCunlockCost > 0)
                 {
-                    BrataRen.MergeKingdom.Tracker.GameTracker.TrackChest("timed_bundle", "unlock_started", objectData.id);
+                    BrataRen.MergeKingdom.Tracker.GameTracker.TrackChest("timed_bundle", "unlock_started", objectData.id, "null");
                 }
 
                 selected.timedAction.enabled = true;

@@ -117,7 +117,7 @@ namespace BrataRen.MergeKingdom.Controllers
                     }
                     actionController.HandleAction(objectData.actionOnUnlock, this.selected, this.selected);
                     dataProvider.AddHardCurrency(-1 * objectData.HCunlockCost);
-                    EconomyTracker.TrackSpend("gem", "unlock_chest", objectData.HCunlockCost, this.selected.gameObject.type.ToString(), this.selected.gameObject.id, this.selected.gameObject.level);
+                    EconomyTracker.TrackSpend("gem", "unlock_chest", objectData.HCunlockCost, objectData.objectType.ToString(), objectData.id, objectData.level);
                 }
                 else
                 {
