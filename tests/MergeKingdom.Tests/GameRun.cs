@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
 using Entitas;
 using Xunit;
@@ -28,6 +29,7 @@ namespace MergeKingdom.Tests
             DataProvider.DATA_DIR = "Data/";
             ((Dictionary<string, Systems>)Static(typeof(SystemsAdapter), "systems")).Clear();
             typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);
+            typeof(ConnectionManager).GetField("isConnected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Host.Host host = Start("MergeKingdomMain", saveDir);
             for (int i = 0; i < 200 && SystemsAdapter.currentId != "camp"; i++)
                 host.Frame();

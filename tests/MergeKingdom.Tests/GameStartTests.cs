@@ -12,7 +12,7 @@ namespace MergeKingdom.Tests
 {
     public class GameStartTests
     {
-        private static readonly string[] FirstLevel = { "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5" };
+        private static readonly string[] FirstLevel = { "gem_chest_30@10,12", "gem_chest@6,12", "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5", "seed_tree@2,12" };
 
         private static PersistenceManager Persistence()
         {
