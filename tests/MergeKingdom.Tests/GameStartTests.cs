@@ -18,6 +18,7 @@ namespace MergeKingdom.Tests
             "pine_tree_2@5,6", "pine_tree_1@10,2", "pine_tree_3@14,1", "bush_0@8,1", "coin_0@8,3", "experience_0@8,5",
             "sundial_0@12,3", "hourglass_0@12,4",
             "cursed_stump@3,8", "empty_knight_hut_1@9,8", "phoenix_spirit@3,9", "phoenix_spirit@5,9", "tower_1@7,9",
+            "gem_chest_30@10,12", "gem_chest@6,12", "seed_tree@2,12",
         }.OrderBy(s => s).ToList();
 
         private static PersistenceManager Persistence()
