@@ -70,9 +70,9 @@ namespace UnityEngine
             return map[original];
         }
 
-        private static void RemapFields(Component component, Dictionary<Object, Object> map)
+        private static void RemapFields(object component, Dictionary<Object, Object> map)
         {
-            for (Type type = component.GetType(); type != null && type != typeof(Component); type = type.BaseType)
+            for (Type type = component.GetType(); type != null && type != typeof(Component) && type != typeof(object); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -88,6 +88,18 @@ namespace UnityEngine
                             if (copy.GetValue(i) is Object e && map.TryGetValue(e, out Object m)) copy.SetValue(m, i);
                         field.SetValue(component, copy);
                     }
+                    else if (value is Array items && items.GetType().GetElementType().IsClass && items.GetType().GetElementType().IsSerializable && items.GetType().GetElementType() != typeof(string))
+                    {
+                        Array copy = (Array)items.Clone();
+                        for (int i = 0; i < copy.Length; i++)
+                        {
+                            if (copy.GetValue(i) == null) continue;
+                            object element = memberwiseClone.Invoke(copy.GetValue(i), null);
+                            RemapFields(element, map);
+                            copy.SetValue(element, i);
+                        }
+                        field.SetValue(component, copy);
+                    }
                     else if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
                     {
                         IList copy = (IList)Activator.CreateInstance(value.GetType());
@@ -97,6 +109,8 @@ namespace UnityEngine
                 }
             }
         }
+
+        private static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's prefab assets: builds a GameObject tree (outside the scene) from a plain prefab file:
-// { "name", "active", "tag", "rect", "components": [ { "type": "ClassName", "field": value, ... } ], "children": [ ... ] }
-// A field value { "ref": "child/path", "component": "ClassName" } points at an object of the same prefab.
+// { "name", "active", "tag", "layer", "rect", "components": [ { "type": "ClassName", "field": value, ... } ], "children": [ ... ] }
+// A value { "ref": "child/path", "component": "ClassName" } (a field's, or inside a field's list or object) points at an object of the same prefab.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +26,7 @@ namespace UnityEngine
         {
             var go = new GameObject((string)node["name"] ?? "GameObject", false, (bool?)node["rect"] ?? false);
             go.tag = (string)node["tag"] ?? go.tag;
+            if (node["layer"] != null) go.layer = LayerMask.NameToLayer((string)node["layer"]);
             foreach (JObject spec in node["components"] ?? new JArray())
             {
                 Type type = FindType((string)spec["type"]);
@@ -54,16 +55,44 @@ namespace UnityEngine
             Action<object> set = v => { if (field != null) field.SetValue(component, v); else property.SetValue(component, v); };
             if (value.Value is JObject reference && reference["ref"] != null)
             {
+                references.Add(root => set(Resolve(root, reference)));
+                return;
+            }
+            if (value.Value.SelectTokens("..ref").Any())
+            {
                 references.Add(root =>
                 {
-                    string path = (string)reference["ref"];
-                    Transform target = path == "" ? root.transform : root.transform.Find(path);
-                    string componentType = (string)reference["component"];
-                    set(componentType != null ? (object)target.gameObject.GetComponent(FindType(componentType)) : target.gameObject);
+                    JsonSerializer serializer = JsonSerializer.Create(JsonUtility.settings);
+                    serializer.Converters.Add(new ReferenceConverter(root));
+                    set(value.Value.ToObject(memberType, serializer));
                 });
                 return;
             }
             set(value.Value.ToObject(memberType, JsonSerializer.Create(JsonUtility.settings)));
+        }
+
+        private static object Resolve(GameObject root, JObject reference)
+        {
+            string path = (string)reference["ref"];
+            Transform target = path == "" ? root.transform : root.transform.Find(path);
+            string componentType = (string)reference["component"];
+            return componentType != null ? (object)target.gameObject.GetComponent(FindType(componentType)) : target.gameObject;
+        }
+
+        private class ReferenceConverter : JsonConverter
+        {
+            private readonly GameObject root;
+
+            public ReferenceConverter(GameObject root) { this.root = root; }
+
+            public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                return reader.TokenType == JsonToken.Null ? null : Resolve(root, JObject.Load(reader));
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
         }
 
         internal static Type FindType(string name)

@@ -12,7 +12,7 @@ namespace MergeKingdom.Tests
 {
     public class GameStartTests
     {
-        private static readonly string[] FirstLevel = { "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5" };
+        private static readonly string[] FirstLevel = { "bush_1@5,10", "bush_2@5,11", "peasant_hut_1@2,10", "peasant_hut_1@2,11", "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5" };
 
         private static PersistenceManager Persistence()
         {

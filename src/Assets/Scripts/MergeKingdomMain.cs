@@ -12,6 +12,7 @@ using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Managers;
+using BrataRen.MergeKingdom.Pathfinding;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
@@ -74,11 +75,16 @@ public class MergeKingdomMain : MonoBehaviour
         GameController gameController = new GameController(worldController, mergeController, persistenceManager, gridRenderController, highlightController);
         MergePreviewController mergePreviewController = new MergePreviewController(worldController, mergeController, gridRenderController);
         FootprintEffectController footprintEffectController = new FootprintEffectController(gridController, gridRenderController);
+        FeatherSpawnSystem featherSpawnSystem = new FeatherSpawnSystem(actionController);
+        PathFinderController pathFinderController = new PathFinderController(gridController);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
         objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        new RefillHarvesterActionPopupController(actionController);
+        new WorkerExplanationPanelController();
+        TokenPanelController tokenPanelController = new TokenPanelController();
 
         gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);
@@ -120,6 +126,9 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(pinchController)
             .Add(new TweenController())
             .Add(new StateMachineController());
+        systems.Add(featherSpawnSystem)
+            .Add(tokenPanelController)
+            .Add(pathFinderController);
         SystemsAdapter.Add("camp", systems);
         SystemsAdapter.SetCurrent("camp");
         SystemsAdapter.Initialise();
@@ -130,7 +139,6 @@ public class MergeKingdomMain : MonoBehaviour
     void Update()
     {
         SystemsAdapter.Execute();
-        SystemsAdapter.Cleanup();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
     }

@@ -374,7 +374,7 @@ namespace BrataRen.MergeKingdom.Controllers
 		{
 			if (tapped != null && tapped.hasHarvestable) 
 			{
-				for (int i = 0; i < tapped.harvestable.HarvesterCount (); i++)
+				for (int i = tapped.harvestable.HarvesterCount () - 1; i >= 0; i--)
 				{
 					Entity harvester = tapped.harvestable.GetEntity (i);
 					if (harvester.hasHarvester) 

@@ -1,0 +1,231 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BrataRen.Framework.GUI;
+using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom.Controllers;
+using BrataRen.MergeKingdom.Data;
+using Entitas;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace MergeKingdom.Tests
+{
+    public class WorkerTests
+    {
+        private const string HutA = "cell 2 10", HutB = "cell 2 11", Bush1 = "cell 5 10", Bush2 = "cell 5 11";
+
+        private static Host.Host Start(string saveDir)
+        {
+            typeof(GestureController).GetField("tapUpTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
+            return GameRun.StartGame(saveDir);
+        }
+
+        private static void TapBeside(Host.Host host, int row, int column)
+        {
+            host.Tap(host.CellOnScreen(row, column) - new Vector2(60, 0));
+        }
+
+        private static void Refill(Host.Host host, string button, string panel)
+        {
+            Assert.True(host.Click("MergeKingdomMain/top_bar/" + button));
+            Assert.True(host.Click("MergeKingdomMain/" + panel + "/refill"));
+        }
+
+        private static PlayerData Player()
+        {
+            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
+        }
+
+        private static string State()
+        {
+            return ServiceLocator.Instance.GetService<DraneDex>().currentState.state;
+        }
+
+        private static Entity[] Workers()
+        {
+            return Pools.sharedInstance.game.GetEntities(GameMatcher.Harvester).OrderBy(w => w.harvester.hutUniqueId).ToArray();
+        }
+
+        private static string Target(Entity worker)
+        {
+            return worker.harvester.target == null ? null : worker.harvester.target.gameObject.id;
+        }
+
+        private static string StateOf(Entity worker)
+        {
+            return worker.state.stateMachine.GetCurrStateName();
+        }
+
+        private static JObject Quit(Host.Host host, string saveDir)
+        {
+            host.Command("quit");
+            host.Wait(0.5f);
+            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
+        }
+
+        [Fact]
+        public void DraggedWorkerSpendsAnActionHarvestsTheBushAndWalksHome()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = Start(saveDir);
+            Entity worker = Workers()[0];
+            Assert.Equal(2, Workers().Length);
+            Assert.Equal(2, Player().harvesterCurrentActions);
+
+            host.Command("drag " + HutA + " " + Bush1);
+            Assert.Equal(1, Player().harvesterCurrentActions);
+            Assert.Equal("bush_1", Target(worker));
+
+            host.Wait(3.5f);
+            JObject save = Quit(host, saveDir);
+            Assert.Equal(1, (int)save["harvesterCurrentActions"]);
+            Assert.Equal(5, (double)save["playerSoftCurrency"]);
+            Assert.Equal(5, (int)save["experience"]);
+            JToken map = save["playerMapData"][0];
+            Assert.Equal(2, (int)map["playerMapObjects"].Single(o => (string)o["id"] == "bush_1")["harvestCharges"]);
+            JToken home = map["playerHarvesterObjects"].Single(o => (long)o["uniqueId"] == worker.gameObject.uniqueId);
+            Assert.Equal("HarvesterIdle", (string)home["currState"]);
+            Assert.Equal(-1, (long)home["targetUniqueId"]);
+            Assert.Equal(7f, (float)home["worldPos"]["x"], 2);
+            Assert.Equal(1.75f, (float)home["worldPos"]["y"], 2);
+        }
+
+        [Fact]
+        public void DoubleTapSendsTheFirstFreeWorkerAndADragOntoAFullBushSwapsWorkers()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            Entity first = Workers()[0], second = Workers()[1];
+            host.Command("tap " + Bush2);
+            host.Command("tap " + Bush2);
+            Assert.Equal("bush_2", Target(first));
+            Assert.Equal("HarvesterOrder", StateOf(first));
+            Assert.Equal(1, Player().harvesterCurrentActions);
+
+            host.Wait(0.6f);
+            host.Command("drag " + HutB + " " + Bush2);
+            Assert.Equal("bush_2", Target(second));
+            Assert.Null(Target(first));
+            Assert.Equal("HarvesterMoveToHut", StateOf(first));
+            Assert.Equal(1, Player().harvesterCurrentActions);
+        }
+
+        [Fact]
+        public void TappingABushSendsEveryWorkerOnItHomeWithItsActionBack()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            host.Command("drag " + HutA + " " + Bush1);
+            host.Command("drag " + HutB + " " + Bush1);
+            Assert.All(Workers(), w => Assert.Equal("bush_1", Target(w)));
+            Assert.Equal(0, Player().harvesterCurrentActions);
+
+            host.Wait(0.5f);
+            TapBeside(host, 5, 10);
+            Assert.All(Workers(), w => Assert.Null(Target(w)));
+            Assert.All(Workers(), w => Assert.Equal("HarvesterMoveToHut", StateOf(w)));
+            Assert.Equal(2, Player().harvesterCurrentActions);
+        }
+
+        [Fact]
+        public void WorkerWithoutActionsIsNotSentAndTheRefillOpens()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            Player().harvesterCurrentActions = 0;
+            Player().enabledShop = true;
+
+            host.Command("drag " + HutA + " " + Bush1);
+            Assert.Null(Target(Workers()[0]));
+            Assert.Equal("HarvesterIdle", StateOf(Workers()[0]));
+            Assert.Equal(0, Player().harvesterCurrentActions);
+            Assert.Equal("refill_actions", State());
+        }
+
+        [Fact]
+        public void RefillPanelFillsActionsForGemsOrSendsToTheShop()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            Assert.True(host.Click("MergeKingdomMain/top_bar/refill"));
+            Assert.Equal("refill_actions", State());
+            Assert.True(host.Click("MergeKingdomMain/refill_worker_action/a_close"));
+            Assert.Equal("game", State());
+
+            Refill(host, "refill", "refill_worker_action");
+            Assert.Equal(4, Player().harvesterCurrentActions);
+            Assert.Equal(40, Player().playerHardCurrency);
+            Assert.Equal("game", State());
+
+            Player().harvesterCurrentActions = 1;
+            Player().playerHardCurrency = 5;
+            Refill(host, "refill", "refill_worker_action");
+            Assert.Equal("currency_shop_popup", State());
+            Assert.Equal(1, Player().harvesterCurrentActions);
+            Assert.Equal(5, Player().playerHardCurrency);
+        }
+
+        [Fact]
+        public void TokenRefillFillsTokensForGemsOrSendsToTheShop()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            Player().currentTokens = 0;
+            Refill(host, "refillTokens", "token_refill");
+            Assert.Equal(5, Player().currentTokens);
+            Assert.Equal(40, Player().playerHardCurrency);
+
+            Player().currentTokens = 0;
+            Player().playerHardCurrency = 5;
+            Refill(host, "refillTokens", "token_refill");
+            Assert.Equal("currency_shop_popup", State());
+            Assert.Equal(0, Player().currentTokens);
+        }
+
+        [Fact]
+        public void ActionsTokensAndFeathersRegainOneEachRegenTime()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = Start(saveDir);
+            Player().currentTokens = 3;
+            Player().currentFeatherQuantity = 1;
+            host.Wait(10.2f);
+            JObject save = Quit(host, saveDir);
+            Assert.Equal(3, (int)save["harvesterCurrentActions"]);
+            Assert.Equal(5, (int)save["currentTokens"]);
+            Assert.Equal(2, (int)save["currentFeatherQuantity"]);
+        }
+
+        [Fact]
+        public void IdleWorkersHarvestTheHighestLevelBushOnTheirOwn()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            host.Wait(8.5f);
+            Assert.All(Workers(), w => Assert.Equal("bush_2", Target(w)));
+            Assert.Equal(3, Player().harvesterCurrentActions);
+        }
+
+        [Fact]
+        public void FeatherSpawnsAndTappingItRunsItsAction()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            Entity feather = Pools.sharedInstance.game.GetEntities(GameMatcher.Floating).Single();
+            Assert.Equal(3, Player().currentFeatherQuantity);
+
+            host.Tap(Camera.main.WorldToScreenPoint(feather.GetPosition()));
+            Assert.Empty(Pools.sharedInstance.game.GetEntities(GameMatcher.Floating));
+            Assert.Equal(2, Player().currentFeatherQuantity);
+            Assert.Equal(51, Player().playerHardCurrency);
+
+            host.Wait(5.2f);
+            Assert.Single(Pools.sharedInstance.game.GetEntities(GameMatcher.Floating));
+        }
+
+        [Fact]
+        public void HutTapOpensTheHarvestExplanationAndCloseClosesIt()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            Assert.False(host.Click("MergeKingdomMain/harvest_explanation/close"));
+            TapBeside(host, 2, 10);
+            Assert.True(host.Click("MergeKingdomMain/harvest_explanation/close"));
+            Assert.False(host.Click("MergeKingdomMain/harvest_explanation/close"));
+        }
+    }
+}
