@@ -19,6 +19,7 @@ namespace MergeKingdom.Tests
             "sundial_0@12,3", "hourglass_0@12,4",
             "cursed_stump@3,8", "empty_knight_hut_1@9,8", "phoenix_spirit@3,9", "phoenix_spirit@5,9", "tower_1@7,9",
             "gem_chest_30@10,12", "gem_chest@6,12", "seed_tree@2,12",
+            "bush_1@5,10", "bush_2@5,11", "peasant_hut_1@2,10", "peasant_hut_1@2,11",
         }.OrderBy(s => s).ToList();
 
         private static PersistenceManager Persistence()

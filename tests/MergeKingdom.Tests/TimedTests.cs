@@ -77,12 +77,12 @@ namespace MergeKingdom.Tests
             string saveDir = GameRun.NewSaveDir();
             var host = Connected(saveDir);
             Entity tree = Objects("seed_tree").Single();
-            Assert.Equal(3, Objects("pine_tree_1").Length);
+            Assert.Equal(4, Objects("pine_tree_1").Length);
 
             host.Wait(5.5f);
 
             Assert.Equal(1, tree.objectContainer.currObjectCount);
-            Assert.Equal(4, Objects("pine_tree_1").Length);
+            Assert.Equal(5, Objects("pine_tree_1").Length);
             host.Command("quit");
             host.Wait(0.5f);
             JObject saved = JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")))["playerMapData"][0]["playerMapObjects"]
@@ -104,7 +104,7 @@ namespace MergeKingdom.Tests
             Assert.False(ConnectionManager.IsConnected());
             Assert.Equal(5f, tree.timedAction.targetTime);
             Assert.Equal(0, tree.objectContainer.currObjectCount);
-            Assert.Equal(3, Objects("pine_tree_1").Length);
+            Assert.Equal(4, Objects("pine_tree_1").Length);
         }
 
         [Fact]
@@ -160,7 +160,7 @@ namespace MergeKingdom.Tests
 
             Assert.Equal(new[] { second }, Objects("time_chest"));
             Assert.Contains(Objects("pine_tree_2"), e => e.grid.cell.row == 6 && e.grid.cell.column == 12);
-            Assert.Equal(3, Objects("pine_tree_2").Length);
+            Assert.Equal(4, Objects("pine_tree_2").Length);
         }
 
         [Fact]

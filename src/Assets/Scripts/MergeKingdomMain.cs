@@ -12,6 +12,7 @@ using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.Managers;
+using BrataRen.MergeKingdom.Pathfinding;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
@@ -88,6 +89,8 @@ public class MergeKingdomMain : MonoBehaviour
         UnlockChestContextUIController unlockChestContextUIController = new UnlockChestContextUIController(contextUIController, actionController, unlockTimedChestContextUIController);
         SpeedUpContextUIController speedUpContextUIController = new SpeedUpContextUIController(contextUIController);
         GemChest30DayController gemChest30DayController = new GemChest30DayController(actionController, contextUIController);
+        FeatherSpawnSystem featherSpawnSystem = new FeatherSpawnSystem(actionController);
+        PathFinderController pathFinderController = new PathFinderController(gridController);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
@@ -96,6 +99,9 @@ public class MergeKingdomMain : MonoBehaviour
         objectFactory.vialOfKnowledgeController = vialOfKnowledgeController;
         healController.vialOfKnowledgeController = vialOfKnowledgeController;
         new KeepFootprintExplanationPanelController();
+        new RefillHarvesterActionPopupController(actionController);
+        new WorkerExplanationPanelController();
+        TokenPanelController tokenPanelController = new TokenPanelController();
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -153,6 +159,9 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(pinchController)
             .Add(new TweenController())
             .Add(new StateMachineController());
+        systems.Add(featherSpawnSystem)
+            .Add(tokenPanelController)
+            .Add(pathFinderController);
         SystemsAdapter.Add("camp", systems);
         SystemsAdapter.SetCurrent("camp");
         SystemsAdapter.Initialise();
@@ -163,7 +172,6 @@ public class MergeKingdomMain : MonoBehaviour
     void Update()
     {
         SystemsAdapter.Execute();
-        SystemsAdapter.Cleanup();
         connectionManager.Execute();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
