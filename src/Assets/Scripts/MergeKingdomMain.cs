@@ -1,4 +1,5 @@
 using System.Collections;
+using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
@@ -15,6 +16,7 @@ using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
+using BrataRen.MergeKingdom.UI.Controller;
 using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
@@ -39,6 +41,7 @@ public class MergeKingdomMain : MonoBehaviour
         services.AddService(new AudioService());
         services.AddService(new TiledDataManager());
         services.AddService<IGameBackendService>(new GameBackendService());
+        ContextManager.Inst.RegisterContext(UIDataContext.instance);
         DraneDex draneDex = new DraneDex("dranedex_game_config");
         services.AddService(draneDex);
         ObjectFactory objectFactory = new ObjectFactory();
@@ -78,7 +81,13 @@ public class MergeKingdomMain : MonoBehaviour
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
-        objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        VialOfKnowledgeController vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        objectFactory.vialOfKnowledgeController = vialOfKnowledgeController;
+        DiscoveryJournalHUDController discoveryJournalHUDController = new DiscoveryJournalHUDController();
+        DiscoveryJournalSummaryPanelController discoveryJournalSummaryPanelController = new DiscoveryJournalSummaryPanelController();
+        new DiscoveryJournalObjectDetailsPanelController();
+        new DiscoverPanelController();
+        new DiscoveryJournalChainPanelController(discoveryJournalHUDController, discoveryJournalSummaryPanelController, vialOfKnowledgeController);
 
         gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);

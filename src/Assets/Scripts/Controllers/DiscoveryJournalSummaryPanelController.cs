@@ -41,6 +41,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 foreach (ListItemComponentBinding chain in chains)
                 {
                     Button button = chain.GetComponentInChildren<Button>(true);
+                    button.onClick.RemoveAllListeners();
                     button.onClick.AddListener(() => { OnChainSelected(chain); });
                 }
             };

@@ -1192,7 +1192,7 @@ namespace BrataRen.MergeKingdom.Data
             if (playerData.unlockedDiscoveredObjectsId == null)
                 playerData.unlockedDiscoveredObjectsId = new List<string>();
 
-            return hasDiscovered;
+            return hasDiscovered && playerData.unlockedDiscoveredObjectsId.Contains(id);
         }
 
         public float GetDiscoveryChainRarityForId(string objectId)

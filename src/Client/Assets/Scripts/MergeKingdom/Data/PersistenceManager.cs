@@ -875,7 +875,7 @@ namespace BrataRen.MergeKingdom.Data
 
       if (forceFreshLoad || playerData == null)
       {
-        playerData = new PlayerData {currLevel = GetTargetLevelNum()};
+        playerData = new PlayerData {currLevel = GetTargetLevelNum(), enabledJournal = true};
       }
 
       playerData.saveVersion = versionString;
