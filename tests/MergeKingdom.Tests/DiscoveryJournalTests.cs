@@ -33,7 +33,7 @@ namespace MergeKingdom.Tests
             return Chain + "listComponentBindingRect/chainScrollContent/game.ui.discover.chain_item." + i + "/";
         }
 
-        private static string Text(string path)
+        private static string Shown(string path)
         {
             return GameObject.Find(path).GetComponent<Text>().text;
         }
@@ -77,7 +77,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(Journal));
             Assert.Equal("discovery_journal_summary", State());
             host.Wait(0.2f);
-            Assert.Equal("0/4", Text(Summary + "listComponentBindingRect/content/game.ui.discovery.chain_item.0/progress"));
+            Assert.Equal("0/4", Shown(Summary + "listComponentBindingRect/content/game.ui.discovery.chain_item.0/progress"));
             Assert.True(host.Click(Summary + "close"));
             Assert.Equal("game", State());
 
@@ -87,9 +87,9 @@ namespace MergeKingdom.Tests
             host.Wait(0.2f);
             Assert.Equal("discovery_journal_chain_details", State());
             Assert.Equal("Pine Trees", UIDataContext.GetSelectedDiscoveryChain().displayName);
-            Assert.Equal("1/4", Text(Chain + "count"));
+            Assert.Equal("1/4", Shown(Chain + "count"));
             Assert.Equal(new[] { "Undiscovered", "Tap to discover", "Undiscovered", "Undiscovered" },
-                Enumerable.Range(0, 4).Select(i => Text(Element(i) + "description")));
+                Enumerable.Range(0, 4).Select(i => Shown(Element(i) + "description")));
         }
 
         [Fact]
@@ -125,16 +125,16 @@ namespace MergeKingdom.Tests
             var host = StartAndMergeSaplings(saveDir);
             Assert.True(host.Click(Journal));
             host.Wait(0.2f);
-            Assert.Equal("???", Text(Element(1) + "displayName"));
+            Assert.Equal("???", Shown(Element(1) + "displayName"));
 
             Assert.True(host.Click(Element(2) + "unlockButton"));
             Assert.Empty(Player().unlockedDiscoveredObjectsId);
-            Assert.Equal("???", Text(Element(2) + "displayName"));
+            Assert.Equal("???", Shown(Element(2) + "displayName"));
 
             Assert.True(host.Click(Element(1) + "unlockButton"));
             Assert.Equal(new[] { "pine_tree_2" }, Player().unlockedDiscoveredObjectsId);
-            Assert.Equal("Pine Tree", Text(Element(1) + "displayName"));
-            Assert.Equal("A sturdy pine.", Text(Element(1) + "description"));
+            Assert.Equal("Pine Tree", Shown(Element(1) + "displayName"));
+            Assert.Equal("A sturdy pine.", Shown(Element(1) + "description"));
             Assert.Null(GameObject.Find(Element(1) + "unlockButton"));
             Assert.Equal("3", UIDataContext.instance.GetValue<string>("game.ui.discover.chain_item.1.properties_item.0.quantity"));
             Assert.Equal("1/4", UIDataContext.instance.GetValue<string>("game.ui.discovery.objects.text"));
@@ -154,7 +154,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(Element(1) + "selectionButton"));
             host.Wait(0.2f);
             Assert.Equal("discovery_journal_object_details", State());
-            Assert.Equal("Pine Trees/Pine Tree", Text(Details + "chainScrollContent/title"));
+            Assert.Equal("Pine Trees/Pine Tree", Shown(Details + "chainScrollContent/title"));
             Assert.Equal("Merge three to grow a Great Pine.",
                 UIDataContext.instance.GetValue<string>("game.ui.discovery.chain.element.property_item.0.description"));
             Assert.True(host.Click(Details + "back"));
@@ -194,7 +194,7 @@ namespace MergeKingdom.Tests
             var host = StartAndMergeSaplings(GameRun.NewSaveDir());
             DraneDex draneDex = ServiceLocator.Instance.GetService<DraneDex>();
             Assert.Contains("discover_popup", draneDex.stateActivePanels);
-            Assert.Equal("Pine Tree", Text("MergeKingdomMain/discover_popup/displayName"));
+            Assert.Equal("Pine Tree", Shown("MergeKingdomMain/discover_popup/displayName"));
             var tutorial = new TutorialData { id = "journal_test", startEvent = "move_next", steps = new List<TutorialStep> { new TutorialStep { waitEvent = "never" } } };
             TutorialSystem.Initialize(new TutorialConfig { tutorials = new List<TutorialData> { tutorial } }, new NoActions());
             try
