@@ -1,4 +1,5 @@
 using System.Collections;
+using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
@@ -16,6 +17,7 @@ using BrataRen.MergeKingdom.Pathfinding;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
+using BrataRen.MergeKingdom.UI.Controller;
 using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
@@ -41,6 +43,7 @@ public class MergeKingdomMain : MonoBehaviour
         services.AddService(new AudioService());
         services.AddService(new TiledDataManager());
         services.AddService<IGameBackendService>(new GameBackendService());
+        ContextManager.Inst.RegisterContext(UIDataContext.instance);
         DraneDex draneDex = new DraneDex("dranedex_game_config");
         services.AddService(draneDex);
         ObjectFactory objectFactory = new ObjectFactory();
@@ -102,6 +105,11 @@ public class MergeKingdomMain : MonoBehaviour
         new RefillHarvesterActionPopupController(actionController);
         new WorkerExplanationPanelController();
         TokenPanelController tokenPanelController = new TokenPanelController();
+        DiscoveryJournalHUDController discoveryJournalHUDController = new DiscoveryJournalHUDController();
+        DiscoveryJournalSummaryPanelController discoveryJournalSummaryPanelController = new DiscoveryJournalSummaryPanelController();
+        new DiscoveryJournalObjectDetailsPanelController();
+        new DiscoverPanelController();
+        new DiscoveryJournalChainPanelController(discoveryJournalHUDController, discoveryJournalSummaryPanelController, vialOfKnowledgeController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
