@@ -15,6 +15,7 @@ using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
+using BrataRen.MergeKingdom.UI.Controller;
 using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
@@ -23,6 +24,7 @@ public class MergeKingdomMain : MonoBehaviour
 {
     private PersistenceManager persistenceManager;
     private WorldController worldController;
+    private CraftingPanelController craftingPanelController;
 
     IEnumerator Start()
     {
@@ -47,6 +49,7 @@ public class MergeKingdomMain : MonoBehaviour
         EconomyTracker.Initialize();
         TrackerPayload.Initialize();
         TutorialTracker.Initialize();
+        UIDataContext uiDataContext = UIDataContext.instance;
 
         persistenceManager.SetupPlayer();
         while (!persistenceManager.IsDataLoadComplete())
@@ -74,11 +77,16 @@ public class MergeKingdomMain : MonoBehaviour
         GameController gameController = new GameController(worldController, mergeController, persistenceManager, gridRenderController, highlightController);
         MergePreviewController mergePreviewController = new MergePreviewController(worldController, mergeController, gridRenderController);
         FootprintEffectController footprintEffectController = new FootprintEffectController(gridController, gridRenderController);
+        ObjectRecipeController objectRecipeController = new ObjectRecipeController(actionController, contextUIController, cameraContainerController, worldController, gridController, persistenceManager);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
         objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        CraftingSlotManageController craftingSlotManageController = new CraftingSlotManageController();
+        CraftingSlotCancelController craftingSlotCancelController = new CraftingSlotCancelController();
+        CraftingBuyResourcesController craftingBuyResourcesController = new CraftingBuyResourcesController();
+        craftingPanelController = new CraftingPanelController(persistenceManager, worldController, craftingSlotManageController, craftingSlotCancelController, craftingBuyResourcesController, actionController);
 
         gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);
@@ -86,6 +94,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(harvestController);
         gestureController.AddTapHandler(questController);
         gestureController.AddTapHandler(gameController);
+        gestureController.AddTapHandler(objectRecipeController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -93,10 +102,12 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddDragHandler(mergePreviewController);
         gestureController.AddDragHandler(highlightController);
         gestureController.AddDragHandler(footprintEffectController);
+        gestureController.AddDragHandler(objectRecipeController);
         gestureController.AddDragHandler(gameController);
         gestureController.AddDragHandler(new DraggingController(cameraContainerController));
         gestureController.AddDoubleTapHanlder(selectionPopupController);
         gestureController.AddDoubleTapHanlder(harvestController);
+        gestureController.AddDoubleTapHanlder(objectRecipeController);
         gestureController.AddPinchHandler(pinchController);
 
         Systems systems = new Systems()
@@ -109,6 +120,7 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(highlightController)
             .Add(gameController)
             .Add(footprintEffectController)
+            .Add(objectRecipeController)
             .Add(healController)
             .Add(harvestController)
             .Add(questController)
@@ -133,6 +145,8 @@ public class MergeKingdomMain : MonoBehaviour
         SystemsAdapter.Cleanup();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
+        if (craftingPanelController != null)
+            craftingPanelController.Update();
     }
 
     void OnApplicationPause(bool pauseStatus)

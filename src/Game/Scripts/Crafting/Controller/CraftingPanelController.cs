@@ -211,7 +211,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
         private void SetupToggles()
         {
             var upperToggleGroup = this.mainCraftingPanelView.GetView<DraneDexRectView>("upperCategoryFilter")
-                                        .GetComponentInChildren<BetterToggleGroup>();
+                                        .GetComponentInChildren<BetterToggleGroup>(true);
 
             upperToggleGroup.OnChange += delegate(Toggle active)
             {
@@ -238,7 +238,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
             };
 
             var subToggleGroup = this.mainCraftingPanelView.GetView<DraneDexRectView>("subCategoryFilter")
-                                     .GetComponentInChildren<BetterToggleGroup>();
+                                     .GetComponentInChildren<BetterToggleGroup>(true);
 
             subToggleGroup.OnChange += delegate(Toggle active)
             {
@@ -412,8 +412,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
         private void StartCrafting(CraftingData craftingData)
         {
             ObjectDataVO outputObject = GetCorrectObjectData(craftingData);
-            var blockId = GetCorrectObjectIdToCraft(craftingData);
-            this.dataProvider.SaveCraftingItem(blockId, craftingData.craftTime, this.persistenceManager.GetNextObjId());
+            this.dataProvider.SaveCraftingItem(craftingData.id, craftingData.craftTime, this.persistenceManager.GetNextObjId());
             GameTracker.TrackCrafting(craftingData.id, craftingData.type.ToString(), outputObject.level);
             this.LoadCraftingData();
         }
@@ -635,9 +634,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
                 ObjectDataVO objData = string.IsNullOrEmpty(craftingData.outputObjectId) ? this.dataProvider.GetObject(pco.id) : this.dataProvider.GetObject(craftingData.outputObjectId);
 
                 var entity = this.objectFactory.CreateGridEntity(objData);
-                Cell previousCell = this.worldController.GetRandomEmptyCell();
-
-                this.worldController.SetEntityPosition(entity, previousCell.row, previousCell.column, null,
+                this.worldController.SetEntityPosition(entity, freeCell.row, freeCell.column, null,
                     false, Functions.QuadraticEaseInOut);
 
                 this.dataProvider.RemoveCraftingItem(pco.uniqueId);

@@ -391,7 +391,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		private void UpdateAllRecipeHoldersState(bool updateUnselectContext = true)
 		{
-			if (!SystemsAdapter.currentId.Equals("camp"))
+			if (SystemsAdapter.currentId != "camp")
 			{
 				return;
 			}
