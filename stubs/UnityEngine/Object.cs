@@ -88,7 +88,7 @@ namespace UnityEngine
                             if (copy.GetValue(i) is Object e && map.TryGetValue(e, out Object m)) copy.SetValue(m, i);
                         field.SetValue(component, copy);
                     }
-                    else if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
+                    else if (value is IList list && value.GetType().IsGenericType)
                     {
                         IList copy = (IList)Activator.CreateInstance(value.GetType());
                         foreach (object e in list) copy.Add(e is Object eo && map.TryGetValue(eo, out Object m) ? m : e);

@@ -12,7 +12,7 @@ namespace MergeKingdom.Tests
 {
     public class GameStartTests
     {
-        private static readonly string[] FirstLevel = { "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5" };
+        private static readonly string[] FirstLevel = { "brick_1@4,13", "brick_1@6,13", "brick_1@8,13", "iron_ore_1@12,13", "iron_ore_1@14,13", "keep_1@2,13", "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5", "stone_pile_1@10,13" };
 
         private static PersistenceManager Persistence()
         {
