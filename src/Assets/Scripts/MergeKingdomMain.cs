@@ -27,6 +27,7 @@ public class MergeKingdomMain : MonoBehaviour
     private PersistenceManager persistenceManager;
     private WorldController worldController;
     private ConnectionManager connectionManager;
+    private CraftingPanelController craftingPanelController;
 
     IEnumerator Start()
     {
@@ -94,6 +95,7 @@ public class MergeKingdomMain : MonoBehaviour
         GemChest30DayController gemChest30DayController = new GemChest30DayController(actionController, contextUIController);
         FeatherSpawnSystem featherSpawnSystem = new FeatherSpawnSystem(actionController);
         PathFinderController pathFinderController = new PathFinderController(gridController);
+        ObjectRecipeController objectRecipeController = new ObjectRecipeController(actionController, contextUIController, cameraContainerController, worldController, gridController, persistenceManager);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
@@ -110,6 +112,10 @@ public class MergeKingdomMain : MonoBehaviour
         new DiscoveryJournalObjectDetailsPanelController();
         new DiscoverPanelController();
         new DiscoveryJournalChainPanelController(discoveryJournalHUDController, discoveryJournalSummaryPanelController, vialOfKnowledgeController);
+        CraftingSlotManageController craftingSlotManageController = new CraftingSlotManageController();
+        CraftingSlotCancelController craftingSlotCancelController = new CraftingSlotCancelController();
+        CraftingBuyResourcesController craftingBuyResourcesController = new CraftingBuyResourcesController();
+        craftingPanelController = new CraftingPanelController(persistenceManager, worldController, craftingSlotManageController, craftingSlotCancelController, craftingBuyResourcesController, actionController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -122,6 +128,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(unlockChestContextUIController);
         gestureController.AddTapHandler(speedUpContextUIController);
         gestureController.AddTapHandler(gemChest30DayController);
+        gestureController.AddTapHandler(objectRecipeController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -129,6 +136,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddDragHandler(mergePreviewController);
         gestureController.AddDragHandler(highlightController);
         gestureController.AddDragHandler(footprintEffectController);
+        gestureController.AddDragHandler(objectRecipeController);
         gestureController.AddDragHandler(gameController);
         gestureController.AddDragHandler(new DraggingController(cameraContainerController));
         gestureController.AddDragHandler(unlockTimedChestContextUIController);
@@ -136,6 +144,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddDragHandler(speedUpContextUIController);
         gestureController.AddDoubleTapHanlder(selectionPopupController);
         gestureController.AddDoubleTapHanlder(harvestController);
+        gestureController.AddDoubleTapHanlder(objectRecipeController);
         gestureController.AddPinchHandler(pinchController);
 
         Systems systems = new Systems()
@@ -148,6 +157,7 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(highlightController)
             .Add(gameController)
             .Add(footprintEffectController)
+            .Add(objectRecipeController)
             .Add(healController)
             .Add(harvestController)
             .Add(questController)
@@ -183,6 +193,8 @@ public class MergeKingdomMain : MonoBehaviour
         connectionManager.Execute();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
+        if (craftingPanelController != null)
+            craftingPanelController.Update();
     }
 
     void OnApplicationPause(bool pauseStatus)
