@@ -184,7 +184,8 @@ namespace MergeKingdom.Tests
             for (int i = 0; i < 4; i++)
                 Data().SaveCraftingItem("sword_1", 60, i + 1);
             Data().AddSoftCurrency(100);
-            Assert.True(host.Click("MergeKingdomMain/crafting_buy_resources/cancelBuyResources"));
+            Assert.Equal("currency_shop_popup", ServiceLocator.Instance.GetService<BrataRen.Framework.GUI.DraneDex>().currentState.state);
+            Assert.True(host.Click("MergeKingdomMain/top_bar/craftingHUDButton"));
             Assert.True(host.Click(Panel + "startCraftingButton"));
             Assert.Equal(4, Data().GetAllSavedCraftingData().Count);
             Assert.Equal(100, Data().GetSoftCurrency());
