@@ -133,6 +133,13 @@ namespace MergeKingdom.Host
         {
             GameObject target = GameObject.Find(path);
             Button button = target == null ? null : target.GetComponent<Button>();
+            Toggle toggle = target == null ? null : target.GetComponent<Toggle>();
+            if (button == null && toggle != null && toggle.isActiveAndEnabled && toggle.interactable)
+            {
+                toggle.isOn = !toggle.isOn;
+                Frame();
+                return true;
+            }
             if (button == null || !button.isActiveAndEnabled || !button.interactable)
             {
                 Console.WriteLine("host: no active button at " + path);

@@ -1,4 +1,5 @@
 using System.Collections;
+using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
@@ -6,6 +7,7 @@ using BrataRen.Framework.Services.ABTest;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Services.GameBackend;
+using BrataRen.Framework.Services.Store;
 using BrataRen.Framework.Services.User;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
@@ -15,6 +17,7 @@ using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
+using BrataRen.MergeKingdom.UI.Controller;
 using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
@@ -23,6 +26,8 @@ public class MergeKingdomMain : MonoBehaviour
 {
     private PersistenceManager persistenceManager;
     private WorldController worldController;
+    private ShopPanelController shopPanelController;
+    private StarterPackPanelController starterPackPanelController;
 
     IEnumerator Start()
     {
@@ -39,6 +44,8 @@ public class MergeKingdomMain : MonoBehaviour
         services.AddService(new AudioService());
         services.AddService(new TiledDataManager());
         services.AddService<IGameBackendService>(new GameBackendService());
+        services.AddService(new StoreProvider(services.GetService<DataProvider>().GetData<StoreItemDataRoot>(DataProvider.STORE_CURRENCY_ITEM).root));
+        ContextManager.Inst.RegisterContext(UIDataContext.instance);
         DraneDex draneDex = new DraneDex("dranedex_game_config");
         services.AddService(draneDex);
         ObjectFactory objectFactory = new ObjectFactory();
@@ -79,6 +86,12 @@ public class MergeKingdomMain : MonoBehaviour
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
         objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        new ShopCurrencyPanelController(worldController, cameraContainerController, actionController).Initialize();
+        new ShopHUDController();
+        shopPanelController = new ShopPanelController(worldController, actionController, cameraContainerController, persistenceManager);
+        starterPackPanelController = new StarterPackPanelController(worldController, actionController, persistenceManager);
+        DupeController dupeController = new DupeController(contextUIController);
+        DupePopupController dupePopupController = new DupePopupController(actionController);
 
         gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);
@@ -86,6 +99,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(harvestController);
         gestureController.AddTapHandler(questController);
         gestureController.AddTapHandler(gameController);
+        gestureController.AddTapHandler(dupeController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -113,6 +127,8 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(harvestController)
             .Add(questController)
             .Add(versionUpdateActionController)
+            .Add(dupeController)
+            .Add(dupePopupController)
             .Add(gridRenderController)
             .Add(new GameBackgroundController())
             .Add(contextUIController)
@@ -133,6 +149,11 @@ public class MergeKingdomMain : MonoBehaviour
         SystemsAdapter.Cleanup();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
+        if (shopPanelController != null)
+        {
+            shopPanelController.Update();
+            starterPackPanelController.Update();
+        }
     }
 
     void OnApplicationPause(bool pauseStatus)

@@ -5,8 +5,6 @@ namespace BrataRen.MergeKingdom.Data
 		CoinPack,
 		GemPack,
 		GemPack30Day,
-		StarterPack,
-		GOLD,
-		GEM
+		StarterPack
 	}
 }

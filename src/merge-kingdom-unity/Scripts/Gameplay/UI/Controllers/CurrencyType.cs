@@ -3,7 +3,6 @@ namespace BrataRen.MergeKingdom.Data
     public enum CurrencyType
     {
         COIN,
-        GOLD,
         GEM
     }
 }

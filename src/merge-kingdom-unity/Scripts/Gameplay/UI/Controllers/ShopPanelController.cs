@@ -133,14 +133,15 @@ namespace BrataRen.MergeKingdom.UI.Controller
 
                     bool success = false;
                     string purchaseId = string.Empty;
+                    bool inStock = shopItem.shopCategory != ShopItemCategory.TIMED_ITEM || dataProvider.GetNumTimedObjectRemaining(slotNum) > 0;
 
-                    if (shopItemSelected.currencyType.Equals(CurrencyType.GOLD))
+                    if (inStock && shopItemSelected.currencyType.Equals(CurrencyType.COIN))
                     {
                         success = dataProvider.SpendGold(purchaseCost);
                         purchaseId = "gold";
                     }
 
-                    if (shopItemSelected.currencyType.Equals(CurrencyType.GEM))
+                    if (inStock && shopItemSelected.currencyType.Equals(CurrencyType.GEM))
                     {
                         if (success = dataProvider.HasHC(purchaseCost))
                         {
@@ -180,7 +181,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
                     {
                         draneDex.ChangeState("currency_shop_popup");
                         
-                        ShopCurrencyPanelController.SlideToFirstType(shopItemSelected.currencyType.Equals(CurrencyType.GEM) ? StoreItemType.GEM : StoreItemType.GOLD);
+                        ShopCurrencyPanelController.SlideToFirstType(shopItemSelected.currencyType.Equals(CurrencyType.GEM) ? StoreItemType.GemPack : StoreItemType.CoinPack);
                     }
                 }
                 else
