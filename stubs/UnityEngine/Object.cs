@@ -79,7 +79,7 @@ namespace UnityEngine
                     object value = field.GetValue(component);
                     if (value is Object o && map.TryGetValue(o, out Object mapped))
                         field.SetValue(component, mapped);
-                    else if (value is Events.UnityEventBase)
+                    else if (value is Events.UnityEventBase || (value is ICollection && !(value is IList)))
                         field.SetValue(component, Activator.CreateInstance(value.GetType()));
                     else if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
                     {

@@ -12,7 +12,7 @@ namespace MergeKingdom.Tests
 {
     public class GameStartTests
     {
-        private static readonly string[] FirstLevel = { "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5" };
+        private static readonly string[] FirstLevel = { "keep_0@2,15", "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5", "stone_1@10,15", "stone_1@11,15", "stone_1@13,15" };
 
         private static PersistenceManager Persistence()
         {
