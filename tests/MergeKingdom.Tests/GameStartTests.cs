@@ -21,6 +21,7 @@ namespace MergeKingdom.Tests
             "gem_chest_30@10,12", "gem_chest@6,12", "seed_tree@2,12",
             "bush_1@5,10", "bush_2@5,11", "peasant_hut_1@2,10", "peasant_hut_1@2,11",
             "brick_1@4,13", "brick_1@6,13", "brick_1@8,13", "iron_ore_1@12,13", "iron_ore_1@14,13", "keep_1@2,13", "stone_pile_1@10,13",
+            "stone_1@10,15", "stone_1@11,15", "stone_1@13,15",
         }.OrderBy(s => s).ToList();
 
         private static PersistenceManager Persistence()

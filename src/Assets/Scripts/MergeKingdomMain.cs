@@ -7,6 +7,7 @@ using BrataRen.Framework.Services.ABTest;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Services.GameBackend;
+using BrataRen.Framework.Services.Store;
 using BrataRen.Framework.Services.User;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
@@ -28,6 +29,8 @@ public class MergeKingdomMain : MonoBehaviour
     private WorldController worldController;
     private ConnectionManager connectionManager;
     private CraftingPanelController craftingPanelController;
+    private ShopPanelController shopPanelController;
+    private StarterPackPanelController starterPackPanelController;
 
     IEnumerator Start()
     {
@@ -44,6 +47,7 @@ public class MergeKingdomMain : MonoBehaviour
         services.AddService(new AudioService());
         services.AddService(new TiledDataManager());
         services.AddService<IGameBackendService>(new GameBackendService());
+        services.AddService(new StoreProvider(services.GetService<DataProvider>().GetData<StoreItemDataRoot>(DataProvider.STORE_CURRENCY_ITEM).root));
         ContextManager.Inst.RegisterContext(UIDataContext.instance);
         DraneDex draneDex = new DraneDex("dranedex_game_config");
         services.AddService(draneDex);
@@ -116,6 +120,12 @@ public class MergeKingdomMain : MonoBehaviour
         CraftingSlotCancelController craftingSlotCancelController = new CraftingSlotCancelController();
         CraftingBuyResourcesController craftingBuyResourcesController = new CraftingBuyResourcesController();
         craftingPanelController = new CraftingPanelController(persistenceManager, worldController, craftingSlotManageController, craftingSlotCancelController, craftingBuyResourcesController, actionController);
+        new ShopCurrencyPanelController(worldController, cameraContainerController, actionController).Initialize();
+        new ShopHUDController();
+        shopPanelController = new ShopPanelController(worldController, actionController, cameraContainerController, persistenceManager);
+        starterPackPanelController = new StarterPackPanelController(worldController, actionController, persistenceManager);
+        DupeController dupeController = new DupeController(contextUIController);
+        DupePopupController dupePopupController = new DupePopupController(actionController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -129,6 +139,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(speedUpContextUIController);
         gestureController.AddTapHandler(gemChest30DayController);
         gestureController.AddTapHandler(objectRecipeController);
+        gestureController.AddTapHandler(dupeController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -167,6 +178,8 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(unlockChestContextUIController)
             .Add(speedUpContextUIController)
             .Add(gemChest30DayController)
+            .Add(dupeController)
+            .Add(dupePopupController)
             .Add(gridRenderController)
             .Add(cloudController)
             .Add(towerHealController)
@@ -195,6 +208,11 @@ public class MergeKingdomMain : MonoBehaviour
             persistenceManager.Update();
         if (craftingPanelController != null)
             craftingPanelController.Update();
+        if (shopPanelController != null)
+        {
+            shopPanelController.Update();
+            starterPackPanelController.Update();
+        }
     }
 
     void OnApplicationPause(bool pauseStatus)
