@@ -1,5 +1,7 @@
 // Stand-in for Unity's rendering, animation, effects and audio components (Sprite, SpriteRenderer, Material,
-// Animator, ParticleSystem, SpriteAtlas): they keep the values set on them and draw nothing.
+// Animator, ParticleSystem, SpriteAtlas): they keep the values set on them and draw nothing. An Animator plays
+// the clips its prefab file lists (a state or trigger name, a length, events) and sends their events to the
+// object's MonoBehaviours as the clip time reaches them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -43,18 +45,84 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        private static readonly List<Animator> playing = new List<Animator>();
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        public AnimationClip[] clips = new AnimationClip[0];
+        private AnimationClip clip;
+        private float clipTime;
+        private int nextEvent;
         public float speed { get; set; } = 1f;
         public string currentState { get; private set; }
-        public void SetTrigger(string name) { parameters[name] = true; }
+        public void SetTrigger(string name) { parameters[name] = true; PlayClip(name); }
         public void ResetTrigger(string name) { parameters.Remove(name); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && (bool)v; }
         public void SetInteger(string name, int value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public void Play(string stateName) { currentState = stateName; }
+        public void Play(string stateName) { currentState = stateName; PlayClip(stateName); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-        public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; }
+        public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; PlayClip(stateName); }
+
+        private void PlayClip(string name)
+        {
+            AnimationClip found = System.Array.Find(clips, c => c.name == name);
+            if (found == null) return;
+            currentState = name;
+            clip = found;
+            clipTime = 0;
+            nextEvent = 0;
+            if (!playing.Contains(this)) playing.Add(this);
+        }
+
+        internal static void AdvanceAll(float deltaTime)
+        {
+            playing.RemoveAll(a => a.destroyed || a.clip == null);
+            foreach (Animator animator in playing.ToArray())
+                if (animator.isActiveAndEnabled) animator.Advance(deltaTime);
+        }
+
+        private void Advance(float deltaTime)
+        {
+            AnimationClip current = clip;
+            clipTime += deltaTime * speed;
+            while (clip == current && nextEvent < current.events.Length && current.events[nextEvent].time <= clipTime)
+                Send(current.events[nextEvent++]);
+            if (clip == current && clipTime >= current.length) clip = null;
+        }
+
+        private void Send(AnimationEvent animationEvent)
+        {
+            foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>())
+            {
+                System.Reflection.MethodInfo method = mb.GetType().GetMethod(animationEvent.functionName);
+                if (method == null) continue;
+                System.Reflection.ParameterInfo[] parameters = method.GetParameters();
+                if (parameters.Length == 0) { PlayerLoop.Call(mb, animationEvent.functionName); continue; }
+                System.Type type = parameters[0].ParameterType;
+                object argument = type.IsEnum ? System.Enum.Parse(type, animationEvent.stringParameter)
+                    : type == typeof(string) ? animationEvent.stringParameter
+                    : type == typeof(int) ? animationEvent.intParameter
+                    : (object)animationEvent.floatParameter;
+                PlayerLoop.Call(mb, animationEvent.functionName, argument);
+            }
+        }
+    }
+
+    // A clip of an Animator's state or trigger: its length and the events it sends, as the prefab file lists them.
+    public class AnimationClip
+    {
+        public string name;
+        public float length;
+        public AnimationEvent[] events = new AnimationEvent[0];
+    }
+
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName;
+        public string stringParameter;
+        public int intParameter;
+        public float floatParameter;
     }
 
     public struct AnimatorStateInfo
