@@ -149,10 +149,10 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddDragHandler(footprintEffectController);
         gestureController.AddDragHandler(objectRecipeController);
         gestureController.AddDragHandler(gameController);
-        gestureController.AddDragHandler(new DraggingController(cameraContainerController));
         gestureController.AddDragHandler(unlockTimedChestContextUIController);
         gestureController.AddDragHandler(unlockChestContextUIController);
         gestureController.AddDragHandler(speedUpContextUIController);
+        gestureController.AddDragHandler(new DraggingController(cameraContainerController));
         gestureController.AddDoubleTapHanlder(selectionPopupController);
         gestureController.AddDoubleTapHanlder(harvestController);
         gestureController.AddDoubleTapHanlder(objectRecipeController);
