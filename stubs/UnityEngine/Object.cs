@@ -70,9 +70,21 @@ namespace UnityEngine
             return map[original];
         }
 
+        private static readonly MethodInfo MemberwiseCopy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        private static bool IsSerializableClass(Type type)
+        {
+            return type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false);
+        }
+
         private static void RemapFields(Component component, Dictionary<Object, Object> map)
         {
-            for (Type type = component.GetType(); type != null && type != typeof(Component); type = type.BaseType)
+            RemapFields(component, typeof(Component), map);
+        }
+
+        private static void RemapFields(object component, Type stop, Dictionary<Object, Object> map)
+        {
+            for (Type type = component.GetType(); type != null && type != stop; type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -92,6 +104,19 @@ namespace UnityEngine
                     {
                         IList copy = (IList)Activator.CreateInstance(value.GetType());
                         foreach (object e in list) copy.Add(e is Object eo && map.TryGetValue(eo, out Object m) ? m : e);
+                        field.SetValue(component, copy);
+                    }
+                    else if (value is Array items && IsSerializableClass(items.GetType().GetElementType()))
+                    {
+                        Array copy = (Array)items.Clone();
+                        for (int i = 0; i < copy.Length; i++)
+                        {
+                            object item = copy.GetValue(i);
+                            if (item == null) continue;
+                            item = MemberwiseCopy.Invoke(item, null);
+                            RemapFields(item, typeof(object), map);
+                            copy.SetValue(item, i);
+                        }
                         field.SetValue(component, copy);
                     }
                 }
@@ -352,7 +377,21 @@ namespace UnityEngine
         internal bool awoken;
         internal bool started;
 
-        internal override void ResetClone() { awoken = false; started = false; }
+        internal override void ResetClone()
+        {
+            awoken = false;
+            started = false;
+            MonoBehaviour fresh = null;
+            for (Type type = GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsNotSerialized && (field.IsPublic || field.IsDefined(typeof(SerializeField), false))) continue;
+                    fresh = fresh ?? (MonoBehaviour)Activator.CreateInstance(GetType(), true);
+                    field.SetValue(this, field.GetValue(fresh));
+                }
+            }
+        }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return PlayerLoop.StartCoroutine(this, routine); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, null)); }

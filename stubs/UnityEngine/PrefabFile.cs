@@ -1,6 +1,7 @@
 // Stand-in for Unity's prefab assets: builds a GameObject tree (outside the scene) from a plain prefab file:
 // { "name", "active", "tag", "rect", "components": [ { "type": "ClassName", "field": value, ... } ], "children": [ ... ] }
-// A field value { "ref": "child/path", "component": "ClassName" } points at an object of the same prefab.
+// A field value { "ref": "child/path", "component": "ClassName" } points at an object of the same prefab
+// (also inside a list or a serializable class).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,16 +55,44 @@ namespace UnityEngine
             Action<object> set = v => { if (field != null) field.SetValue(component, v); else property.SetValue(component, v); };
             if (value.Value is JObject reference && reference["ref"] != null)
             {
+                references.Add(root => set(Resolve(root, reference)));
+                return;
+            }
+            if (value.Value.SelectTokens("..ref").Any())
+            {
                 references.Add(root =>
                 {
-                    string path = (string)reference["ref"];
-                    Transform target = path == "" ? root.transform : root.transform.Find(path);
-                    string componentType = (string)reference["component"];
-                    set(componentType != null ? (object)target.gameObject.GetComponent(FindType(componentType)) : target.gameObject);
+                    var serializer = JsonSerializer.Create(JsonUtility.settings);
+                    serializer.Converters.Add(new ReferenceConverter(root));
+                    set(value.Value.ToObject(memberType, serializer));
                 });
                 return;
             }
             set(value.Value.ToObject(memberType, JsonSerializer.Create(JsonUtility.settings)));
+        }
+
+        private static object Resolve(GameObject root, JObject reference)
+        {
+            string path = (string)reference["ref"];
+            Transform target = path == "" ? root.transform : root.transform.Find(path);
+            string componentType = (string)reference["component"];
+            return componentType != null ? (object)target.gameObject.GetComponent(FindType(componentType)) : target.gameObject;
+        }
+
+        private class ReferenceConverter : JsonConverter
+        {
+            private readonly GameObject root;
+
+            public ReferenceConverter(GameObject root) { this.root = root; }
+
+            public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                return Resolve(root, JObject.Load(reader));
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
         }
 
         internal static Type FindType(string name)

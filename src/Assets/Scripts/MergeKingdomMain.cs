@@ -15,14 +15,18 @@ using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
+using BrataRen.MergeKingdom.UI.Controller;
 using com.adjust.sdk;
 using Entitas;
+using Game.Scripts.Controllers.UI.HeroQuest;
 using UnityEngine;
 
 public class MergeKingdomMain : MonoBehaviour
 {
     private PersistenceManager persistenceManager;
     private WorldController worldController;
+    private ShopPanelController shopPanelController;
+    private HeroQuestPanelController heroQuestPanelController;
 
     IEnumerator Start()
     {
@@ -63,6 +67,8 @@ public class MergeKingdomMain : MonoBehaviour
         ContainerStateController containerStateController = new ContainerStateController(gridRenderController, gridController);
         ActionController actionController = new ActionController(worldController, gridController, healController, missionController, containerStateController, persistenceManager, gridRenderController, objectUITweenController);
         gridRenderController.actionController = actionController;
+        missionController.actionController = actionController;
+        missionController.worldController = worldController;
         HarvestController harvestController = new HarvestController(worldController, actionController, contextUIController, missionController);
         QuestController questController = new QuestController(contextUIController, actionController, worldController, persistenceManager);
         objectFactory.Initialize(gridController, persistenceManager, actionController, harvestController, worldController, questController, contextUIController, containerStateController);
@@ -75,10 +81,19 @@ public class MergeKingdomMain : MonoBehaviour
         MergePreviewController mergePreviewController = new MergePreviewController(worldController, mergeController, gridRenderController);
         FootprintEffectController footprintEffectController = new FootprintEffectController(gridController, gridRenderController);
 
+        _ = UIDataContext.instance;
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
         objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        new QuestPanelController(contextUIController, missionController, actionController);
+        MissionHUDController missionHUDController = new MissionHUDController(missionController);
+        new MissionDetailsPopupController(missionController, missionHUDController);
+        new GenericPanelPopupController();
+        HeroQuestContextController heroQuestContextController = new HeroQuestContextController(worldController, contextUIController);
+        ShopPanelController shopPanelController = new ShopPanelController(worldController, actionController, cameraContainerController, persistenceManager);
+        this.shopPanelController = shopPanelController;
+        heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
 
         gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);
@@ -86,6 +101,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(harvestController);
         gestureController.AddTapHandler(questController);
         gestureController.AddTapHandler(gameController);
+        gestureController.AddTapHandler(heroQuestContextController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -112,6 +128,7 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(healController)
             .Add(harvestController)
             .Add(questController)
+            .Add(heroQuestContextController)
             .Add(versionUpdateActionController)
             .Add(gridRenderController)
             .Add(new GameBackgroundController())
@@ -133,6 +150,10 @@ public class MergeKingdomMain : MonoBehaviour
         SystemsAdapter.Cleanup();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
+        if (shopPanelController != null)
+            shopPanelController.Update();
+        if (heroQuestPanelController != null)
+            heroQuestPanelController.Update();
     }
 
     void OnApplicationPause(bool pauseStatus)

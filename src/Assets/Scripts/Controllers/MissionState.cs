@@ -2,11 +2,9 @@ namespace BrataRen.MergeKingdom.Data
 {
     public enum MissionState
     {
-        NULL,
         New,
         Normal,
         Completed,
-        COMPLETED,
         Cooldown
     }
 }

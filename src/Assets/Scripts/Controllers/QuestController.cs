@@ -155,12 +155,12 @@ namespace BrataRen.MergeKingdom.Controllers
 				foreach (long actorId in quest.quest.currActors)
 				{
 					Entity knightActor = worldController.GetEntityByUniqueId(actorId);
-					knightActor.state.stateMachine.SetState("Idle");
+					knightActor.state.stateMachine.SetState("HeroIdle");
 					Entity hutEntity =
 						worldController.GetGridEntityByUniqueIdFast(knightActor.knight.hutUniqueId);
 					if (hutEntity == null)
 					{
-						return;
+						continue;
 					}
 					knightActor.SetPosition(hutEntity.GetPosition());
 				}

@@ -94,7 +94,7 @@ namespace BrataRen.MergeKingdom {
 
 		public Entity CreateMissionObject(MissionDataVO missionData, PlayerMissionObject pmo = null) {
 			Entity entity = Pools.sharedInstance.game.CreateEntity();
-			MissionState missionState = dataProvider.HasCompletedMission(missionData.id) ? MissionState.COMPLETED : MissionState.NULL;
+			MissionState missionState = dataProvider.HasCompletedMission(missionData.id) ? MissionState.Completed : MissionState.New;
 			entity.AddMission(missionData.id, pmo == null ? missionState : pmo.currentState, missionData.missionType, 
 				pmo == null ? -1 : pmo.cooldownTime, 
 				pmo == null ? 0 : pmo.currentGoalCount, pmo == null ? -1f : pmo.currentDuration);

@@ -57,7 +57,7 @@ namespace BrataRen.MergeKingdom.States {
         }
 
         private void RegisterState(string stateName) {
-            Type stateTypeToRegister = Type.GetType(ROOT_STATE_NAMESPACE + stateName);
+            Type stateTypeToRegister = Type.GetType(ROOT_STATE_NAMESPACE + stateName) ?? Type.GetType(GetNamespaceForCommonEntity() + "." + stateName);
             if (stateTypeToRegister == null) {
                 GGLogger.GetLogWriter("Global").Warning(string.Format("Warning: Couldn't find state module with ID: {0}", stateName));
                 return;

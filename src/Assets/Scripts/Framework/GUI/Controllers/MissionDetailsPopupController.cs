@@ -65,7 +65,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 missionHUDcontroller.GetIconPath(missionEntity.mission.currentState, missionData),
                 missionData.referenceImagePath,
                 missionEntity.mission.currentState.Equals(MissionState.Completed),
-                    (float)missionData.goalCount / (float)missionEntity.mission.currentGoalCount);
+                    (float)missionEntity.mission.currentGoalCount / (float)missionData.goalCount);
 
             LootDataVO lootData = dataProvider.GetLootData(missionData.displayLoot);
 

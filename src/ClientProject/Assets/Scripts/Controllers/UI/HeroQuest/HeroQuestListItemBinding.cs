@@ -483,7 +483,7 @@ namespace Game.Scripts.Controllers.UI.HeroQuest
         {
             int minFreeSlotIdx = int.MaxValue;
 
-            for (int i = heroSlotData.Count - 1; i-- > 0;)
+            for (int i = heroSlotData.Count; i-- > 0;)
             {
                 if (i < minFreeSlotIdx)
                 {
