@@ -16,7 +16,8 @@ namespace MergeKingdom.Tests
         {
             "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5",
             "pine_tree_2@5,6", "pine_tree_1@10,2", "pine_tree_3@14,1", "bush_0@8,1", "coin_0@8,3", "experience_0@8,5",
-            "sundial_0@12,3", "hourglass_0@12,4"
+            "sundial_0@12,3", "hourglass_0@12,4",
+            "quest_camp_0@9,7", "quest_banner_0@12,7", "hero_quest_building_0@12,6"
         }.OrderBy(s => s).ToList();
 
         private static PersistenceManager Persistence()
