@@ -70,28 +70,16 @@ namespace UnityEngine
             return map[original];
         }
 
-        private static readonly MethodInfo MemberwiseCopy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-
-        private static bool IsSerializableClass(Type type)
+        private static void RemapFields(object component, Dictionary<Object, Object> map)
         {
-            return type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false);
-        }
-
-        private static void RemapFields(Component component, Dictionary<Object, Object> map)
-        {
-            RemapFields(component, typeof(Component), map);
-        }
-
-        private static void RemapFields(object component, Type stop, Dictionary<Object, Object> map)
-        {
-            for (Type type = component.GetType(); type != null && type != stop; type = type.BaseType)
+            for (Type type = component.GetType(); type != null && type != typeof(Component) && type != typeof(object); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     object value = field.GetValue(component);
                     if (value is Object o && map.TryGetValue(o, out Object mapped))
                         field.SetValue(component, mapped);
-                    else if (value is Events.UnityEventBase)
+                    else if (value is Events.UnityEventBase || value is ICollection && !(value is IList) && !(value is IDictionary))
                         field.SetValue(component, Activator.CreateInstance(value.GetType()));
                     else if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
                     {
@@ -100,28 +88,29 @@ namespace UnityEngine
                             if (copy.GetValue(i) is Object e && map.TryGetValue(e, out Object m)) copy.SetValue(m, i);
                         field.SetValue(component, copy);
                     }
-                    else if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
+                    else if (value is Array items && items.GetType().GetElementType().IsClass && items.GetType().GetElementType().IsSerializable && items.GetType().GetElementType() != typeof(string))
+                    {
+                        Array copy = (Array)items.Clone();
+                        for (int i = 0; i < copy.Length; i++)
+                        {
+                            if (copy.GetValue(i) == null) continue;
+                            object element = memberwiseClone.Invoke(copy.GetValue(i), null);
+                            RemapFields(element, map);
+                            copy.SetValue(element, i);
+                        }
+                        field.SetValue(component, copy);
+                    }
+                    else if (value is IList list && value.GetType().IsGenericType)
                     {
                         IList copy = (IList)Activator.CreateInstance(value.GetType());
                         foreach (object e in list) copy.Add(e is Object eo && map.TryGetValue(eo, out Object m) ? m : e);
                         field.SetValue(component, copy);
                     }
-                    else if (value is Array items && IsSerializableClass(items.GetType().GetElementType()))
-                    {
-                        Array copy = (Array)items.Clone();
-                        for (int i = 0; i < copy.Length; i++)
-                        {
-                            object item = copy.GetValue(i);
-                            if (item == null) continue;
-                            item = MemberwiseCopy.Invoke(item, null);
-                            RemapFields(item, typeof(object), map);
-                            copy.SetValue(item, i);
-                        }
-                        field.SetValue(component, copy);
-                    }
                 }
             }
         }
+
+        private static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
@@ -377,21 +366,7 @@ namespace UnityEngine
         internal bool awoken;
         internal bool started;
 
-        internal override void ResetClone()
-        {
-            awoken = false;
-            started = false;
-            MonoBehaviour fresh = null;
-            for (Type type = GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!field.IsNotSerialized && (field.IsPublic || field.IsDefined(typeof(SerializeField), false))) continue;
-                    fresh = fresh ?? (MonoBehaviour)Activator.CreateInstance(GetType(), true);
-                    field.SetValue(this, field.GetValue(fresh));
-                }
-            }
-        }
+        internal override void ResetClone() { awoken = false; started = false; }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return PlayerLoop.StartCoroutine(this, routine); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(this, null)); }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's prefab assets: builds a GameObject tree (outside the scene) from a plain prefab file:
-// { "name", "active", "tag", "rect", "components": [ { "type": "ClassName", "field": value, ... } ], "children": [ ... ] }
-// A field value { "ref": "child/path", "component": "ClassName" } points at an object of the same prefab
-// (also inside a list or a serializable class).
+// { "name", "active", "tag", "layer", "rect", "components": [ { "type": "ClassName", "field": value, ... } ], "children": [ ... ] }
+// A value { "ref": "child/path", "component": "ClassName" } (a field's, or inside a field's list or object) points at an object of the same prefab.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +26,7 @@ namespace UnityEngine
         {
             var go = new GameObject((string)node["name"] ?? "GameObject", false, (bool?)node["rect"] ?? false);
             go.tag = (string)node["tag"] ?? go.tag;
+            if (node["layer"] != null) go.layer = LayerMask.NameToLayer((string)node["layer"]);
             foreach (JObject spec in node["components"] ?? new JArray())
             {
                 Type type = FindType((string)spec["type"]);
@@ -62,7 +62,7 @@ namespace UnityEngine
             {
                 references.Add(root =>
                 {
-                    var serializer = JsonSerializer.Create(JsonUtility.settings);
+                    JsonSerializer serializer = JsonSerializer.Create(JsonUtility.settings);
                     serializer.Converters.Add(new ReferenceConverter(root));
                     set(value.Value.ToObject(memberType, serializer));
                 });
@@ -89,7 +89,7 @@ namespace UnityEngine
 
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
-                return Resolve(root, JObject.Load(reader));
+                return reader.TokenType == JsonToken.Null ? null : Resolve(root, JObject.Load(reader));
             }
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }

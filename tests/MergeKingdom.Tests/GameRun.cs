@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using BrataRen.Framework.DataBinding.Core;
 using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
 using Entitas;
 using Xunit;
@@ -28,6 +30,10 @@ namespace MergeKingdom.Tests
             DataProvider.DATA_DIR = "Data/";
             ((Dictionary<string, Systems>)Static(typeof(SystemsAdapter), "systems")).Clear();
             typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);
+            typeof(ConnectionManager).GetField("isConnected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            if (ContextManager.Inst[UIDataContext.CONTEXT_ID] != null)
+                ContextManager.Inst.DeregisterContext(UIDataContext.CONTEXT_ID);
+            typeof(UIDataContext).GetField("uiDataContext", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Host.Host host = Start("MergeKingdomMain", saveDir);
             for (int i = 0; i < 200 && SystemsAdapter.currentId != "camp"; i++)
                 host.Frame();

@@ -1,4 +1,5 @@
 using System.Collections;
+using BrataRen.Framework.DataBinding.Core;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
@@ -43,6 +44,7 @@ public class MergeKingdomMain : MonoBehaviour
         services.AddService(new AudioService());
         services.AddService(new TiledDataManager());
         services.AddService<IGameBackendService>(new GameBackendService());
+        ContextManager.Inst.RegisterContext(UIDataContext.instance);
         DraneDex draneDex = new DraneDex("dranedex_game_config");
         services.AddService(draneDex);
         ObjectFactory objectFactory = new ObjectFactory();
@@ -81,7 +83,6 @@ public class MergeKingdomMain : MonoBehaviour
         MergePreviewController mergePreviewController = new MergePreviewController(worldController, mergeController, gridRenderController);
         FootprintEffectController footprintEffectController = new FootprintEffectController(gridController, gridRenderController);
 
-        _ = UIDataContext.instance;
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
