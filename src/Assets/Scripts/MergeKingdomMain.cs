@@ -21,6 +21,7 @@ using BrataRen.MergeKingdom.Tracker;
 using BrataRen.MergeKingdom.UI.Controller;
 using com.adjust.sdk;
 using Entitas;
+using Game.Scripts.Controllers.UI.HeroQuest;
 using UnityEngine;
 
 public class MergeKingdomMain : MonoBehaviour
@@ -31,6 +32,7 @@ public class MergeKingdomMain : MonoBehaviour
     private CraftingPanelController craftingPanelController;
     private ShopPanelController shopPanelController;
     private StarterPackPanelController starterPackPanelController;
+    private HeroQuestPanelController heroQuestPanelController;
 
     IEnumerator Start()
     {
@@ -76,6 +78,8 @@ public class MergeKingdomMain : MonoBehaviour
         ContainerStateController containerStateController = new ContainerStateController(gridRenderController, gridController);
         ActionController actionController = new ActionController(worldController, gridController, healController, missionController, containerStateController, persistenceManager, gridRenderController, objectUITweenController);
         gridRenderController.actionController = actionController;
+        missionController.actionController = actionController;
+        missionController.worldController = worldController;
         HarvestController harvestController = new HarvestController(worldController, actionController, contextUIController, missionController);
         QuestController questController = new QuestController(contextUIController, actionController, worldController, persistenceManager);
         objectFactory.Initialize(gridController, persistenceManager, actionController, harvestController, worldController, questController, contextUIController, containerStateController);
@@ -126,6 +130,12 @@ public class MergeKingdomMain : MonoBehaviour
         starterPackPanelController = new StarterPackPanelController(worldController, actionController, persistenceManager);
         DupeController dupeController = new DupeController(contextUIController);
         DupePopupController dupePopupController = new DupePopupController(actionController);
+        new QuestPanelController(contextUIController, missionController, actionController);
+        MissionHUDController missionHUDController = new MissionHUDController(missionController);
+        new MissionDetailsPopupController(missionController, missionHUDController);
+        new GenericPanelPopupController();
+        HeroQuestContextController heroQuestContextController = new HeroQuestContextController(worldController, contextUIController);
+        heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -140,6 +150,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(gemChest30DayController);
         gestureController.AddTapHandler(objectRecipeController);
         gestureController.AddTapHandler(dupeController);
+        gestureController.AddTapHandler(heroQuestContextController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -161,7 +172,6 @@ public class MergeKingdomMain : MonoBehaviour
         Systems systems = new Systems()
             .Add(gridController)
             .Add(objectUITweenController)
-            .Add(missionController)
             .Add(containerStateController)
             .Add(actionController)
             .Add(mergeController)
@@ -171,7 +181,7 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(objectRecipeController)
             .Add(healController)
             .Add(harvestController)
-            .Add(questController)
+            .Add(heroQuestContextController)
             .Add(versionUpdateActionController)
             .Add(timedActionController)
             .Add(unlockTimedChestContextUIController)
@@ -184,6 +194,8 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(cloudController)
             .Add(towerHealController)
             .Add(knightHealController)
+            .Add(missionController)
+            .Add(questController)
             .Add(new GameBackgroundController())
             .Add(contextUIController)
             .Add(gestureController)
@@ -213,6 +225,8 @@ public class MergeKingdomMain : MonoBehaviour
             shopPanelController.Update();
             starterPackPanelController.Update();
         }
+        if (heroQuestPanelController != null)
+            heroQuestPanelController.Update();
     }
 
     void OnApplicationPause(bool pauseStatus)
