@@ -162,11 +162,13 @@ public class UIDataContext : Context
     {
         instance.SetValue("game.ui.shop.startCoins", startCoinAmount);
         instance.SetValue("game.ui.shop.enabled", enabled);
+        GetDataProvider().SetShopHUDActiveState(enabled);
     }
 
     public static void SetCraftingAvailable(bool enabled)
     {
         instance.SetValue("game.ui.crafting.enabled", enabled);
+        GetDataProvider().SetCraftingHUDActiveState(enabled);
     }
 
     public static void SetResourceAmount(GameObjectType type, int amount)
