@@ -15,6 +15,7 @@ using BrataRen.MergeKingdom.Managers;
 using BrataRen.MergeKingdom.Rendering;
 using BrataRen.MergeKingdom.States;
 using BrataRen.MergeKingdom.Tracker;
+using BrataRen.MergeKingdom.UI.Controller;
 using com.adjust.sdk;
 using Entitas;
 using UnityEngine;
@@ -23,6 +24,8 @@ public class MergeKingdomMain : MonoBehaviour
 {
     private PersistenceManager persistenceManager;
     private WorldController worldController;
+    private CraftingPanelController craftingPanelController;
+    private StarterPackPanelController starterPackPanelController;
 
     IEnumerator Start()
     {
@@ -79,6 +82,30 @@ public class MergeKingdomMain : MonoBehaviour
         new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
         objectFactory.vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
+        TotalPowerIndicatorHUDController totalPowerIndicatorHUDController = new TotalPowerIndicatorHUDController();
+        new TeamSelectionPanelController();
+        CraftingSlotManageController craftingSlotManageController = new CraftingSlotManageController();
+        CraftingSlotCancelController craftingSlotCancelController = new CraftingSlotCancelController();
+        CraftingBuyResourcesController craftingBuyResourcesController = new CraftingBuyResourcesController();
+        craftingPanelController = new CraftingPanelController(persistenceManager, worldController, craftingSlotManageController, craftingSlotCancelController, craftingBuyResourcesController, actionController);
+        starterPackPanelController = new StarterPackPanelController(worldController, actionController, persistenceManager);
+        GearEquipController gearEquipController = new GearEquipController(worldController, contextUIController, actionController, cameraContainerController, persistenceManager, totalPowerIndicatorHUDController);
+        gearEquipController.craftingPanelController = craftingPanelController;
+        new HeroCardPanelController(persistenceManager, actionController, worldController, craftingPanelController, totalPowerIndicatorHUDController);
+        CastlePowerHUDController castlePowerHUDController = new CastlePowerHUDController(persistenceManager, missionController);
+        castlePowerHUDController.starterPackPanelController = starterPackPanelController;
+        ExperienceItemDropController experienceItemDropController = new ExperienceItemDropController(contextUIController, worldController, persistenceManager, totalPowerIndicatorHUDController);
+        GearDetailsController gearDetailsController = new GearDetailsController(contextUIController);
+        HeroPedestalContextController heroPedestalContextController = new HeroPedestalContextController(contextUIController);
+        HACK_heroStoneController hackHeroStoneController = new HACK_heroStoneController();
+        DefenceValueHUDController defenceValueHUDController = new DefenceValueHUDController();
+        ExpeditionBuildingFootprintController expeditionBuildingFootprintController = new ExpeditionBuildingFootprintController(worldController, gridController);
+        ExpeditionBuildingUpgradeController expeditionBuildingUpgradeController = new ExpeditionBuildingUpgradeController(worldController, actionController, contextUIController, cameraContainerController, gridRenderController, expeditionBuildingFootprintController);
+        ExpeditionItemContextController expeditionItemContextController = new ExpeditionItemContextController(contextUIController);
+        new HeroDiscoveryPanelController();
+        new PedestalExplanationPanelController();
+        new GearExplanationPanelController();
+        new ExpeditionBuildingExplanationPanelController();
 
         gestureController.AddTapHandler(selectionPopupController);
         gestureController.AddTapHandler(actionController);
@@ -86,6 +113,12 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(harvestController);
         gestureController.AddTapHandler(questController);
         gestureController.AddTapHandler(gameController);
+        gestureController.AddTapHandler(gearEquipController);
+        gestureController.AddTapHandler(experienceItemDropController);
+        gestureController.AddTapHandler(gearDetailsController);
+        gestureController.AddTapHandler(heroPedestalContextController);
+        gestureController.AddTapHandler(expeditionBuildingUpgradeController);
+        gestureController.AddTapHandler(expeditionItemContextController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -93,8 +126,15 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddDragHandler(mergePreviewController);
         gestureController.AddDragHandler(highlightController);
         gestureController.AddDragHandler(footprintEffectController);
+        gestureController.AddDragHandler(gearEquipController);
+        gestureController.AddDragHandler(experienceItemDropController);
         gestureController.AddDragHandler(gameController);
         gestureController.AddDragHandler(new DraggingController(cameraContainerController));
+        gestureController.AddDragHandler(gearDetailsController);
+        gestureController.AddDragHandler(heroPedestalContextController);
+        gestureController.AddDragHandler(expeditionBuildingFootprintController);
+        gestureController.AddDragHandler(expeditionBuildingUpgradeController);
+        gestureController.AddDragHandler(expeditionItemContextController);
         gestureController.AddDoubleTapHanlder(selectionPopupController);
         gestureController.AddDoubleTapHanlder(harvestController);
         gestureController.AddPinchHandler(pinchController);
@@ -114,6 +154,15 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(questController)
             .Add(versionUpdateActionController)
             .Add(gridRenderController)
+            .Add(gearEquipController)
+            .Add(castlePowerHUDController)
+            .Add(experienceItemDropController)
+            .Add(gearDetailsController)
+            .Add(heroPedestalContextController)
+            .Add(hackHeroStoneController)
+            .Add(defenceValueHUDController)
+            .Add(expeditionBuildingFootprintController)
+            .Add(expeditionBuildingUpgradeController)
             .Add(new GameBackgroundController())
             .Add(contextUIController)
             .Add(gestureController)
@@ -131,6 +180,10 @@ public class MergeKingdomMain : MonoBehaviour
     {
         SystemsAdapter.Execute();
         SystemsAdapter.Cleanup();
+        if (craftingPanelController != null)
+            craftingPanelController.Update();
+        if (starterPackPanelController != null)
+            starterPackPanelController.Update();
         if (persistenceManager != null && persistenceManager.IsDataLoadComplete())
             persistenceManager.Update();
     }

@@ -161,6 +161,8 @@ namespace BrataRen.MergeKingdom.Controllers
         private void UpgradeExpeditionBuilding()
         {
             var combatDataVO = dataProvider.GetObjectOfTypeAndLevel(expeditionBuilding.gameObject.type, expeditionBuilding.gameObject.level + 1);
+            if (combatDataVO == null)
+                return;
             var expeditionBuildingData = dataProvider.GetExpeditionBuildingData(combatDataVO.id);
 
             int spentGold = expeditionBuildingData.goldCost;

@@ -182,7 +182,7 @@ namespace BrataRen.MergeKingdom.Controllers
             UIDataContext.instance.SetValue("game.ui.hero.upgrade.text", isUpgradeAvailable ? "UPGRADE" : "MAX");
 
             UIDataContext.instance.SetValue("game.ui.hero.promotionLevel", entity.heroLevel.promotionLevel);
-            UIDataContext.instance.SetValue("game.ui.herp.promotion.enabled", isUpgradeAvailable);
+            UIDataContext.instance.SetValue("game.ui.hero.promotion.enabled", isUpgradeAvailable);
 
         }
 
@@ -306,7 +306,7 @@ namespace BrataRen.MergeKingdom.Controllers
                         playerData.playerDungeonCampaignData.dungeonTeamHeroes[teamId] = nextHeroObjectData.hutHarvesterId;
                     }
 
-                    playerData.UpdateHeroIdForDungeonHp(harvesterId, nextPromoHeroObjectData.hutHarvesterId);
+                    playerData.UpdateHeroIdForDungeonHp(harvesterId, nextHeroObjectData.hutHarvesterId);
 
                     ActionData actionData = new ActionData();
                     actionData.resultId = nextHeroObjectData.id;

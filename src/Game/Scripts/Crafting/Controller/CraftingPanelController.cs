@@ -211,7 +211,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
         private void SetupToggles()
         {
             var upperToggleGroup = this.mainCraftingPanelView.GetView<DraneDexRectView>("upperCategoryFilter")
-                                        .GetComponentInChildren<BetterToggleGroup>();
+                                        .GetComponentInChildren<BetterToggleGroup>(true);
 
             upperToggleGroup.OnChange += delegate(Toggle active)
             {
@@ -238,7 +238,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
             };
 
             var subToggleGroup = this.mainCraftingPanelView.GetView<DraneDexRectView>("subCategoryFilter")
-                                     .GetComponentInChildren<BetterToggleGroup>();
+                                     .GetComponentInChildren<BetterToggleGroup>(true);
 
             subToggleGroup.OnChange += delegate(Toggle active)
             {
