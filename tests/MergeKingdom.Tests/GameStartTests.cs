@@ -16,7 +16,9 @@ namespace MergeKingdom.Tests
         {
             "pine_tree_1@2,2", "pine_tree_1@2,3", "pine_tree_1@5,2", "pine_tree_2@5,5",
             "pine_tree_2@5,6", "pine_tree_1@10,2", "pine_tree_3@14,1", "bush_0@8,1", "coin_0@8,3", "experience_0@8,5",
-            "sundial_0@12,3", "hourglass_0@12,4"
+            "sundial_0@12,3", "hourglass_0@12,4",
+            "hero_hut_1@1,4", "sword_1@2,4", "armor_1@3,4", "sword_2@4,4", "hero_xp_0@5,4",
+            "summoning_stone_0@6,4", "summoning_stone_0@7,4", "pedestal_0@9,5", "banner_1@10,5", "expedition_building_1@13,5", "banner_2@15,5"
         }.OrderBy(s => s).ToList();
 
         private static PersistenceManager Persistence()
