@@ -241,7 +241,7 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
-        public void TheFirstHeroOpensItsPanelAndLevelUpsAskForTheNameAndArmTheStarterPack()
+        public void TheFirstHeroOpensItsPanelAndLevelUpsAskForTheNameBeforeTheStarterPackLevel()
         {
             var host = Start(GameRun.NewSaveDir());
             Assert.True(Shown("hero_discovery_panel"));
@@ -255,7 +255,6 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click("MergeKingdomMain/levelup_popup/close"));
             Assert.False(Shown("levelup_popup"));
             Assert.False(Shown("kingdom_name"));
-            Assert.Equal(86400f, Player().starterPackRemainingTime);
 
             host.Command("tap cell 8 3");
             host.Wait(1.5f);
@@ -266,6 +265,7 @@ namespace MergeKingdom.Tests
             Assert.Equal(2, Player().kingdomLevel);
             Assert.True(host.Click("MergeKingdomMain/levelup_popup/close"));
             Assert.True(Shown("kingdom_name"));
+            Assert.False(Player().hasShownStarterPack);
         }
     }
 }
