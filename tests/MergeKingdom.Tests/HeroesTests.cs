@@ -5,6 +5,7 @@ using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
 using Entitas;
 using Newtonsoft.Json.Linq;
@@ -71,6 +72,7 @@ namespace MergeKingdom.Tests
         private static Host.Host Start(string saveDir)
         {
             typeof(TutorialSystem).GetField("currentTutorial", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(GestureController).GetField("tapUpTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
             var host = GameRun.StartGame(saveDir);
             host.Wait(0.5f);
             return host;
