@@ -120,6 +120,8 @@ public class MergeKingdomMain : MonoBehaviour
         new DiscoveryJournalObjectDetailsPanelController();
         new DiscoverPanelController();
         new DiscoveryJournalChainPanelController(discoveryJournalHUDController, discoveryJournalSummaryPanelController, vialOfKnowledgeController);
+        TotalPowerIndicatorHUDController totalPowerIndicatorHUDController = new TotalPowerIndicatorHUDController();
+        new TeamSelectionPanelController();
         CraftingSlotManageController craftingSlotManageController = new CraftingSlotManageController();
         CraftingSlotCancelController craftingSlotCancelController = new CraftingSlotCancelController();
         CraftingBuyResourcesController craftingBuyResourcesController = new CraftingBuyResourcesController();
@@ -136,6 +138,23 @@ public class MergeKingdomMain : MonoBehaviour
         new GenericPanelPopupController();
         HeroQuestContextController heroQuestContextController = new HeroQuestContextController(worldController, contextUIController);
         heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
+        GearEquipController gearEquipController = new GearEquipController(worldController, contextUIController, actionController, cameraContainerController, persistenceManager, totalPowerIndicatorHUDController);
+        gearEquipController.craftingPanelController = craftingPanelController;
+        new HeroCardPanelController(persistenceManager, actionController, worldController, craftingPanelController, totalPowerIndicatorHUDController);
+        CastlePowerHUDController castlePowerHUDController = new CastlePowerHUDController(persistenceManager, missionController);
+        castlePowerHUDController.starterPackPanelController = starterPackPanelController;
+        ExperienceItemDropController experienceItemDropController = new ExperienceItemDropController(contextUIController, worldController, persistenceManager, totalPowerIndicatorHUDController);
+        GearDetailsController gearDetailsController = new GearDetailsController(contextUIController);
+        HeroPedestalContextController heroPedestalContextController = new HeroPedestalContextController(contextUIController);
+        HACK_heroStoneController hackHeroStoneController = new HACK_heroStoneController();
+        DefenceValueHUDController defenceValueHUDController = new DefenceValueHUDController();
+        ExpeditionBuildingFootprintController expeditionBuildingFootprintController = new ExpeditionBuildingFootprintController(worldController, gridController);
+        ExpeditionBuildingUpgradeController expeditionBuildingUpgradeController = new ExpeditionBuildingUpgradeController(worldController, actionController, contextUIController, cameraContainerController, gridRenderController, expeditionBuildingFootprintController);
+        ExpeditionItemContextController expeditionItemContextController = new ExpeditionItemContextController(contextUIController);
+        new HeroDiscoveryPanelController();
+        new PedestalExplanationPanelController();
+        new GearExplanationPanelController();
+        new ExpeditionBuildingExplanationPanelController();
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -151,6 +170,12 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(objectRecipeController);
         gestureController.AddTapHandler(dupeController);
         gestureController.AddTapHandler(heroQuestContextController);
+        gestureController.AddTapHandler(gearEquipController);
+        gestureController.AddTapHandler(experienceItemDropController);
+        gestureController.AddTapHandler(gearDetailsController);
+        gestureController.AddTapHandler(heroPedestalContextController);
+        gestureController.AddTapHandler(expeditionBuildingUpgradeController);
+        gestureController.AddTapHandler(expeditionItemContextController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -159,11 +184,18 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddDragHandler(highlightController);
         gestureController.AddDragHandler(footprintEffectController);
         gestureController.AddDragHandler(objectRecipeController);
+        gestureController.AddDragHandler(gearEquipController);
+        gestureController.AddDragHandler(experienceItemDropController);
         gestureController.AddDragHandler(gameController);
         gestureController.AddDragHandler(unlockTimedChestContextUIController);
         gestureController.AddDragHandler(unlockChestContextUIController);
         gestureController.AddDragHandler(speedUpContextUIController);
         gestureController.AddDragHandler(new DraggingController(cameraContainerController));
+        gestureController.AddDragHandler(gearDetailsController);
+        gestureController.AddDragHandler(heroPedestalContextController);
+        gestureController.AddDragHandler(expeditionBuildingFootprintController);
+        gestureController.AddDragHandler(expeditionBuildingUpgradeController);
+        gestureController.AddDragHandler(expeditionItemContextController);
         gestureController.AddDoubleTapHanlder(selectionPopupController);
         gestureController.AddDoubleTapHanlder(harvestController);
         gestureController.AddDoubleTapHanlder(objectRecipeController);
@@ -196,6 +228,15 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(knightHealController)
             .Add(missionController)
             .Add(questController)
+            .Add(gearEquipController)
+            .Add(castlePowerHUDController)
+            .Add(experienceItemDropController)
+            .Add(gearDetailsController)
+            .Add(heroPedestalContextController)
+            .Add(hackHeroStoneController)
+            .Add(defenceValueHUDController)
+            .Add(expeditionBuildingFootprintController)
+            .Add(expeditionBuildingUpgradeController)
             .Add(new GameBackgroundController())
             .Add(contextUIController)
             .Add(gestureController)
