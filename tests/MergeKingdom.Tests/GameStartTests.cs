@@ -22,7 +22,7 @@ namespace MergeKingdom.Tests
             "bush_1@5,10", "bush_2@5,11", "peasant_hut_1@2,10", "peasant_hut_1@2,11",
             "brick_1@4,13", "brick_1@6,13", "brick_1@8,13", "iron_ore_1@12,13", "iron_ore_1@14,13", "keep_1@2,13", "stone_pile_1@10,13",
             "stone_1@10,15", "stone_1@11,15", "stone_1@13,15",
-            "quest_camp_0@9,7", "quest_banner_0@12,7", "hero_quest_building_0@12,6"
+            "quest_camp_0@9,7", "quest_banner_0@12,7", "hero_quest_building_0@12,6",
             "hero_hut_1@1,4", "sword_1@2,4", "armor_1@3,4", "sword_2@4,4", "hero_xp_0@5,4",
             "summoning_stone_0@6,4", "summoning_stone_0@7,4", "pedestal_0@9,5", "banner_1@10,5", "expedition_building_1@13,5", "banner_2@15,5"
         }.OrderBy(s => s).ToList();
