@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Controllers;
@@ -151,6 +152,38 @@ namespace MergeKingdom.Host
             return true;
         }
 
+        public bool Type(string path, string text)
+        {
+            GameObject target = GameObject.Find(path);
+            InputField field = target == null ? null : target.GetComponent<InputField>();
+            if (field == null || !field.isActiveAndEnabled)
+            {
+                Console.WriteLine("host: no active input field at " + path);
+                return false;
+            }
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+            Frame();
+            return true;
+        }
+
+        public bool Option(string name, string value)
+        {
+            PropertyInfo property = typeof(SROptions).GetProperty(name);
+            MethodInfo method = typeof(SROptions).GetMethod(name, System.Type.EmptyTypes);
+            if (property != null && value != null)
+                property.SetValue(SROptions.Current, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
+            else if (method != null)
+                method.Invoke(SROptions.Current, null);
+            else
+            {
+                Console.WriteLine("host: no option " + name);
+                return false;
+            }
+            Frame();
+            return true;
+        }
+
         public Vector2 CellOnScreen(int row, int column)
         {
             return Camera.main.WorldToScreenPoint(ServiceLocator.Instance.GetService<IsoTransform>().CartToIsoCenter(row, column));
@@ -178,6 +211,8 @@ namespace MergeKingdom.Host
                 case "drag": Drag(point(1), point(words[1] == "cell" ? 4 : 3)); break;
                 case "pinch": Pinch(number(1), number(2), number(3), number(4)); break;
                 case "click": Click(line.Trim().Substring(5).Trim()); break;
+                case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
+                case "option": Option(words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : null); break;
                 case "pause": PlayerLoop.SendApplicationPause(true); Frame(); break;
                 case "resume": PlayerLoop.SendApplicationPause(false); Frame(); break;
                 case "quit": PlayerLoop.SendApplicationQuit(); System.Threading.Thread.Sleep(500); quit = true; break;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BrataRen.Framework.DataBinding.Core;
+using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
@@ -25,8 +26,9 @@ namespace MergeKingdom.Tests
             return new Host.Host(startClass, saveDir ?? NewSaveDir());
         }
 
-        public static Host.Host StartGame(string saveDir)
+        public static Host.Host StartGame(string saveDir, bool tutorial = false)
         {
+            TutorialSystem.enable = tutorial;
             DataProvider.DATA_DIR = "Data/";
             ((Dictionary<string, Systems>)Static(typeof(SystemsAdapter), "systems")).Clear();
             typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);

@@ -5,6 +5,7 @@ using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Tutorial;
+using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -46,45 +47,79 @@ namespace MergeKingdom.Tests
             return (int)GameRun.Static(typeof(TutorialSystem), "currentStepIndex");
         }
 
-        [Fact]
-        public void StepAdvancesOnItsEventAndNotOnAnother()
+        private const string FirstTutorial = "first_merge_tutorial";
+
+        private static string SavedPlayerData(string saveDir)
         {
-            var handler = StartSession(NewSaveDir());
+            return File.ReadAllText(Path.Combine(saveDir, "playerData.json"));
+        }
 
-            TutorialSystem.Notify("mergeSucc");
-            Assert.False(TutorialSystem.IsTutorialActive());
-
-            TutorialSystem.Notify("enterGame");
-            Assert.True(TutorialSystem.IsTutorialActive());
-            Assert.Equal(new[] { "lockPersistance", "lockCamera", "activeFirstMerge3" }, handler.actions);
-
-            TutorialSystem.Notify("tapUp");
-            TutorialSystem.Notify("move_next");
-            Assert.Equal(0, StepIndex());
-            Assert.Equal(3, handler.actions.Count);
-
-            TutorialSystem.Notify("mergeSucc");
+        private static void PlayFirstTutorial(Host.Host host)
+        {
+            host.Command("drag cell 5 2 cell 2 2");
+            host.Wait(0.5f);
             Assert.Equal(1, StepIndex());
-            Assert.Equal(new[] { "lockGrid", "repositionCamera" }, handler.actions.GetRange(3, 2));
+            Assert.True(host.Click("MergeKingdomMain/generic_popup/close"));
         }
 
         [Fact]
-        public void LastStepCompletesTheTutorialAndItDoesNotStartAgainInALaterSession()
+        public void NewSaveStartsTheFirstTutorialAndItsMergeAndPanelCompleteIt()
         {
             string saveDir = NewSaveDir();
-            var handler = StartSession(saveDir);
-            TutorialSystem.Notify("enterGame");
-            TutorialSystem.Notify("mergeSucc");
-            TutorialSystem.Notify("move_next");
+            var host = GameRun.StartGame(saveDir, true);
+            Assert.True(TutorialSystem.IsTutorialActive());
+            Assert.Equal(0, StepIndex());
+
+            PlayFirstTutorial(host);
+            host.Wait(0.5f);
 
             Assert.False(TutorialSystem.IsTutorialActive());
-            Assert.Equal(new[] { "unlockGrid", "unlockCamera", "unlockPersistance" }, handler.actions.GetRange(5, 3));
-            Assert.Contains("\"first_merge_tutorial\"", File.ReadAllText(Path.Combine(saveDir, "PlayerPrefs.json")));
+            Assert.Contains("\"" + FirstTutorial + "\":1", File.ReadAllText(Path.Combine(saveDir, "PlayerPrefs.json")));
+            Assert.Equal(5d, ServiceLocator.Instance.GetService<DataProvider>().GetPlayerData().playerSoftCurrency);
+            Assert.Contains("\"pine_tree_2\"", SavedPlayerData(saveDir));
+        }
 
-            handler = StartSession(saveDir);
-            TutorialSystem.Notify("enterGame");
+        [Fact]
+        public void AnotherEventLeavesTheStepAndNothingIsSavedWhileItHolds()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir, true);
+            host.Wait(0.5f);
+            string saved = SavedPlayerData(saveDir);
+
+            host.Command("tap cell 2 2");
+            host.Command("drag cell 10 2 cell 3 0");
+            Assert.Equal(0, StepIndex());
+            host.Command("drag cell 5 2 cell 2 2");
+            host.Wait(0.5f);
+
+            Assert.Equal(1, StepIndex());
+            Assert.Equal(saved, SavedPlayerData(saveDir));
+        }
+
+        [Fact]
+        public void CompletedTutorialIsNotStartedAgainOnReload()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir, true);
+            PlayFirstTutorial(host);
+            host.Command("quit");
+
+            GameRun.StartGame(saveDir, true);
             Assert.False(TutorialSystem.IsTutorialActive());
-            Assert.Empty(handler.actions);
+        }
+
+        [Fact]
+        public void LookAtATypeWithNoSuchEntityIsSkipped()
+        {
+            var host = GameRun.StartGame(NewSaveDir(), true);
+            TutorialSystem.SkipCurrentTutorial();
+
+            TutorialSystem.Notify("hero_unlock_tutorial");
+
+            Assert.True(TutorialSystem.IsTutorialActive());
+            Assert.Equal(0, StepIndex());
+            Assert.False(ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(2, 2).IsLocked);
         }
 
         [Fact]

@@ -9,7 +9,9 @@ using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.Store;
 using BrataRen.Framework.Services.User;
+using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
@@ -106,7 +108,7 @@ public class MergeKingdomMain : MonoBehaviour
         ObjectRecipeController objectRecipeController = new ObjectRecipeController(actionController, contextUIController, cameraContainerController, worldController, gridController, persistenceManager);
 
         draneDex.Instantiate(transform, false);
-        new TopBarController(persistenceManager);
+        TopBarController topBarController = new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
         VialOfKnowledgeController vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
         objectFactory.vialOfKnowledgeController = vialOfKnowledgeController;
@@ -136,6 +138,21 @@ public class MergeKingdomMain : MonoBehaviour
         new GenericPanelPopupController();
         HeroQuestContextController heroQuestContextController = new HeroQuestContextController(worldController, contextUIController);
         heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
+        BattleFXController battleFXController = new BattleFXController();
+        BattleController battleController = new BattleController(worldController, actionController, battleFXController, contextUIController);
+        BattleAIController battleAIController = new BattleAIController(battleController, BattleSide.ENEMY);
+        BattleRewardPanelController battleRewardPanelController = new BattleRewardPanelController(actionController, battleController, new BattleRemoteController(persistenceManager), persistenceManager, topBarController);
+        DungeonCampaignPanelController dungeonCampaignPanelController = new DungeonCampaignPanelController(battleController);
+        RegionMapSlotController regionMapSlotController = new RegionMapSlotController(worldController, persistenceManager, contextUIController);
+        FindOpponentDialogController findOpponentDialogController = new FindOpponentDialogController(battleController);
+        MKTutorialActionHandler tutorialActionHandler = new MKTutorialActionHandler(persistenceManager, gridController, worldController, harvestController, featherSpawnSystem, gestureController, healController, actionController, objectRecipeController, regionMapSlotController, selectionPopupController, findOpponentDialogController, battleRewardPanelController, battleAIController, craftingPanelController, dungeonCampaignPanelController, shopPanelController);
+        TutorialSystem.Initialize(services.GetService<DataProvider>().GetData<TutorialConfig>(DataProvider.TUTORIAL_CONFIG), tutorialActionHandler);
+        new KingdomNamePopupController(persistenceManager);
+        new SettingsPopupController();
+        new AskForReviewController();
+        new ResetGamePanelController();
+        new DebugController(worldController, actionController, gridRenderController, cloudController, featherSpawnSystem, objectRecipeController, persistenceManager, mergeController);
+        SROptions.Init_Gameplay(gridController, gridRenderController, actionController, featherSpawnSystem, cloudController, missionController, worldController, mergeController, objectRecipeController, persistenceManager, battleController, healController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -210,6 +227,7 @@ public class MergeKingdomMain : MonoBehaviour
         SystemsAdapter.Initialise();
         versionUpdateActionController.ExecuteStoredActions();
         draneDex.ChangeState("game");
+        TutorialSystem.Notify(services.GetService<DataProvider>().GetData<TutorialEvents>(DataProvider.TUTORIAL_EVENTS).enterGame);
     }
 
     void Update()
