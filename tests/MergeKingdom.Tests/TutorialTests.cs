@@ -150,5 +150,34 @@ namespace MergeKingdom.Tests
             Assert.Empty(handler.actions);
             TutorialSystem.enable = true;
         }
+
+        private const string Main = "MergeKingdomMain/";
+
+        private static bool Open(string panel)
+        {
+            return GameObject.Find(Main + panel) != null;
+        }
+
+        [Fact]
+        public void SettingsTogglesSoundAndMusicAndShowsTheFlags()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            Assert.True(host.Click(Main + "top_bar/settings"));
+            Assert.True(Open("settings_popup"));
+
+            Assert.True(host.Click(Main + "settings_popup/sfx_on"));
+            Assert.True(host.Click(Main + "settings_popup/music_off"));
+            var audio = ServiceLocator.Instance.GetService<AudioService>();
+            Assert.True(audio.IsMuted() && audio.IsMusicMuted());
+            Assert.True(UIDataContext.instance.GetValue<bool>("game.ui.settings.sfx"));
+            Assert.True(host.Click(Main + "settings_popup/sfx_off"));
+            Assert.False(audio.IsMuted());
+            Assert.False(UIDataContext.instance.GetValue<bool>("game.ui.settings.sfx"));
+
+            Assert.True(host.Click(Main + "settings_popup/privacy"));
+            Assert.Equal(0, PlayerPrefs.GetInt("gdpr_consent", -1));
+            Assert.True(host.Click(Main + "settings_popup/ok"));
+            Assert.False(Open("settings_popup"));
+        }
     }
 }

@@ -6,6 +6,7 @@ using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.ABTest;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
+using BrataRen.Framework.Services.GDPR;
 using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.Store;
 using BrataRen.Framework.Services.User;
@@ -52,6 +53,7 @@ public class MergeKingdomMain : MonoBehaviour
         services.AddService(new TiledDataManager());
         services.AddService<IGameBackendService>(new GameBackendService());
         services.AddService(new StoreProvider(services.GetService<DataProvider>().GetData<StoreItemDataRoot>(DataProvider.STORE_CURRENCY_ITEM).root));
+        services.AddService<IGDPRClientService>(new GDPRClientService());
         ContextManager.Inst.RegisterContext(UIDataContext.instance);
         DraneDex draneDex = new DraneDex("dranedex_game_config");
         services.AddService(draneDex);
