@@ -7,7 +7,9 @@ using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json;
+using BrataRen.Framework.GUI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace MergeKingdom.Tests
@@ -178,6 +180,67 @@ namespace MergeKingdom.Tests
             Assert.Equal(0, PlayerPrefs.GetInt("gdpr_consent", -1));
             Assert.True(host.Click(Main + "settings_popup/ok"));
             Assert.False(Open("settings_popup"));
+        }
+
+        private static string LogOf(Action run)
+        {
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
+        private static string KingdomName()
+        {
+            return GameRun.Field<PlayerServerData>(ServiceLocator.Instance.GetService<PersistenceManager>(), "playerServerData").kingdomName;
+        }
+
+        private static Host.Host OpenKingdomName()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            ServiceLocator.Instance.GetService<DraneDex>().OpenPanelView("kingdom_name", true);
+            host.Frame();
+            return host;
+        }
+
+        [Fact]
+        public void TypedKingdomNameIsSetAndSentToTheServer()
+        {
+            var host = OpenKingdomName();
+            host.Command("type " + Main + "kingdom_name/inputField Camelot");
+
+            string log = LogOf(() => host.Click(Main + "kingdom_name/setName"));
+
+            Assert.Equal("Camelot", KingdomName());
+            Assert.Contains("Saving playerData json", log);
+            Assert.False(Open("kingdom_name"));
+        }
+
+        [Fact]
+        public void KingdomNameShortOrWithAnInvalidCharacterIsRefusedAndALongOneCut()
+        {
+            var host = OpenKingdomName();
+            host.Command("type " + Main + "kingdom_name/inputField Ab");
+            host.Click(Main + "kingdom_name/setName");
+            Assert.Null(KingdomName());
+            Assert.True(Open("kingdom_name"));
+
+            host.Command("type " + Main + "kingdom_name/inputField Bad~Name");
+            host.Click(Main + "kingdom_name/setName");
+            Assert.Null(KingdomName());
+            Assert.StartsWith("Contains", GameObject.Find(Main + "kingdom_name/inputField").GetComponent<InputField>().text);
+
+            host.Command("type " + Main + "kingdom_name/inputField Avalonshire");
+            host.Click(Main + "kingdom_name/setName");
+            Assert.Equal("Avalonshir", KingdomName());
         }
     }
 }

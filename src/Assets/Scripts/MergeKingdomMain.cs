@@ -65,6 +65,7 @@ public class MergeKingdomMain : MonoBehaviour
         EconomyTracker.Initialize();
         TrackerPayload.Initialize();
         TutorialTracker.Initialize();
+        MultiplayerTracker.Initialize();
         StartCoroutine(connectionManager.SetupGame(null, null));
 
         persistenceManager.SetupPlayer();
