@@ -182,22 +182,6 @@ namespace MergeKingdom.Tests
             Assert.False(Open("settings_popup"));
         }
 
-        private static string LogOf(Action run)
-        {
-            var log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(log);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         private static string KingdomName()
         {
             return GameRun.Field<PlayerServerData>(ServiceLocator.Instance.GetService<PersistenceManager>(), "playerServerData").kingdomName;
@@ -217,10 +201,14 @@ namespace MergeKingdom.Tests
             var host = OpenKingdomName();
             host.Command("type " + Main + "kingdom_name/inputField Camelot");
 
-            string log = LogOf(() => host.Click(Main + "kingdom_name/setName"));
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            host.Click(Main + "kingdom_name/setName");
+            Console.SetOut(console);
 
             Assert.Equal("Camelot", KingdomName());
-            Assert.Contains("Saving playerData json", log);
+            Assert.Contains("Saving playerData json", log.ToString());
             Assert.False(Open("kingdom_name"));
         }
 
