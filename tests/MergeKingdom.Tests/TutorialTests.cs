@@ -230,5 +230,24 @@ namespace MergeKingdom.Tests
             host.Click(Main + "kingdom_name/setName");
             Assert.Equal("Avalonshir", KingdomName());
         }
+
+        [Fact]
+        public void ReviewYesOpensTheStoreCancelAndResetCloseCloseThem()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            var draneDex = ServiceLocator.Instance.GetService<DraneDex>();
+            draneDex.OpenPanelView("ask_for_review", false);
+            Assert.True(host.Click(Main + "ask_for_review/yes"));
+            Assert.Contains("play.google.com/store", Application.openedURL);
+            Assert.False(Open("ask_for_review"));
+
+            draneDex.OpenPanelView("ask_for_review", false);
+            Assert.True(host.Click(Main + "ask_for_review/cancel"));
+            Assert.False(Open("ask_for_review"));
+
+            draneDex.OpenPanelView("reset_game_popup", false);
+            Assert.True(host.Click(Main + "reset_game_popup/close"));
+            Assert.False(Open("reset_game_popup"));
+        }
     }
 }
