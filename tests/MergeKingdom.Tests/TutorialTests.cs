@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using BrataRen.Framework.GUI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -248,6 +251,58 @@ namespace MergeKingdom.Tests
             draneDex.OpenPanelView("reset_game_popup", false);
             Assert.True(host.Click(Main + "reset_game_popup/close"));
             Assert.False(Open("reset_game_popup"));
+        }
+
+        private static string CreateSaves(Host.Host host, string saveDir)
+        {
+            Assert.True(host.Click(Main + "debug_panel/createSave"));
+            host.Wait(1.1f);
+            string copy = Assert.Single(Directory.GetFiles(saveDir, "playerData_*.json").Select(Path.GetFileNameWithoutExtension).Where(f => !f.Contains("backup")));
+            Assert.True(host.Click(Main + "debug_panel/createSave"));
+            return copy;
+        }
+
+        private static bool PineMovedIn(string save)
+        {
+            return JObject.Parse(save)["playerMapData"][0]["playerMapObjects"].Any(o => (string)o["id"] == "pine_tree_1" && (int?)o["row"] == 3);
+        }
+
+        private static ListItemComponentBinding ListedSave(string name)
+        {
+            return GameObject.Find(Main + "debug_panel/saves/content").GetComponentsInChildren<ListItemComponentBinding>()
+                .FirstOrDefault(i => UIDataContext.instance.GetValue<string>(i.ContextPath) == name);
+        }
+
+        [Fact]
+        public void CreateSaveWritesAListedCopyAndPlayerDataKeepsBeingWritten()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            string copy = CreateSaves(host, saveDir);
+            Assert.NotNull(ListedSave(copy));
+
+            host.Command("drag cell 10 2 cell 3 0");
+            host.Command("quit");
+            host.Wait(0.5f);
+
+            Assert.Equal("playerData", PersistenceManager.TargetSaveFilename);
+            Assert.True(PineMovedIn(SavedPlayerData(saveDir)));
+            Assert.False(PineMovedIn(File.ReadAllText(Path.Combine(saveDir, copy + ".json"))));
+        }
+
+        [Fact]
+        public void AListedSaveLoadsOnItsButton()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            string copy = CreateSaves(host, saveDir);
+            host.Command("drag cell 10 2 cell 3 0");
+
+            ListedSave(copy).GetComponentInChildren<Button>().onClick.Invoke();
+            host.Wait(1.5f);
+
+            Assert.Equal(copy, PersistenceManager.TargetSaveFilename);
+            Assert.Equal("pine_tree_1", ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(10, 2).GetOccupant().gameObject.id);
         }
     }
 }

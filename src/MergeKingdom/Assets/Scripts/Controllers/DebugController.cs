@@ -67,14 +67,28 @@ namespace BrataRen.MergeKingdom.Controllers {
 
             DraneDexButtonView createSaveButtonView = panelView.GetView<DraneDexButtonView>("createSave");
             createSaveButtonView.AddListener(CreateSave);
+            ListComponentBinding listObject = panelView.GetComponentInChildren<ListComponentBinding>(true);
+            listObject.OnListItemsCreatedEvent += () => {
+                var items = listObject.GetComponentsInChildren<ListItemComponentBinding>();
+                foreach(var item in items)
+                {
+                    item.GetComponentInChildren<Button>().onClick.AddListener(()=>{
+                        string levelToLoad = UIDataContext.instance.GetValue<string>(item.ContextPath);
+                        isLoadingLevel = true;
+                        SceneAttachment.AttachCoroutine(DoLevelLoad(levelToLoad));
+                    });
+                }
+            };
         }
 
         private void CreateSave()
         {
             string filename = "playerData";
             filename += "_" + System.DateTime.Now.Year + "_" + System.DateTime.Now.Month + "_" + System.DateTime.Now.Day + "_" + System.DateTime.Now.Hour + "_" + System.DateTime.Now.Minute + "_" + System.DateTime.Now.Second;
+            string targetSaveFilename = PersistenceManager.TargetSaveFilename;
             PersistenceManager.TargetSaveFilename = filename;
             persistenceManager.SavePlayerData(true, string.Empty, string.Empty, null);
+            PersistenceManager.TargetSaveFilename = targetSaveFilename;
             saveFiles = persistenceManager.GetSaveFileList();
             UIDataContext.LoadAllDebugSavesIntoContext(saveFiles);
         }
@@ -203,18 +217,6 @@ namespace BrataRen.MergeKingdom.Controllers {
 
         public override void OnAppear()
         {
-            ListComponentBinding listObject = panelView.GetComponentInChildren<ListComponentBinding>();
-            listObject.OnListItemsCreatedEvent += () => {
-                var items = listObject.GetComponentsInChildren<ListItemComponentBinding>();
-                foreach(var item in items)
-                {
-                    item.GetComponentInChildren<Button>().onClick.AddListener(()=>{
-                        string levelToLoad = UIDataContext.instance.GetValue<string>(item.ContextPath);
-                        isLoadingLevel = true;
-                        SceneAttachment.AttachCoroutine(DoLevelLoad(levelToLoad));
-                    });
-                }
-            };
         }
 
         public override void OnDisappear()
