@@ -304,5 +304,32 @@ namespace MergeKingdom.Tests
             Assert.Equal(copy, PersistenceManager.TargetSaveFilename);
             Assert.Equal("pine_tree_1", ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(10, 2).GetOccupant().gameObject.id);
         }
+
+        [Fact]
+        public void ForceLevelUpRaisesTheLevelInTheSave()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            host.Command("option ForceLevelUp");
+            host.Command("quit");
+            host.Wait(0.5f);
+
+            JObject save = JObject.Parse(SavedPlayerData(saveDir));
+            Assert.Equal(1, (int)save["kingdomLevel"]);
+            Assert.Equal(51, (int)save["experience"]);
+        }
+
+        [Fact]
+        public void AnOptionPropertySetBeforeItsMethodIsUsed()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            var player = ServiceLocator.Instance.GetService<DataProvider>().GetPlayerData();
+            double experience = player.experience;
+
+            host.Command("option xpAmount 7");
+            host.Command("option RewardSelectedXP");
+
+            Assert.Equal(experience + 7, player.experience);
+        }
     }
 }
