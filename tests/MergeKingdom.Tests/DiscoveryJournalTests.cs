@@ -196,6 +196,7 @@ namespace MergeKingdom.Tests
             Assert.Contains("discover_popup", draneDex.stateActivePanels);
             Assert.Equal("Pine Tree", Shown("MergeKingdomMain/discover_popup/displayName"));
             var tutorial = new TutorialData { id = "journal_test", startEvent = "move_next", steps = new List<TutorialStep> { new TutorialStep { waitEvent = "never" } } };
+            TutorialSystem.enable = true;
             TutorialSystem.Initialize(new TutorialConfig { tutorials = new List<TutorialData> { tutorial } }, new NoActions());
             try
             {
