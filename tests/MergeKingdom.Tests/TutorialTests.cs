@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
@@ -10,7 +11,6 @@ using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BrataRen.Framework.GUI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -100,6 +100,11 @@ namespace MergeKingdom.Tests
 
             Assert.Equal(1, StepIndex());
             Assert.Equal(saved, SavedPlayerData(saveDir));
+            var grid = ServiceLocator.Instance.GetService<PersistenceManager>().gridController;
+            Assert.True(grid.GetCell(0, 0).IsLocked);
+            var unlocked = Enumerable.Range(0, 16).SelectMany(r => Enumerable.Range(0, 16).Select(c => grid.GetCell(r, c))).Where(c => !c.IsLocked);
+            Assert.Contains(unlocked, c => c.GetOccupant() != null && c.GetOccupant().gameObject.id == "pine_tree_2");
+            Assert.True(Open("generic_popup"));
         }
 
         [Fact]
@@ -117,7 +122,7 @@ namespace MergeKingdom.Tests
         [Fact]
         public void LookAtATypeWithNoSuchEntityIsSkipped()
         {
-            var host = GameRun.StartGame(NewSaveDir(), true);
+            GameRun.StartGame(NewSaveDir(), true);
             TutorialSystem.SkipCurrentTutorial();
 
             TutorialSystem.Notify("hero_unlock_tutorial");
