@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using BrataRen.Framework.DataBinding.UnityComponents;
+using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Services.Analytics;
 using BrataRen.Framework.Services.Database;
 using BrataRen.Framework.Tutorial;
+using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace MergeKingdom.Tests
@@ -46,45 +52,84 @@ namespace MergeKingdom.Tests
             return (int)GameRun.Static(typeof(TutorialSystem), "currentStepIndex");
         }
 
-        [Fact]
-        public void StepAdvancesOnItsEventAndNotOnAnother()
+        private const string FirstTutorial = "first_merge_tutorial";
+
+        private static string SavedPlayerData(string saveDir)
         {
-            var handler = StartSession(NewSaveDir());
+            return File.ReadAllText(Path.Combine(saveDir, "playerData.json"));
+        }
 
-            TutorialSystem.Notify("mergeSucc");
-            Assert.False(TutorialSystem.IsTutorialActive());
-
-            TutorialSystem.Notify("enterGame");
-            Assert.True(TutorialSystem.IsTutorialActive());
-            Assert.Equal(new[] { "lockPersistance", "lockCamera", "activeFirstMerge3" }, handler.actions);
-
-            TutorialSystem.Notify("tapUp");
-            TutorialSystem.Notify("move_next");
-            Assert.Equal(0, StepIndex());
-            Assert.Equal(3, handler.actions.Count);
-
-            TutorialSystem.Notify("mergeSucc");
+        private static void PlayFirstTutorial(Host.Host host)
+        {
+            host.Command("drag cell 5 2 cell 2 2");
+            host.Wait(0.5f);
             Assert.Equal(1, StepIndex());
-            Assert.Equal(new[] { "lockGrid", "repositionCamera" }, handler.actions.GetRange(3, 2));
+            Assert.True(host.Click("MergeKingdomMain/generic_popup/close"));
         }
 
         [Fact]
-        public void LastStepCompletesTheTutorialAndItDoesNotStartAgainInALaterSession()
+        public void NewSaveStartsTheFirstTutorialAndItsMergeAndPanelCompleteIt()
         {
             string saveDir = NewSaveDir();
-            var handler = StartSession(saveDir);
-            TutorialSystem.Notify("enterGame");
-            TutorialSystem.Notify("mergeSucc");
-            TutorialSystem.Notify("move_next");
+            var host = GameRun.StartGame(saveDir, true);
+            Assert.True(TutorialSystem.IsTutorialActive());
+            Assert.Equal(0, StepIndex());
+
+            PlayFirstTutorial(host);
+            host.Wait(0.5f);
 
             Assert.False(TutorialSystem.IsTutorialActive());
-            Assert.Equal(new[] { "unlockGrid", "unlockCamera", "unlockPersistance" }, handler.actions.GetRange(5, 3));
-            Assert.Contains("\"first_merge_tutorial\"", File.ReadAllText(Path.Combine(saveDir, "PlayerPrefs.json")));
+            Assert.Contains("\"" + FirstTutorial + "\":1", File.ReadAllText(Path.Combine(saveDir, "PlayerPrefs.json")));
+            Assert.Equal(5d, ServiceLocator.Instance.GetService<DataProvider>().GetPlayerData().playerSoftCurrency);
+            Assert.Contains("\"pine_tree_2\"", SavedPlayerData(saveDir));
+        }
 
-            handler = StartSession(saveDir);
-            TutorialSystem.Notify("enterGame");
+        [Fact]
+        public void AnotherEventLeavesTheStepAndNothingIsSavedWhileItHolds()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir, true);
+            host.Wait(0.5f);
+            string saved = SavedPlayerData(saveDir);
+
+            host.Command("tap cell 2 2");
+            host.Command("drag cell 10 2 cell 3 0");
+            Assert.Equal(0, StepIndex());
+            host.Command("drag cell 5 2 cell 2 2");
+            host.Wait(0.5f);
+
+            Assert.Equal(1, StepIndex());
+            Assert.Equal(saved, SavedPlayerData(saveDir));
+            var grid = ServiceLocator.Instance.GetService<PersistenceManager>().gridController;
+            Assert.True(grid.GetCell(0, 0).IsLocked);
+            var unlocked = Enumerable.Range(0, 16).SelectMany(r => Enumerable.Range(0, 16).Select(c => grid.GetCell(r, c))).Where(c => !c.IsLocked);
+            Assert.Contains(unlocked, c => c.GetOccupant() != null && c.GetOccupant().gameObject.id == "pine_tree_2");
+            Assert.True(Open("generic_popup"));
+        }
+
+        [Fact]
+        public void CompletedTutorialIsNotStartedAgainOnReload()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir, true);
+            PlayFirstTutorial(host);
+            host.Command("quit");
+
+            GameRun.StartGame(saveDir, true);
             Assert.False(TutorialSystem.IsTutorialActive());
-            Assert.Empty(handler.actions);
+        }
+
+        [Fact]
+        public void LookAtATypeWithNoSuchEntityIsSkipped()
+        {
+            GameRun.StartGame(NewSaveDir(), true);
+            TutorialSystem.SkipCurrentTutorial();
+
+            TutorialSystem.Notify("hero_unlock_tutorial");
+
+            Assert.True(TutorialSystem.IsTutorialActive());
+            Assert.Equal(0, StepIndex());
+            Assert.False(ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(2, 2).IsLocked);
         }
 
         [Fact]
@@ -114,6 +159,182 @@ namespace MergeKingdom.Tests
             Assert.False(TutorialSystem.IsTutorialActive());
             Assert.Empty(handler.actions);
             TutorialSystem.enable = true;
+        }
+
+        private const string Main = "MergeKingdomMain/";
+
+        private static bool Open(string panel)
+        {
+            return GameObject.Find(Main + panel) != null;
+        }
+
+        [Fact]
+        public void SettingsTogglesSoundAndMusicAndShowsTheFlags()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            Assert.True(host.Click(Main + "top_bar/settings"));
+            Assert.True(Open("settings_popup"));
+
+            Assert.True(host.Click(Main + "settings_popup/sfx_on"));
+            Assert.True(host.Click(Main + "settings_popup/music_off"));
+            var audio = ServiceLocator.Instance.GetService<AudioService>();
+            Assert.True(audio.IsMuted() && audio.IsMusicMuted());
+            Assert.True(UIDataContext.instance.GetValue<bool>("game.ui.settings.sfx"));
+            Assert.True(host.Click(Main + "settings_popup/sfx_off"));
+            Assert.False(audio.IsMuted());
+            Assert.False(UIDataContext.instance.GetValue<bool>("game.ui.settings.sfx"));
+
+            Assert.True(host.Click(Main + "settings_popup/privacy"));
+            Assert.Equal(0, PlayerPrefs.GetInt("gdpr_consent", -1));
+            Assert.True(host.Click(Main + "settings_popup/ok"));
+            Assert.False(Open("settings_popup"));
+        }
+
+        private static string KingdomName()
+        {
+            return GameRun.Field<PlayerServerData>(ServiceLocator.Instance.GetService<PersistenceManager>(), "playerServerData").kingdomName;
+        }
+
+        private static Host.Host OpenKingdomName()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            ServiceLocator.Instance.GetService<DraneDex>().OpenPanelView("kingdom_name", true);
+            host.Frame();
+            return host;
+        }
+
+        [Fact]
+        public void TypedKingdomNameIsSetAndSentToTheServer()
+        {
+            var host = OpenKingdomName();
+            host.Command("type " + Main + "kingdom_name/inputField Camelot");
+
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            host.Click(Main + "kingdom_name/setName");
+            Console.SetOut(console);
+
+            Assert.Equal("Camelot", KingdomName());
+            Assert.Contains("Saving playerData json", log.ToString());
+            Assert.False(Open("kingdom_name"));
+        }
+
+        [Fact]
+        public void KingdomNameShortOrWithAnInvalidCharacterIsRefusedAndALongOneCut()
+        {
+            var host = OpenKingdomName();
+            host.Command("type " + Main + "kingdom_name/inputField Ab");
+            host.Click(Main + "kingdom_name/setName");
+            Assert.Null(KingdomName());
+            Assert.True(Open("kingdom_name"));
+
+            host.Command("type " + Main + "kingdom_name/inputField Bad~Name");
+            host.Click(Main + "kingdom_name/setName");
+            Assert.Null(KingdomName());
+            Assert.StartsWith("Contains", GameObject.Find(Main + "kingdom_name/inputField").GetComponent<InputField>().text);
+
+            host.Command("type " + Main + "kingdom_name/inputField Avalonshire");
+            host.Click(Main + "kingdom_name/setName");
+            Assert.Equal("Avalonshir", KingdomName());
+        }
+
+        [Fact]
+        public void ReviewYesOpensTheStoreCancelAndResetCloseCloseThem()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            var draneDex = ServiceLocator.Instance.GetService<DraneDex>();
+            draneDex.OpenPanelView("ask_for_review", false);
+            Assert.True(host.Click(Main + "ask_for_review/yes"));
+            Assert.Contains("play.google.com/store", Application.openedURL);
+            Assert.False(Open("ask_for_review"));
+
+            draneDex.OpenPanelView("ask_for_review", false);
+            Assert.True(host.Click(Main + "ask_for_review/cancel"));
+            Assert.False(Open("ask_for_review"));
+
+            draneDex.OpenPanelView("reset_game_popup", false);
+            Assert.True(host.Click(Main + "reset_game_popup/close"));
+            Assert.False(Open("reset_game_popup"));
+        }
+
+        private static string CreateSaves(Host.Host host, string saveDir)
+        {
+            Assert.True(host.Click(Main + "debug_panel/createSave"));
+            host.Wait(1.1f);
+            string copy = Assert.Single(Directory.GetFiles(saveDir, "playerData_*.json").Select(Path.GetFileNameWithoutExtension).Where(f => !f.Contains("backup")));
+            Assert.True(host.Click(Main + "debug_panel/createSave"));
+            return copy;
+        }
+
+        private static bool PineMovedIn(string save)
+        {
+            return JObject.Parse(save)["playerMapData"][0]["playerMapObjects"].Any(o => (string)o["id"] == "pine_tree_1" && (int?)o["row"] == 3);
+        }
+
+        private static ListItemComponentBinding ListedSave(string name)
+        {
+            return GameObject.Find(Main + "debug_panel/saves/content").GetComponentsInChildren<ListItemComponentBinding>()
+                .FirstOrDefault(i => UIDataContext.instance.GetValue<string>(i.ContextPath) == name);
+        }
+
+        [Fact]
+        public void CreateSaveWritesAListedCopyAndPlayerDataKeepsBeingWritten()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            string copy = CreateSaves(host, saveDir);
+            Assert.NotNull(ListedSave(copy));
+
+            host.Command("drag cell 10 2 cell 3 0");
+            host.Command("quit");
+            host.Wait(0.5f);
+
+            Assert.Equal("playerData", PersistenceManager.TargetSaveFilename);
+            Assert.True(PineMovedIn(SavedPlayerData(saveDir)));
+            Assert.False(PineMovedIn(File.ReadAllText(Path.Combine(saveDir, copy + ".json"))));
+        }
+
+        [Fact]
+        public void AListedSaveLoadsOnItsButton()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            string copy = CreateSaves(host, saveDir);
+            host.Command("drag cell 10 2 cell 3 0");
+
+            ListedSave(copy).GetComponentInChildren<Button>().onClick.Invoke();
+            host.Wait(1.5f);
+
+            Assert.Equal(copy, PersistenceManager.TargetSaveFilename);
+            Assert.Equal("pine_tree_1", ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(10, 2).GetOccupant().gameObject.id);
+        }
+
+        [Fact]
+        public void ForceLevelUpRaisesTheLevelInTheSave()
+        {
+            string saveDir = NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            host.Command("option ForceLevelUp");
+            host.Command("quit");
+            host.Wait(0.5f);
+
+            JObject save = JObject.Parse(SavedPlayerData(saveDir));
+            Assert.Equal(1, (int)save["kingdomLevel"]);
+            Assert.Equal(51, (int)save["experience"]);
+        }
+
+        [Fact]
+        public void AnOptionPropertySetBeforeItsMethodIsUsed()
+        {
+            var host = GameRun.StartGame(NewSaveDir());
+            var player = ServiceLocator.Instance.GetService<DataProvider>().GetPlayerData();
+            double experience = player.experience;
+
+            host.Command("option xpAmount 7");
+            host.Command("option RewardSelectedXP");
+
+            Assert.Equal(experience + 7, player.experience);
         }
     }
 }
