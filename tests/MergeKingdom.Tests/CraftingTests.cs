@@ -155,7 +155,7 @@ namespace MergeKingdom.Tests
             Assert.Equal(0d, crafting.remainingTime);
             Assert.True(host.Click(Slot + "0/slotButton"));
             Assert.Empty(Data().GetAllSavedCraftingData());
-            Assert.Single(Board(), e => e.StartsWith("sword_1@"));
+            Assert.Equal(2, Board().Count(e => e.StartsWith("sword_1@")));
         }
 
         [Fact]
