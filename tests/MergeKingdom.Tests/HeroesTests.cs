@@ -257,6 +257,9 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click("MergeKingdomMain/levelup_popup/close"));
             Assert.False(Shown("levelup_popup"));
             Assert.False(Shown("kingdom_name"));
+            Assert.True(Player().hasShownStarterPack);
+            Assert.InRange(Player().starterPackRemainingTime, 86399f, 86400f);
+            Assert.True(host.Click("MergeKingdomMain/starter_pack_0/close_1"));
 
             host.Command("tap cell 8 3");
             host.Wait(1.5f);
@@ -267,7 +270,7 @@ namespace MergeKingdom.Tests
             Assert.Equal(2, Player().kingdomLevel);
             Assert.True(host.Click("MergeKingdomMain/levelup_popup/close"));
             Assert.True(Shown("kingdom_name"));
-            Assert.False(Player().hasShownStarterPack);
+            Assert.NotEqual("starter_pack_0", Gui().currentState.state);
         }
     }
 }
