@@ -151,6 +151,21 @@ namespace MergeKingdom.Host
             return true;
         }
 
+        public bool Type(string path, string text)
+        {
+            GameObject target = GameObject.Find(path);
+            InputField field = target == null ? null : target.GetComponent<InputField>();
+            if (field == null || !field.isActiveAndEnabled)
+            {
+                Console.WriteLine("host: no active input field at " + path);
+                return false;
+            }
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+            Frame();
+            return true;
+        }
+
         public Vector2 CellOnScreen(int row, int column)
         {
             return Camera.main.WorldToScreenPoint(ServiceLocator.Instance.GetService<IsoTransform>().CartToIsoCenter(row, column));
@@ -178,6 +193,7 @@ namespace MergeKingdom.Host
                 case "drag": Drag(point(1), point(words[1] == "cell" ? 4 : 3)); break;
                 case "pinch": Pinch(number(1), number(2), number(3), number(4)); break;
                 case "click": Click(line.Trim().Substring(5).Trim()); break;
+                case "type": Type(words[1], words.Length > 2 ? line.Trim().Substring(line.Trim().IndexOf(words[1], 4) + words[1].Length).Trim() : ""); break;
                 case "pause": PlayerLoop.SendApplicationPause(true); Frame(); break;
                 case "resume": PlayerLoop.SendApplicationPause(false); Frame(); break;
                 case "quit": PlayerLoop.SendApplicationQuit(); System.Threading.Thread.Sleep(500); quit = true; break;

@@ -22,7 +22,7 @@ namespace MergeKingdom.Tests
             Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
         }
 
-        private static Host.Host Connected(string saveDir)
+        internal static Host.Host Connected(string saveDir)
         {
             string replies = Path.Combine(Path.GetTempPath(), "mk-replies-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(replies);

@@ -10,6 +10,7 @@ using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.Store;
 using BrataRen.Framework.Services.User;
 using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
@@ -61,6 +62,7 @@ public class MergeKingdomMain : MonoBehaviour
         EconomyTracker.Initialize();
         TrackerPayload.Initialize();
         TutorialTracker.Initialize();
+        MultiplayerTracker.Initialize();
         StartCoroutine(connectionManager.SetupGame(null, null));
 
         persistenceManager.SetupPlayer();
@@ -104,6 +106,8 @@ public class MergeKingdomMain : MonoBehaviour
         FeatherSpawnSystem featherSpawnSystem = new FeatherSpawnSystem(actionController);
         PathFinderController pathFinderController = new PathFinderController(gridController);
         ObjectRecipeController objectRecipeController = new ObjectRecipeController(actionController, contextUIController, cameraContainerController, worldController, gridController, persistenceManager);
+        BattleFXController battleFXController = new BattleFXController();
+        BattleController battleController = new BattleController(worldController, actionController, battleFXController, contextUIController);
 
         draneDex.Instantiate(transform, false);
         new TopBarController(persistenceManager);
@@ -136,6 +140,8 @@ public class MergeKingdomMain : MonoBehaviour
         new GenericPanelPopupController();
         HeroQuestContextController heroQuestContextController = new HeroQuestContextController(worldController, contextUIController);
         heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
+        new MapSwitchHUDController(cameraContainerController, persistenceManager);
+        new FindOpponentDialogController(battleController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
