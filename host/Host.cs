@@ -147,6 +147,7 @@ namespace MergeKingdom.Host
                 return false;
             }
             button.onClick.Invoke();
+            PlayerLoop.EndOfFrame();
             Frame();
             return true;
         }
@@ -162,6 +163,7 @@ namespace MergeKingdom.Host
             }
             field.text = text;
             field.onEndEdit.Invoke(field.text);
+            PlayerLoop.EndOfFrame();
             Frame();
             return true;
         }

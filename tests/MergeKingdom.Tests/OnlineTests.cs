@@ -96,5 +96,82 @@ namespace MergeKingdom.Tests
             Assert.Equal("game", State());
             Assert.Equal(5, (int)Save(host, saveDir)["currentTokens"]);
         }
+
+        private static string Ui(string path)
+        {
+            return UIDataContext.instance.GetValue<string>(path);
+        }
+
+        [Fact]
+        public void RankPanelFocusesThePlayersRankAndMovesAlongTheRanksUpToTheEnds()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            host.Click(Main + "top_bar/rank");
+            host.Wait(0.2f);
+            Assert.Equal("rank", State());
+            Assert.Equal("Wood", Ui("game.ui.rank.title"));
+            host.Click(Main + "rank/left");
+            host.Wait(0.6f);
+            Assert.Equal("Wood", Ui("game.ui.rank.title"));
+            host.Click(Main + "rank/right");
+            host.Wait(0.6f);
+            host.Click(Main + "rank/right");
+            host.Wait(0.6f);
+            host.Click(Main + "rank/right");
+            host.Wait(0.6f);
+            Assert.Equal("Iron", Ui("game.ui.rank.title"));
+            Assert.Equal("10 gems", Ui("game.ui.ranks_item.2.rewards_item.0.title"));
+            Assert.Equal("game.ui.ranks_item.2.rewards_item.0", Ui("game.ui.ranks_item.2.rewards"));
+            host.Click(Main + "rank/close");
+            Assert.Equal("game", State());
+        }
+
+        private void ServerTrophies(Host.Host host, int trophies)
+        {
+            Reply("handleGameAction.getNumPlayerTrophies", "{\"numTrophy\":" + trophies + "}");
+            ServiceLocator.Instance.GetService<PersistenceManager>().LoadServerTrophyData();
+            host.Wait(0.2f);
+            host.Click(Main + "top_bar/rank");
+            host.Click(Main + "rank/close");
+        }
+
+        [Fact]
+        public void NewTrophyCountMovesUpTheRankWithItsOneTimeRewardAndSavesIt()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = Online(saveDir);
+            Player().enableOnlineHUD = true;
+            ServerTrophies(host, 15);
+            Assert.Equal("on_enter_rank", State());
+            host.Click(Main + "on_enter_rank/close");
+            Assert.Equal("rank", State());
+            host.Click(Main + "rank/close");
+            JObject save = Save(host, saveDir);
+            Assert.Equal("rank_1", (string)save["rankId"]);
+            Assert.Equal(new[] { "rank_1" }, save["passedRanks"].ToObject<string[]>());
+            Assert.Equal(15, (int)save["cachedTrophies"]);
+            Assert.Equal(55, (int)save["playerHardCurrency"]);
+        }
+
+        [Fact]
+        public void TrophyLossMovesDownTheRankExceptFromARankThatCannotDrop()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = Online(saveDir);
+            Player().enableOnlineHUD = true;
+            Player().rankId = "rank_2";
+            Player().cachedTrophies = 25;
+            ServerTrophies(host, 15);
+            host.Click(Main + "on_enter_rank/close");
+            Assert.Equal("rank", State());
+            Assert.Equal("rank_1", Player().rankId);
+            host.Click(Main + "rank/close");
+
+            ServerTrophies(host, 5);
+            Assert.Equal("on_enter_rank", State());
+            host.Click(Main + "on_enter_rank/close");
+            Assert.Equal("game", State());
+            Assert.Equal("rank_1", (string)Save(host, saveDir)["rankId"]);
+        }
     }
 }

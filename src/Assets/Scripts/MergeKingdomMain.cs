@@ -142,6 +142,8 @@ public class MergeKingdomMain : MonoBehaviour
         heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
         new MapSwitchHUDController(cameraContainerController, persistenceManager);
         new FindOpponentDialogController(battleController);
+        new RankPanelController(persistenceManager);
+        new OnEnterRankPanelController(persistenceManager, actionController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);

@@ -238,7 +238,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
                 int rewardCount = 0;
                 for (int i = 0; i < rank.rewardIcon.Count; i++)
                 {
-                    string rewardItemPath = rankPath + "." + rewardItemsPath + "." + rewardCount;
+                    string rewardItemPath = rewardItemsPath + "." + rewardCount;
                     string iconPath = rewardItemPath + ".image";
                     string titlePath = rewardItemPath + ".title";
                     string descriptionPath = rewardItemPath + ".description";
