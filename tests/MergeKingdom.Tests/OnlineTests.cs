@@ -173,5 +173,71 @@ namespace MergeKingdom.Tests
             Assert.Equal("game", State());
             Assert.Equal("rank_1", (string)Save(host, saveDir)["rankId"]);
         }
+
+        [Fact]
+        public void LeaderboardShowsTheTournamentTimeLeftAndTheTeamsSortedByScore()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            host.Click(Main + "top_bar/inbox_button");
+            host.Click(Main + "chat_popup/leaderboard");
+            host.Wait(0.2f);
+            Assert.Equal("1h ", Ui("game.ui.inbox.remainingTime"));
+            Assert.Equal("game.ui.leaderboard.items_list.0,game.ui.leaderboard.items_list.1", Ui("game.ui.leaderboard.items"));
+            Assert.Equal("Bob", Ui("game.ui.leaderboard.items_list.0.displayName"));
+            Assert.Equal("Objects/gem_chest", Ui("game.ui.leaderboard.items_list.0.imagePath"));
+            Assert.Equal("Ann", Ui("game.ui.leaderboard.items_list.1.displayName"));
+        }
+
+        [Fact]
+        public void InboxShowsTheBackendsMessagesAndWritesThemBackRead()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            host.Click(Main + "top_bar/inbox_button");
+            string log = QuestTests.LogOf(() =>
+            {
+                host.Click(Main + "chat_popup/combat");
+                host.Wait(0.2f);
+            });
+            Assert.Equal("Ann", Ui("game.ui.inbox.items_list.0.opponentName"));
+            Assert.Contains(@"""setGameData"",""servogramUserID""", log);
+            Assert.Contains(@"""dataKey"":""inboxData"",""dataValue"":""[{\""playerName\"":\""You\"",\""opponentName\"":\""Ann\"",\""status\"":\""lost\"",\""isRead\"":true", log);
+            host.Click(Main + "inbox_popup/close");
+            Assert.DoesNotContain("inbox_popup", ServiceLocator.Instance.GetService<DraneDex>().stateActivePanels);
+        }
+
+        private static string Send(Host.Host host, string message)
+        {
+            return QuestTests.LogOf(() =>
+            {
+                host.Command("type " + Main + "chat_popup/inputField " + message);
+                host.Click(Main + "chat_popup/send");
+                host.Wait(0.1f);
+            });
+        }
+
+        [Fact]
+        public void ChatShowsTheHistoryByTimeAndSendsATypedMessage()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            host.Click(Main + "top_bar/inbox_button");
+            host.Wait(0.2f);
+            Assert.Equal("Bob", Ui("game.ui.chat.items_list.0.who"));
+            Assert.Equal("later", Ui("game.ui.chat.items_list.1.message"));
+            string log = Send(host, "Hello kingdom");
+            Assert.Contains("\"gameActionType\":\"sendGlobalMessage\",\"gameActionData\":{\"message\":\"Hello kingdom\"}", log);
+            Assert.Contains("Send chat message success", log);
+            Assert.Equal("", GameObject.Find(Main + "chat_popup/inputField").GetComponent<InputField>().text);
+        }
+
+        [Fact]
+        public void ChatSendsNothingEmptyOrWithInvalidCharactersAndCutsLongMessages()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            host.Click(Main + "top_bar/inbox_button");
+            Assert.DoesNotContain("sendGlobalMessage", Send(host, ""));
+            Assert.DoesNotContain("sendGlobalMessage", Send(host, "Hi~"));
+            Assert.Equal("Invalid characters", GameObject.Find(Main + "chat_popup/inputField").GetComponent<InputField>().text);
+            Assert.Contains("{\"message\":\"" + new string('a', 150) + "\"}", Send(host, new string('a', 160)));
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace MergeKingdom.Tests
             return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
         }
 
-        private static string LogOf(Action run)
+        internal static string LogOf(Action run)
         {
             var log = new StringWriter();
             TextWriter console = Console.Out;

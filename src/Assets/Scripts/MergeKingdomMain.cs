@@ -144,6 +144,11 @@ public class MergeKingdomMain : MonoBehaviour
         new FindOpponentDialogController(battleController);
         new RankPanelController(persistenceManager);
         new OnEnterRankPanelController(persistenceManager, actionController);
+        new LeaderboardPanelController();
+        new InboxPanelController(persistenceManager);
+        new ChatController(persistenceManager);
+        new TournamentEndPanelController(actionController);
+        new UpdateVersionPopupController();
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);

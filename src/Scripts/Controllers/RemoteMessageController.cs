@@ -392,7 +392,7 @@ namespace BrataRen.MergeKingdom.Controllers
 			var requestData = new GSRequestData();
 			requestData.AddString("versionString", VersionManager.APP_VERSION);
 
-			var request = new GameActionRemoteRequest("getTeamLeaderboardData", new GSRequestData());
+			var request = new GameActionRemoteRequest("getReqClientVersion", requestData);
 
 			MergeKingdomServices.GetGBSActionModule().Do(request, delegate(GameActionRemoteResponse response)
 			{

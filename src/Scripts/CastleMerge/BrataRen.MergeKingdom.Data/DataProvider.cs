@@ -131,6 +131,7 @@ namespace BrataRen.MergeKingdom.Data
             this.LoadData<ObjectRecipeDataVORoot>(OBJECT_RECIPE);
             this.LoadData<CombatDataRoot>(COMBAT_DATA);
             this.LoadData<BattleRewardsRoot>(BATTLE_REWARD_TIERS);
+            this.LoadData<EventRewardTierRoot>(EVENT_REWARD_TIERS);
             this.LoadData<StoreItemDataRoot>(STORE_CURRENCY_ITEM);
             this.LoadData<HeroLevelDataRoot>(HERO_LEVEL_DATA);
             this.LoadData<HeroStatsIncresePerLevelDataRoot>(HERO_STATS_INCRESE_LEVEL_DATA);

@@ -69,7 +69,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
         private void ClosePanel()
         {
-            draneDex.ClosePanelView("chat_popup");
+            draneDex.ClosePanelView("inbox_popup");
 
         }
 

@@ -75,6 +75,11 @@ namespace BrataRen.MergeKingdom.Controllers
 
         public override void OnDisappear()
         {
+            if (tournamentUpdate != null)
+            {
+                LeanTween.cancel(tournamentUpdate.uniqueId);
+                tournamentUpdate = null;
+            }
         }
 
         private void ClosePanel()

@@ -71,8 +71,8 @@ namespace BrataRen.MergeKingdom.Controllers
 							{
 								if (!string.IsNullOrEmpty(lootPreviewVO.previewIcon[i]))
 								{
-									string imagePath = "game.ui.tournament.items_list." + i + ".imagePath";
-									string descriptionPath = "game.ui.tournament.items_list." + i + ".description";
+									string imagePath = "game.ui.tournament.items_list." + numItems + ".imagePath";
+									string descriptionPath = "game.ui.tournament.items_list." + numItems + ".description";
 									UIDataContext.instance.SetValue(imagePath, lootPreviewVO.previewIcon[i], false);
 									UIDataContext.instance.SetValue(descriptionPath, lootPreviewVO.previewDescription[i], false);
 									numItems++;
