@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
+using Entitas;
 using GameSparks.Core;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -238,6 +240,38 @@ namespace MergeKingdom.Tests
             Assert.DoesNotContain("sendGlobalMessage", Send(host, "Hi~"));
             Assert.Equal("Invalid characters", GameObject.Find(Main + "chat_popup/inputField").GetComponent<InputField>().text);
             Assert.Contains("{\"message\":\"" + new string('a', 150) + "\"}", Send(host, new string('a', 160)));
+        }
+
+        private static int Count(string id)
+        {
+            return Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject).Count(e => e.hasGrid && e.gameObject.id == id);
+        }
+
+        [Fact]
+        public void TournamentAwardIsShownAndCollectedAtTheKeep()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            int chests = Count("gem_chest");
+            ServiceLocator.Instance.GetService<DraneDex>().ChangeState("tournament_end");
+            host.Wait(0.2f);
+            Assert.Equal("You finished 1st", Ui("game.ui.tournament.message"));
+            Assert.Equal("game.ui.tournament.items_list.0", Ui("game.ui.tournament.items"));
+            Assert.Equal("Timed Chest", Ui("game.ui.tournament.items_list.0.description"));
+            string log = QuestTests.LogOf(() => host.Click(Main + "tournament_end/goto_camp"));
+            Assert.Contains(@"""gameActionType"":""collectPlayerAward"",""gameActionData"":{""awardId"":""award_1""}", log);
+            Assert.Equal("game", State());
+            host.Wait(1);
+            Assert.Equal(chests + 1, Count("gem_chest"));
+        }
+
+        [Fact]
+        public void TournamentEndWithoutAwardsClosesBackToTheGame()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            Reply("handleGameAction.getCurrentPlayerAwards", "{\"awards\":[]}");
+            ServiceLocator.Instance.GetService<DraneDex>().ChangeState("tournament_end");
+            host.Wait(0.2f);
+            Assert.Equal("game", State());
         }
     }
 }
