@@ -4,7 +4,9 @@ using System.Linq;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom.Controllers;
+using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Data;
+using BrataRen.MergeKingdom.UI.Context;
 using Entitas;
 using GameSparks.Core;
 using Newtonsoft.Json.Linq;
@@ -272,6 +274,27 @@ namespace MergeKingdom.Tests
             ServiceLocator.Instance.GetService<DraneDex>().ChangeState("tournament_end");
             host.Wait(0.2f);
             Assert.Equal("game", State());
+        }
+
+        private static string[] Members()
+        {
+            return Pools.sharedInstance.game.GetEntities(GameMatcher.RegionMember)
+                .Select(e => e.regionMember.slot + ":" + e.regionMember.name + ":" + e.gameObject.id + "@" + e.grid.cell.row + "," + e.grid.cell.column)
+                .OrderBy(m => m).ToArray();
+        }
+
+        [Fact]
+        public void RegionMapPlacesTheTeamOnItsSlotsWithTrophiesAndProtection()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            SystemsAdapter.SetCurrent("region_map");
+            host.Wait(1);
+            Assert.Equal("region_map", State());
+            Assert.Equal(new[] { "1:You:keep_0@0,1", "2:Ann:keep_0@1,1", "3:Mystery Guest:loading_castle@2,1", "4:Mystery Guest:loading_castle@3,1" }, Members());
+            TrophiesContextUI[] trophies = UnityEngine.Object.FindObjectsOfType<TrophiesContextUI>();
+            Assert.Contains(trophies, ui => !(ui is ProtectionContextUI) && ui.memberName.text == "You" && ui.trophiesAmount.text == "15");
+            Assert.Contains(trophies, ui => ui is ProtectionContextUI p && p.memberName.text == "Ann" && p.protectionTime.text.StartsWith("protection "));
+            Assert.Equal("1st", Ui("game.ui.region.playerRank"));
         }
     }
 }

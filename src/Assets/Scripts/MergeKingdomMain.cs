@@ -219,8 +219,16 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(tokenPanelController)
             .Add(pathFinderController);
         SystemsAdapter.Add("camp", systems);
+        RegionMapSlotController regionMapSlotController = new RegionMapSlotController(worldController, persistenceManager, contextUIController);
+        Systems regionMapSystems = new Systems()
+            .Add(regionMapSlotController)
+            .Add(new RegionMapBackgroundController(regionMapSlotController))
+            .Add(new MembersContextUIController(contextUIController))
+            .Add(new LiveEventController());
+        SystemsAdapter.Add("region_map", regionMapSystems);
         SystemsAdapter.SetCurrent("camp");
         SystemsAdapter.Initialise();
+        regionMapSystems.Initialize();
         versionUpdateActionController.ExecuteStoredActions();
         draneDex.ChangeState("game");
     }

@@ -114,6 +114,10 @@ namespace BrataRen.MergeKingdom.Controllers
         
         void OnSystemChange(string id)
         {
+            if (id == "region_map")
+            {
+                LoadRegionMap();
+            }
         }
         
         void LoadRegionMap()
@@ -364,6 +368,11 @@ namespace BrataRen.MergeKingdom.Controllers
                 UIDataContext.instance.SetValue("game.ui.player.trophies", memberData.trophiesReward);
             
             var memberInSlot = GetMemberInSlot(memberData.slot);
+            if (memberInSlot == null)
+            {
+                LoadDefaultSlotMembers();
+                memberInSlot = GetMemberInSlot(memberData.slot);
+            }
             if (memberInSlot != null)
             {
                 if (memberData.id == playerId)
@@ -383,6 +392,7 @@ namespace BrataRen.MergeKingdom.Controllers
                         memberData.slot, memberData.leaderboardRank);
                     worldController.SetEntityPosition(memberEntity, keepPos.x, keepPos.y, null);
                     members.Add(memberEntity);
+                    memberInSlot = memberEntity;
                 }
                 else
                 {
@@ -399,6 +409,7 @@ namespace BrataRen.MergeKingdom.Controllers
                                 memberData.slot, memberData.leaderboardRank);
                             worldController.SetEntityPosition(memberEntity, keepPos.x, keepPos.y, null);
                             members.Add(memberEntity);
+                            memberInSlot = memberEntity;
                         }
                         else
                         {
