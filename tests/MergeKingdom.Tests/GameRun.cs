@@ -30,6 +30,7 @@ namespace MergeKingdom.Tests
             DataProvider.DATA_DIR = "Data/";
             ((Dictionary<string, Systems>)Static(typeof(SystemsAdapter), "systems")).Clear();
             typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);
+            typeof(SystemsAdapter).GetField("OnSystemChange", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(ConnectionManager).GetField("isConnected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             if (ContextManager.Inst[UIDataContext.CONTEXT_ID] != null)
                 ContextManager.Inst.DeregisterContext(UIDataContext.CONTEXT_ID);

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
+using BrataRen.Framework.Services.Database;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Data;
@@ -24,6 +26,7 @@ namespace MergeKingdom.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
 
         private Host.Host Online(string saveDir)
@@ -287,6 +290,10 @@ namespace MergeKingdom.Tests
         public void RegionMapPlacesTheTeamOnItsSlotsWithTrophiesAndProtection()
         {
             var host = Online(GameRun.NewSaveDir());
+            string playerId = ServiceLocator.Instance.GetService<IPersistencyService>().GetString("gamesparksPlayerID", null);
+            JObject details = JObject.Parse(File.ReadAllText(Path.Combine(replies, "handleGameAction.getAllPlayerMapDetails.json")));
+            details["scriptData"]["result"]["data"]["mapDetails"][0]["id"] = playerId;
+            File.WriteAllText(Path.Combine(replies, "handleGameAction.getAllPlayerMapDetails.json"), details.ToString());
             SystemsAdapter.SetCurrent("region_map");
             host.Wait(1);
             Assert.Equal("region_map", State());
@@ -295,6 +302,25 @@ namespace MergeKingdom.Tests
             Assert.Contains(trophies, ui => !(ui is ProtectionContextUI) && ui.memberName.text == "You" && ui.trophiesAmount.text == "15");
             Assert.Contains(trophies, ui => ui is ProtectionContextUI p && p.memberName.text == "Ann" && p.protectionTime.text.StartsWith("protection "));
             Assert.Equal("1st", Ui("game.ui.region.playerRank"));
+        }
+
+        [Fact]
+        public void NewerServerVersionOpensTheUpdatePopupAndLosingTheBackendOpensTheConnectionError()
+        {
+            var host = Online(GameRun.NewSaveDir());
+            DraneDex draneDex = ServiceLocator.Instance.GetService<DraneDex>();
+            Reply("handleGameAction.getReqClientVersion", "{\"version\":\"99.0.0\"}");
+            ConnectionManager connection = ServiceLocator.Instance.GetService<ConnectionManager>();
+            connection.GetType().GetField("nextVersionCheckWaitTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(connection, Time.time);
+            host.Wait(0.2f);
+            Assert.Contains("update_version", draneDex.globalActivePanels);
+            host.Click(Main + "update_version/close");
+            Assert.Equal("https://play.google.com/store/apps/details?id=com.brataren.london.mergekingdom", Application.openedURL);
+
+            Application.internetReachability = NetworkReachability.NotReachable;
+            host.Wait(0.5f);
+            Assert.False(ConnectionManager.IsConnected());
+            Assert.Contains("connection_error", draneDex.stateActivePanels);
         }
     }
 }
