@@ -148,6 +148,23 @@ namespace MergeKingdom.Host
                 return false;
             }
             button.onClick.Invoke();
+            PlayerLoop.EndOfFrame();
+            Frame();
+            return true;
+        }
+
+        public bool Type(string path, string text)
+        {
+            GameObject target = GameObject.Find(path);
+            InputField field = target == null ? null : target.GetComponent<InputField>();
+            if (field == null || !field.isActiveAndEnabled)
+            {
+                Console.WriteLine("host: no active input field at " + path);
+                return false;
+            }
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+            PlayerLoop.EndOfFrame();
             Frame();
             return true;
         }

@@ -109,6 +109,8 @@ public class MergeKingdomMain : MonoBehaviour
         FeatherSpawnSystem featherSpawnSystem = new FeatherSpawnSystem(actionController);
         PathFinderController pathFinderController = new PathFinderController(gridController);
         ObjectRecipeController objectRecipeController = new ObjectRecipeController(actionController, contextUIController, cameraContainerController, worldController, gridController, persistenceManager);
+        BattleFXController battleFXController = new BattleFXController();
+        BattleController battleController = new BattleController(worldController, actionController, battleFXController, contextUIController);
 
         draneDex.Instantiate(transform, false);
         TopBarController topBarController = new TopBarController(persistenceManager);
@@ -160,8 +162,6 @@ public class MergeKingdomMain : MonoBehaviour
         new PedestalExplanationPanelController();
         new GearExplanationPanelController();
         new ExpeditionBuildingExplanationPanelController();
-        BattleFXController battleFXController = new BattleFXController();
-        BattleController battleController = new BattleController(worldController, actionController, battleFXController, contextUIController);
         BattleAIController battleAIController = new BattleAIController(battleController, BattleSide.ENEMY);
         BattleRewardPanelController battleRewardPanelController = new BattleRewardPanelController(actionController, battleController, new BattleRemoteController(persistenceManager), persistenceManager, topBarController);
         DungeonCampaignPanelController dungeonCampaignPanelController = new DungeonCampaignPanelController(battleController);
@@ -175,6 +175,14 @@ public class MergeKingdomMain : MonoBehaviour
         new ResetGamePanelController();
         new DebugController(worldController, actionController, gridRenderController, cloudController, featherSpawnSystem, objectRecipeController, persistenceManager, mergeController);
         SROptions.Init_Gameplay(gridController, gridRenderController, actionController, featherSpawnSystem, cloudController, missionController, worldController, mergeController, objectRecipeController, persistenceManager, battleController, healController);
+        new MapSwitchHUDController(cameraContainerController, persistenceManager);
+        new RankPanelController(persistenceManager);
+        new OnEnterRankPanelController(persistenceManager, actionController);
+        new LeaderboardPanelController();
+        new InboxPanelController(persistenceManager);
+        new ChatController(persistenceManager);
+        new TournamentEndPanelController(actionController);
+        new UpdateVersionPopupController();
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -267,8 +275,15 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(tokenPanelController)
             .Add(pathFinderController);
         SystemsAdapter.Add("camp", systems);
+        Systems regionMapSystems = new Systems()
+            .Add(regionMapSlotController)
+            .Add(new RegionMapBackgroundController(regionMapSlotController))
+            .Add(new MembersContextUIController(contextUIController))
+            .Add(new LiveEventController());
+        SystemsAdapter.Add("region_map", regionMapSystems);
         SystemsAdapter.SetCurrent("camp");
         SystemsAdapter.Initialise();
+        regionMapSystems.Initialize();
         versionUpdateActionController.ExecuteStoredActions();
         draneDex.ChangeState("game");
         TutorialSystem.Notify(services.GetService<DataProvider>().GetData<TutorialEvents>(DataProvider.TUTORIAL_EVENTS).enterGame);
