@@ -169,21 +169,6 @@ namespace MergeKingdom.Host
             return true;
         }
 
-        public bool Type(string path, string text)
-        {
-            GameObject target = GameObject.Find(path);
-            InputField field = target == null ? null : target.GetComponent<InputField>();
-            if (field == null || !field.isActiveAndEnabled)
-            {
-                Console.WriteLine("host: no active input field at " + path);
-                return false;
-            }
-            field.text = text;
-            field.onEndEdit.Invoke(field.text);
-            Frame();
-            return true;
-        }
-
         public bool Option(string name, string value)
         {
             PropertyInfo property = typeof(SROptions).GetProperty(name);
