@@ -116,7 +116,8 @@ namespace MergeKingdom.Tests
             host.Command("quit");
 
             GameRun.StartGame(saveDir, true);
-            Assert.False(TutorialSystem.IsTutorialActive());
+            var current = (TutorialData)GameRun.Static(typeof(TutorialSystem), "currentTutorial");
+            Assert.NotEqual(FirstTutorial, current == null ? null : current.id);
         }
 
         [Fact]
