@@ -136,6 +136,7 @@ public class MergeKingdomMain : MonoBehaviour
         new GenericPanelPopupController();
         HeroQuestContextController heroQuestContextController = new HeroQuestContextController(worldController, contextUIController);
         heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
+        new TeamSelectionPanelController();
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
