@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using BrataRen.Framework.IsoMath;
 using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Controllers;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -16,6 +17,7 @@ namespace MergeKingdom.Host
     public class Host
     {
         public const float FrameStep = 0.05f;
+        private const float BattleArenaY = -100;
         public GameObject startObject { get; private set; }
         public bool quit { get; private set; }
 
@@ -36,10 +38,26 @@ namespace MergeKingdom.Host
             cameraController.lerpAmount = 10f;
             cameraController.Boundaries = new Rect(-50, -50, 100, 100);
             cameraController.ParallaxLayers = new ParallaxLayer[0];
-            container.AddComponent<CameraContainerController>().cameraControllers = new[] { cameraController };
+            var battleCamera = new GameObject("Battle Camera");
+            battleCamera.transform.SetParent(container.transform);
+            battleCamera.transform.position = new Vector3(0, BattleArenaY, -10);
+            var battleCameraController = battleCamera.AddComponent<CameraController>();
+            battleCameraController.activeSystemId = "battle_system";
+            battleCameraController.Boundaries = new Rect(-50, BattleArenaY - 50, 100, 100);
+            battleCameraController.ParallaxLayers = new ParallaxLayer[0];
+            battleCamera.SetActive(false);
+            container.AddComponent<CameraContainerController>().cameraControllers = new[] { cameraController, battleCameraController };
             container.SetActive(true);
             new GameObject("EventSystem").AddComponent<EventSystem>();
             new GameObject("FloatingTextRoot", typeof(RectTransform)) { tag = "FloatingTextRoot" };
+            foreach (BattleSide side in new[] { BattleSide.PLAYER, BattleSide.ENEMY })
+                for (int slotNum = 0; slotNum < 3; slotNum++)
+                {
+                    BattleSlot slot = new GameObject("BattleSlot").AddComponent<BattleSlot>();
+                    slot.battleSide = side;
+                    slot.slotNum = slotNum;
+                    slot.transform.position = new Vector3((side == BattleSide.PLAYER ? -2 : 2) * (slotNum + 1), BattleArenaY, 0);
+                }
             Type type = AppDomain.CurrentDomain.GetAssemblies()
                 .Select(a => a.GetType(startClass))
                 .FirstOrDefault(t => t != null) ?? throw new ArgumentException("host: no start class " + startClass);

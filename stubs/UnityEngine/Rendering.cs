@@ -1,7 +1,7 @@
 // Stand-in for Unity's rendering, animation, effects and audio components (Sprite, SpriteRenderer, Material,
 // Animator, ParticleSystem, SpriteAtlas): they keep the values set on them and draw nothing. An Animator plays
-// the clips its prefab file lists (a state or trigger name, a length, events) and sends their events to the
-// object's MonoBehaviours as the clip time reaches them.
+// the clips its prefab file lists (a state, trigger or bool name, a length, events; a bool's clip plays as it turns on)
+// and sends their events to the object's MonoBehaviours as the clip time reaches them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -55,7 +55,7 @@ namespace UnityEngine
         public string currentState { get; private set; }
         public void SetTrigger(string name) { parameters[name] = true; PlayClip(name); }
         public void ResetTrigger(string name) { parameters.Remove(name); }
-        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public void SetBool(string name, bool value) { bool was = GetBool(name); parameters[name] = value; if (value && !was) PlayClip(name); }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && (bool)v; }
         public void SetInteger(string name, int value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Battle;
+using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -15,6 +18,8 @@ namespace MergeKingdom.Tests
         private const string TeamPanel = "MergeKingdomMain/team_selection_panel/";
         private const string TeamItem = TeamPanel + "teamContent/content/game.ui.team_selection.team_item.";
         private const string AvailableItem = TeamPanel + "availableHeroContent/content/game.ui.team_selection.heroes_item.";
+        private const string BattlePanel = "MergeKingdomMain/battle/";
+        private const string PlayerSkill = BattlePanel + "playerSkillSelection/content/game.ui.battle.heroSkill.player.item.";
 
         private static PlayerData Player()
         {
@@ -46,6 +51,7 @@ namespace MergeKingdom.Tests
             finally
             {
                 Console.SetOut(console);
+                File.AppendAllText("/tmp/wt16/testlog.txt", log.ToString());
             }
             return log.ToString();
         }
@@ -55,6 +61,106 @@ namespace MergeKingdom.Tests
             var host = GameRun.StartGame(saveDir);
             Player().teamHeroes.AddRange(team);
             return host;
+        }
+
+        private static BattleController Battle()
+        {
+            object main = UnityEngine.GameObject.Find("MergeKingdomMain").GetComponent<MergeKingdomMain>();
+            return GameRun.Field<BattleController>(GameRun.Field<object>(main, "battleUIPanelController"), "battleController");
+        }
+
+        private static void EnterCampaignBattle(Host.Host host)
+        {
+            CampaignData campaign = ServiceLocator.Instance.GetService<DataProvider>().GetCampaignDataForLevel(0);
+            Battle().memberToAttack = new MemberAttackDetails
+            {
+                id = campaign.id,
+                units = campaign.units,
+                difficultyMod = campaign.difficultyMod,
+                isAI = true,
+                combatData = campaign.units.Select(u => new RemoteCombatData { id = u, equipmentIds = new List<string>(), uniqueId = -1 }).ToList()
+            };
+            Dex().ChangeState("battle");
+            host.Frame();
+        }
+
+        private static void FightToTheEnd(Host.Host host)
+        {
+            for (int i = 0; i < 400 && Battle().GetBattleState() == BattleController.BattleState.BATTLE; i++)
+                host.Frame();
+        }
+
+        [Fact]
+        public void TheTeamFightsTheCampaignOpponentWithASkillToAWinner()
+        {
+            var host = StartWithTeam(GameRun.NewSaveDir(), "lancer_0", "archer_0", "cleric_0");
+            EnterCampaignBattle(host);
+            Assert.Equal("battle_system", SystemsAdapter.currentId);
+            Assert.Equal(3, Battle().GetNumSlotsOccupied(BattleSide.PLAYER));
+            Assert.Equal(1, Battle().GetNumSlotsOccupied(BattleSide.ENEMY));
+
+            string log = LogOf(() =>
+            {
+                Assert.True(host.Click(BattlePanel + "battle"));
+                Assert.Equal(BattleController.BattleState.BATTLE, Battle().GetBattleState());
+                FrameUntil(host, () => Battle().CanTriggerSkill() && Battle().playerBattleMana >= 5);
+                float mana = Battle().playerBattleMana;
+                Assert.True(host.Click(PlayerSkill + "1/button"));
+                Assert.True(Battle().playerBattleMana < mana);
+                FightToTheEnd(host);
+            });
+            Assert.Equal(BattleController.BattleState.ROUND_END, Battle().GetBattleState());
+            Assert.Equal(BattleSide.PLAYER, Battle().GetWinner());
+            Assert.Contains("Starting skill with ID: strike lancer_0", log);
+            Assert.Contains("Starting skill with ID: charge archer_0", log);
+            Assert.Contains("Starting skill with ID: strike archer_0", log);
+            Assert.Contains("HERO_STATE: IDLE", log);
+            Assert.Contains("HERO_STATE: STUNNED", log);
+            Assert.Contains("Target hero died", log);
+        }
+
+        private static void FrameUntil(Host.Host host, Func<bool> done)
+        {
+            for (int i = 0; i < 80 && !done(); i++)
+                host.Frame();
+        }
+
+        [Fact]
+        public void NoBattleStartsWithoutADeployedHeroAndNoSkillWithoutTheMana()
+        {
+            var host = StartWithTeam(GameRun.NewSaveDir());
+            EnterCampaignBattle(host);
+            Assert.Equal(0, Battle().GetNumSlotsOccupied(BattleSide.PLAYER));
+            Assert.True(host.Click(BattlePanel + "battle"));
+            Assert.Equal(BattleController.BattleState.NONE, Battle().GetBattleState());
+
+            Player().teamHeroes.Add("lancer_0");
+            Dex().ChangeState("game");
+            EnterCampaignBattle(host);
+            Assert.True(host.Click(BattlePanel + "battle"));
+            Assert.Equal(BattleController.BattleState.BATTLE, Battle().GetBattleState());
+            string log = LogOf(() => Assert.True(host.Click(PlayerSkill + "0/button")));
+            Assert.DoesNotContain("Starting skill with ID: charge", log);
+            Assert.True(Battle().playerBattleMana < 5);
+        }
+
+        [Fact]
+        public void AWardShieldsTheTeamFromTheOpponentsHits()
+        {
+            var host = StartWithTeam(GameRun.NewSaveDir(), "lancer_0", "cleric_0");
+            EnterCampaignBattle(host);
+            Assert.True(host.Click(BattlePanel + "battle"));
+            FrameUntil(host, () => Battle().CanTriggerSkill() && Battle().playerBattleMana >= 3);
+            Assert.True(host.Click(PlayerSkill + "1/button"));
+            FrameUntil(host, () => Battle().CanTriggerSkill());
+
+            HeroController front = Battle().GetAllAssignedHeros(BattleSide.PLAYER)[0];
+            Assert.True(front.HasEffectorWithIdApplied("ward_shield"));
+            float health = front.GetHealth();
+            float shield = front.GetTotalShieldPower();
+            host.Wait(1.5f);
+            Assert.True(front.GetTotalShieldPower() < shield);
+            Assert.Equal(health, front.GetHealth());
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using BrataRen.Framework.Services.GameBackend;
 using BrataRen.Framework.Services.Store;
 using BrataRen.Framework.Services.User;
 using BrataRen.MergeKingdom;
+using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
@@ -33,6 +34,7 @@ public class MergeKingdomMain : MonoBehaviour
     private ShopPanelController shopPanelController;
     private StarterPackPanelController starterPackPanelController;
     private HeroQuestPanelController heroQuestPanelController;
+    private BattleUIPanelController battleUIPanelController;
 
     IEnumerator Start()
     {
@@ -61,6 +63,7 @@ public class MergeKingdomMain : MonoBehaviour
         EconomyTracker.Initialize();
         TrackerPayload.Initialize();
         TutorialTracker.Initialize();
+        MultiplayerTracker.Initialize();
         StartCoroutine(connectionManager.SetupGame(null, null));
 
         persistenceManager.SetupPlayer();
@@ -104,9 +107,14 @@ public class MergeKingdomMain : MonoBehaviour
         FeatherSpawnSystem featherSpawnSystem = new FeatherSpawnSystem(actionController);
         PathFinderController pathFinderController = new PathFinderController(gridController);
         ObjectRecipeController objectRecipeController = new ObjectRecipeController(actionController, contextUIController, cameraContainerController, worldController, gridController, persistenceManager);
+        BattleFXController battleFXController = new BattleFXController();
+        BattleController battleController = new BattleController(worldController, actionController, battleFXController, contextUIController);
+        BattleRemoteController battleRemoteController = new BattleRemoteController(persistenceManager);
+        BattleAIController battleAIController = new BattleAIController(battleController, BattleSide.ENEMY);
+        DungeonBattleAIController dungeonBattleAIController = new DungeonBattleAIController(battleController, BattleSide.ENEMY);
 
         draneDex.Instantiate(transform, false);
-        new TopBarController(persistenceManager);
+        TopBarController topBarController = new TopBarController(persistenceManager);
         SelectionPopupController selectionPopupController = new SelectionPopupController();
         VialOfKnowledgeController vialOfKnowledgeController = new VialOfKnowledgeController(actionController, worldController, objectUITweenController);
         objectFactory.vialOfKnowledgeController = vialOfKnowledgeController;
@@ -137,6 +145,8 @@ public class MergeKingdomMain : MonoBehaviour
         HeroQuestContextController heroQuestContextController = new HeroQuestContextController(worldController, contextUIController);
         heroQuestPanelController = new HeroQuestPanelController(worldController, actionController, shopPanelController);
         new TeamSelectionPanelController();
+        BattleRewardPanelController battleRewardPanelController = new BattleRewardPanelController(actionController, battleController, battleRemoteController, persistenceManager, topBarController);
+        battleUIPanelController = new BattleUIPanelController(worldController, battleController, battleRewardPanelController, battleAIController, actionController, persistenceManager, battleAIController);
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -152,6 +162,7 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(objectRecipeController);
         gestureController.AddTapHandler(dupeController);
         gestureController.AddTapHandler(heroQuestContextController);
+        gestureController.AddTapHandler(battleUIPanelController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -207,6 +218,16 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(tokenPanelController)
             .Add(pathFinderController);
         SystemsAdapter.Add("camp", systems);
+        Systems battleSystems = new Systems()
+            .Add(battleFXController)
+            .Add(battleController)
+            .Add(battleAIController)
+            .Add(dungeonBattleAIController)
+            .Add(new TweenController());
+        battleSystems.Initialize();
+        battleSystems.Add(contextUIController)
+            .Add(gestureController);
+        SystemsAdapter.Add("battle_system", battleSystems);
         SystemsAdapter.SetCurrent("camp");
         SystemsAdapter.Initialise();
         versionUpdateActionController.ExecuteStoredActions();
@@ -228,6 +249,8 @@ public class MergeKingdomMain : MonoBehaviour
         }
         if (heroQuestPanelController != null)
             heroQuestPanelController.Update();
+        if (battleUIPanelController != null)
+            battleUIPanelController.Update();
     }
 
     void OnApplicationPause(bool pauseStatus)

@@ -218,6 +218,7 @@ public class BattleRewardPanelController : IDraneDexController
     {
         if (win)
         {
+            dataProvider.SetPlayerCampaignProgression(dataProvider.GetPlayerCampaignProgression() + 1);
             if (dataProvider.GetIsPre_1_29_0_BattleRewardsSystem())
             {
                 ChooseRewards_1_29_0_Default();
@@ -243,6 +244,7 @@ public class BattleRewardPanelController : IDraneDexController
     {
         RankData oldRank = dataProvider.GetRankData(playerData.rankId);
         string playerId = GameBackendServiceUtils.GetGameSparksDeviceAuthPlayerID();
+		battleRemoteController.StartBattleTracker(battleController);
 		battleRemoteController.TrackBattleEnd(reward != null ? reward.id : "null", win, playerId, battleController.memberToAttack != null ? battleController.memberToAttack.id : "null", oldRank.xpReward);
 	}
 

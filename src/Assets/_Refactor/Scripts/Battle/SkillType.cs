@@ -2,6 +2,7 @@ namespace BrataRen.MergeKingdom.Data
 {
     public enum SkillType
     {
-        FIRE_AND_FORGET
+        FIRE_AND_FORGET,
+        SKILL
     }
 }

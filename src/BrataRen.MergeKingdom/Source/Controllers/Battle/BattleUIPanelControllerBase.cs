@@ -753,7 +753,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 if (heroIsDead)
                 {
                     listItem.gameObject.SetActive(false);
-                    break;
+                    continue;
                 }
 
                 string skillId = UIDataContext.instance.GetValue<string>(
@@ -762,7 +762,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 if (string.IsNullOrEmpty(skillId) || skill == null)
                 {
                     listItem.gameObject.SetActive(false);
-                    break;
+                    continue;
                 }
 
                 bool cachedCanTrigger = heroController.HeroEntity.state.stateMachine.currentState.CanTriggerSkill() &&

@@ -41,13 +41,13 @@ namespace BrataRen.MergeKingdom.Battle.Effectors {
                 float modAmount = EffectorHelpers.GetModValueForParameter(ownerHero, this, "shieldDamageMod");
                 shieldValue -= damage * ((effectorData.shieldDamageMod + modAmount) / 100);
                 ownerHero.OnHeroEffectorTick(this);
-                return modAmount;
+                return 1f;
             }
 
             shieldValue = 0;
             SetIsComplete();
 
-            return 1f;
+            return 0f;
         }
 
         public override void AddEffectorAddition(HeroController ownerHero, EffectorData otherEffector) {
