@@ -19,6 +19,7 @@ namespace MergeKingdom.Tests
         private const string TeamItem = TeamPanel + "teamContent/content/game.ui.team_selection.team_item.";
         private const string AvailableItem = TeamPanel + "availableHeroContent/content/game.ui.team_selection.heroes_item.";
         private const string BattlePanel = "MergeKingdomMain/battle/";
+        private const string RewardPanel = "MergeKingdomMain/battle_reward/";
         private const string PlayerSkill = BattlePanel + "playerSkillSelection/content/game.ui.battle.heroSkill.player.item.";
 
         private static PlayerData Player()
@@ -161,6 +162,34 @@ namespace MergeKingdom.Tests
             host.Wait(1.5f);
             Assert.True(front.GetTotalShieldPower() < shield);
             Assert.Equal(health, front.GetHealth());
+        }
+
+        [Fact]
+        public void TheRewardPanelPaysTheCampaignRewardAndExperienceStepByStep()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = StartWithTeam(saveDir, "lancer_0", "archer_0", "cleric_0");
+            double coins = Player().playerSoftCurrency;
+            float experience = Player().experience;
+            EnterCampaignBattle(host);
+            Assert.True(host.Click(BattlePanel + "battle"));
+            FightToTheEnd(host);
+            Assert.Equal(BattleSide.PLAYER, Battle().GetWinner());
+            host.Wait(3.2f);
+            Assert.Equal("battle_reward", Dex().currentState.state);
+            Assert.Equal(1, Player().campaignProgression);
+
+            Assert.True(host.Click(RewardPanel + "bl_close"));
+            Assert.Equal(coins + 10, Player().playerSoftCurrency);
+            Assert.Equal("xp", UIDataContext.instance.GetValue<string>("ui.popup.region.battle_reward.state"));
+            Assert.Equal(experience + 10, Player().experience);
+            Assert.True(host.Click(RewardPanel + "bl_close"));
+            Assert.True(host.Click(RewardPanel + "bl_close"));
+            Assert.Equal("game", Dex().currentState.state);
+            Assert.Equal("camp", SystemsAdapter.currentId);
+            JObject save = Save(host, saveDir);
+            Assert.Equal(1, (int)save["campaignProgression"]);
+            Assert.Equal(coins + 10, (double)save["playerSoftCurrency"]);
         }
 
         [Fact]
