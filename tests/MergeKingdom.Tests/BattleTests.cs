@@ -7,6 +7,7 @@ using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Controllers;
+using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -20,6 +21,9 @@ namespace MergeKingdom.Tests
         private const string AvailableItem = TeamPanel + "availableHeroContent/content/game.ui.team_selection.heroes_item.";
         private const string BattlePanel = "MergeKingdomMain/battle/";
         private const string RewardPanel = "MergeKingdomMain/battle_reward/";
+        private const string DungeonPanel = "MergeKingdomMain/dungeon_campaign_panel/";
+        private const string DungeonReward = "MergeKingdomMain/dungeon_campaign_reward_panel/";
+        private const string Dungeon = "cell 9 14";
         private const string PlayerSkill = BattlePanel + "playerSkillSelection/content/game.ui.battle.heroSkill.player.item.";
 
         private static PlayerData Player()
@@ -52,7 +56,6 @@ namespace MergeKingdom.Tests
             finally
             {
                 Console.SetOut(console);
-                File.AppendAllText("/tmp/wt16/testlog.txt", log.ToString());
             }
             return log.ToString();
         }
@@ -190,6 +193,99 @@ namespace MergeKingdom.Tests
             JObject save = Save(host, saveDir);
             Assert.Equal(1, (int)save["campaignProgression"]);
             Assert.Equal(coins + 10, (double)save["playerSoftCurrency"]);
+        }
+
+        private static Entitas.Entity[] Spawned(string id)
+        {
+            return Entitas.Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject).Where(e => e.hasGrid && e.gameObject.id == id).ToArray();
+        }
+
+        private static List<Cell> FillTheLand()
+        {
+            List<Cell> empty = GameRun.Field<List<Cell>>(ServiceLocator.Instance.GetService<PersistenceManager>().gridController, "emptyList");
+            List<Cell> free = new List<Cell>(empty);
+            empty.Clear();
+            return free;
+        }
+
+        private static void FreeTheLand(List<Cell> free)
+        {
+            GameRun.Field<List<Cell>>(ServiceLocator.Instance.GetService<PersistenceManager>().gridController, "emptyList").AddRange(free);
+        }
+
+        private static void OpenDungeon(Host.Host host)
+        {
+            host.Wait(0.5f);
+            host.Command("tap " + Dungeon);
+            host.Wait(0.5f);
+            host.Command("tap " + Dungeon);
+        }
+
+        [Fact]
+        public void TheDungeonTeamBeatsTheLevelBossAndItsLootBoxIsCachedWithoutSpaceThenPlaced()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            OpenDungeon(host);
+            Assert.Equal("dungeon_campaign", Dex().currentState.state);
+            Assert.Equal(3, Player().playerDungeonCampaignData.dungeonTeamHeroes.Count);
+
+            Assert.True(host.Click(DungeonPanel + "start_campaign"));
+            host.Wait(1.1f);
+            Assert.Equal("dungeon_battle", Dex().currentState.state);
+            Assert.Equal("ogre_0", Battle().GetAllAssignedHeros(BattleSide.ENEMY).Single().HeroEntity.gameObject.id);
+            Assert.True(host.Click("MergeKingdomMain/dungeon_battle/battle"));
+            FightToTheEnd(host);
+            Assert.Equal(BattleSide.PLAYER, Battle().GetWinner());
+            host.Wait(3.2f);
+            Assert.Equal("dungeon_campaign_reward", Dex().currentState.state);
+
+            Assert.True(host.Click(DungeonReward + "move_next"));
+            List<Cell> free = FillTheLand();
+            Assert.True(host.Click(DungeonReward + "move_next"));
+            Assert.Equal("dungeon_campaign", Dex().currentState.state);
+            Assert.Empty(Spawned("dungeon_campaign_box"));
+            Assert.Equal(new[] { "dungeon_level_loot_0" }, Player().playerDungeonCampaignData.cachedLevelRewards);
+
+            FreeTheLand(free);
+            host.Wait(0.5f);
+            host.Command("tap " + Dungeon);
+            Assert.Equal(new[] { "coin_0", "coin_0" }, Spawned("dungeon_campaign_box").Single().lootContainer.loot);
+            Assert.Empty(Player().playerDungeonCampaignData.cachedLevelRewards);
+        }
+
+        [Fact]
+        public void TheDungeonStartsNoBattleForALevelWithoutData()
+        {
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            OpenDungeon(host);
+            Player().playerDungeonCampaignData.dungeonCampaignLevel = 5;
+            Assert.True(host.Click(DungeonPanel + "start_campaign"));
+            host.Wait(1.1f);
+            Assert.Equal("dungeon_campaign", Dex().currentState.state);
+            Assert.Null(Battle().memberToAttack);
+        }
+
+        [Fact]
+        public void TheDailyDungeonRewardSpawnsAChestOrWaitsForSpace()
+        {
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            host.Frame();
+            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignRefreshRemaining < 0);
+            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
+            List<Cell> free = FillTheLand();
+            host.Command("tap " + Dungeon);
+            Assert.Contains("No Space!", UnityEngine.GameObject.Find("FloatingTextRoot").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+            Assert.Empty(Spawned("dungeon_campaign_chest"));
+            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
+
+            FreeTheLand(free);
+            host.Wait(0.5f);
+            host.Command("tap " + Dungeon);
+            Assert.Equal(new[] { "coin_0" }, Spawned("dungeon_campaign_chest").Single().lootContainer.loot);
+            Assert.False(Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
+            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignRefreshRemaining > 0);
+            Assert.Equal("game", Dex().currentState.state);
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace MergeKingdom.Tests
             "brick_1@4,13", "brick_1@6,13", "brick_1@8,13", "iron_ore_1@12,13", "iron_ore_1@14,13", "keep_1@2,13", "stone_pile_1@10,13",
             "stone_1@10,15", "stone_1@11,15", "stone_1@13,15",
             "quest_camp_0@9,7", "quest_banner_0@12,7", "hero_quest_building_0@12,6",
-            "lancer_hut_0@2,14", "archer_hut_0@4,14", "cleric_hut_0@6,14"
+            "lancer_hut_0@2,14", "archer_hut_0@4,14", "cleric_hut_0@6,14", "dungeon_campaign_0@9,14"
         }.OrderBy(s => s).ToList();
 
         private static PersistenceManager Persistence()

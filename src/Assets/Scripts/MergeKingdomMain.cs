@@ -35,6 +35,7 @@ public class MergeKingdomMain : MonoBehaviour
     private StarterPackPanelController starterPackPanelController;
     private HeroQuestPanelController heroQuestPanelController;
     private BattleUIPanelController battleUIPanelController;
+    private DungeonBattleUIPanelController dungeonBattleUIPanelController;
 
     IEnumerator Start()
     {
@@ -147,6 +148,13 @@ public class MergeKingdomMain : MonoBehaviour
         new TeamSelectionPanelController();
         BattleRewardPanelController battleRewardPanelController = new BattleRewardPanelController(actionController, battleController, battleRemoteController, persistenceManager, topBarController);
         battleUIPanelController = new BattleUIPanelController(worldController, battleController, battleRewardPanelController, battleAIController, actionController, persistenceManager, battleAIController);
+        DungeonCampaignPanelController dungeonCampaignPanelController = new DungeonCampaignPanelController(battleController);
+        DungeonCampaignRewardPanelController dungeonCampaignRewardPanelController = new DungeonCampaignRewardPanelController(actionController, worldController, battleRemoteController, dungeonCampaignPanelController);
+        dungeonBattleUIPanelController = new DungeonBattleUIPanelController(worldController, battleController, battleRewardPanelController, dungeonBattleAIController, actionController, persistenceManager, dungeonCampaignRewardPanelController, battleRemoteController);
+        DungeonCampaignDailyRewardController dungeonCampaignDailyRewardController = new DungeonCampaignDailyRewardController(worldController, contextUIController, actionController);
+        DungeonCampaignDailyRewardPanel dungeonCampaignDailyRewardPanel = new DungeonCampaignDailyRewardPanel();
+        DungeonCampaignLevelRewardPanel dungeonCampaignLevelRewardPanel = new DungeonCampaignLevelRewardPanel();
+        new TeamCombatLogPanelController();
 
         gestureController.AddTapHandler(cloudController);
         gestureController.AddTapHandler(selectionPopupController);
@@ -163,6 +171,8 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(dupeController);
         gestureController.AddTapHandler(heroQuestContextController);
         gestureController.AddTapHandler(battleUIPanelController);
+        gestureController.AddTapHandler(dungeonBattleUIPanelController);
+        gestureController.AddTapHandler(dungeonCampaignDailyRewardController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -217,6 +227,10 @@ public class MergeKingdomMain : MonoBehaviour
         systems.Add(featherSpawnSystem)
             .Add(tokenPanelController)
             .Add(pathFinderController);
+        systems.Add(dungeonCampaignPanelController)
+            .Add(dungeonCampaignDailyRewardController)
+            .Add(dungeonCampaignDailyRewardPanel)
+            .Add(dungeonCampaignLevelRewardPanel);
         SystemsAdapter.Add("camp", systems);
         Systems battleSystems = new Systems()
             .Add(battleFXController)
@@ -250,7 +264,12 @@ public class MergeKingdomMain : MonoBehaviour
         if (heroQuestPanelController != null)
             heroQuestPanelController.Update();
         if (battleUIPanelController != null)
-            battleUIPanelController.Update();
+        {
+            if (ServiceLocator.Instance.GetService<DraneDex>().currentState.state == "dungeon_battle")
+                dungeonBattleUIPanelController.Update();
+            else
+                battleUIPanelController.Update();
+        }
     }
 
     void OnApplicationPause(bool pauseStatus)

@@ -83,7 +83,7 @@ namespace BrataRen.MergeKingdom.Controllers
 					for (int i = 0; i < 3; i++)
 					{
 						ObjectDataVO objectDataVO = null;
-						string empty = string.Empty;
+						string empty = text + i;
 						if (data.playerDungeonCampaignData.dungeonTeamHeroes.Count > i)
 						{
 							string objectId = data.playerDungeonCampaignData.dungeonTeamHeroes[i];

@@ -67,6 +67,9 @@ namespace BrataRen.MergeKingdom.Controllers {
 
         protected override void SelectNewSkill() {
             if (selectedHeroController.HeroState != "BattleHeroDead" && selectedHeroController.TargetHero != null) {
+                if (currSkillIdx >= selectedHeroController.ActiveSkills.Count) {
+                    currSkillIdx = 0;
+                }
                 selectedSkill = selectedHeroController.ActiveSkills[currSkillIdx];
                 selectedHeroController.NextSkill = selectedSkill;
                 currSkillIdx++;
