@@ -9,12 +9,13 @@ using BrataRen.MergeKingdom.Battle;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
+using GameSparks.Core;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace MergeKingdom.Tests
 {
-    public class BattleTests
+    public class BattleTests : IDisposable
     {
         private const string TeamPanel = "MergeKingdomMain/team_selection_panel/";
         private const string TeamItem = TeamPanel + "teamContent/content/game.ui.team_selection.team_item.";
@@ -25,6 +26,11 @@ namespace MergeKingdom.Tests
         private const string DungeonReward = "MergeKingdomMain/dungeon_campaign_reward_panel/";
         private const string Dungeon = "cell 9 14";
         private const string PlayerSkill = BattlePanel + "playerSkillSelection/content/game.ui.battle.heroSkill.player.item.";
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
+        }
 
         private static PlayerData Player()
         {
@@ -286,6 +292,24 @@ namespace MergeKingdom.Tests
             Assert.False(Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
             Assert.True(Player().playerDungeonCampaignData.dungeonCampaignRefreshRemaining > 0);
             Assert.Equal("game", Dex().currentState.state);
+        }
+
+        [Fact]
+        public void TheTeamCombatLogShowsTheBackendsLogAndCloses()
+        {
+            string replies = Path.Combine(Path.GetTempPath(), "mk-replies-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(replies);
+            File.WriteAllText(Path.Combine(replies, "handleGameAction.getTeamCombatLog.json"),
+                "{\"scriptData\":{\"result\":{\"data\":{\"combatLog\":[{\"playerName\":\"Ann\",\"opponentName\":\"Bob\",\"status\":\"won\",\"trophiesWon\":12}]}}}}");
+            Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, replies);
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            Dex().OpenPanelView("team_combat_log");
+            host.Wait(0.2f);
+            Assert.Equal("game.ui.combat_log.items_list.0", UIDataContext.instance.GetValue<string>("game.ui.combat_log.items"));
+            Assert.Equal("Bob", UIDataContext.instance.GetValue<string>("game.ui.combat_log.items_list.0.opponentName"));
+
+            Assert.True(host.Click("MergeKingdomMain/team_combat_log/b_close"));
+            Assert.DoesNotContain("team_combat_log", Dex().stateActivePanels);
         }
 
         [Fact]
