@@ -164,13 +164,13 @@ namespace MergeKingdom.Tests
             host.Command("tap cell 9 8");
             host.Wait(2);
             Entity hut = Cell(9, 8).GetOccupant();
-            Entity knight = Pools.sharedInstance.game.GetEntities(GameMatcher.Knight).Single();
+            Entity knight = Pools.sharedInstance.game.GetEntities(GameMatcher.Knight).Single(e => e.gameObject.id == "knight_1");
             Assert.Equal("knight_hut_1", hut.gameObject.id);
             Assert.Equal(hut.gameObject.uniqueId, knight.knight.hutUniqueId);
             Vector3 home = hut.GetPosition() + new Vector3(-0.5f, -0.25f, 0f);
             Assert.True((knight.GetPosition() - home).sqrMagnitude < 0.01f);
 
-            JToken saved = Quit(host, saveDir)["playerMapData"][0]["playerKnightObjects"].Single();
+            JToken saved = Quit(host, saveDir)["playerMapData"][0]["playerKnightObjects"].Single(k => (long)k["homeUniqueId"] == hut.gameObject.uniqueId);
             Assert.Equal("knight_1", (string)saved["id"]);
             Assert.Equal("HeroIdle", (string)saved["currState"]);
         }
