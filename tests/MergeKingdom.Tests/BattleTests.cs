@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.MergeKingdom;
@@ -30,6 +31,7 @@ namespace MergeKingdom.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
+            typeof(GestureController).GetField("tapUpTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
         }
 
         private static PlayerData Player()
