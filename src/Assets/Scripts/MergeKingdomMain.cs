@@ -36,6 +36,8 @@ public class MergeKingdomMain : MonoBehaviour
     private ShopPanelController shopPanelController;
     private StarterPackPanelController starterPackPanelController;
     private HeroQuestPanelController heroQuestPanelController;
+    private BattleUIPanelController battleUIPanelController;
+    private DungeonBattleUIPanelController dungeonBattleUIPanelController;
 
     IEnumerator Start()
     {
@@ -111,6 +113,9 @@ public class MergeKingdomMain : MonoBehaviour
         ObjectRecipeController objectRecipeController = new ObjectRecipeController(actionController, contextUIController, cameraContainerController, worldController, gridController, persistenceManager);
         BattleFXController battleFXController = new BattleFXController();
         BattleController battleController = new BattleController(worldController, actionController, battleFXController, contextUIController);
+        BattleRemoteController battleRemoteController = new BattleRemoteController(persistenceManager);
+        BattleAIController battleAIController = new BattleAIController(battleController, BattleSide.ENEMY);
+        DungeonBattleAIController dungeonBattleAIController = new DungeonBattleAIController(battleController, BattleSide.ENEMY);
 
         draneDex.Instantiate(transform, false);
         TopBarController topBarController = new TopBarController(persistenceManager);
@@ -162,9 +167,15 @@ public class MergeKingdomMain : MonoBehaviour
         new PedestalExplanationPanelController();
         new GearExplanationPanelController();
         new ExpeditionBuildingExplanationPanelController();
-        BattleAIController battleAIController = new BattleAIController(battleController, BattleSide.ENEMY);
-        BattleRewardPanelController battleRewardPanelController = new BattleRewardPanelController(actionController, battleController, new BattleRemoteController(persistenceManager), persistenceManager, topBarController);
+        BattleRewardPanelController battleRewardPanelController = new BattleRewardPanelController(actionController, battleController, battleRemoteController, persistenceManager, topBarController);
+        battleUIPanelController = new BattleUIPanelController(worldController, battleController, battleRewardPanelController, battleAIController, actionController, persistenceManager, battleAIController);
         DungeonCampaignPanelController dungeonCampaignPanelController = new DungeonCampaignPanelController(battleController);
+        DungeonCampaignRewardPanelController dungeonCampaignRewardPanelController = new DungeonCampaignRewardPanelController(actionController, worldController, battleRemoteController, dungeonCampaignPanelController);
+        dungeonBattleUIPanelController = new DungeonBattleUIPanelController(worldController, battleController, battleRewardPanelController, dungeonBattleAIController, actionController, persistenceManager, dungeonCampaignRewardPanelController, battleRemoteController);
+        DungeonCampaignDailyRewardController dungeonCampaignDailyRewardController = new DungeonCampaignDailyRewardController(worldController, contextUIController, actionController);
+        DungeonCampaignDailyRewardPanel dungeonCampaignDailyRewardPanel = new DungeonCampaignDailyRewardPanel();
+        DungeonCampaignLevelRewardPanel dungeonCampaignLevelRewardPanel = new DungeonCampaignLevelRewardPanel();
+        new TeamCombatLogPanelController();
         RegionMapSlotController regionMapSlotController = new RegionMapSlotController(worldController, persistenceManager, contextUIController);
         FindOpponentDialogController findOpponentDialogController = new FindOpponentDialogController(battleController);
         MKTutorialActionHandler tutorialActionHandler = new MKTutorialActionHandler(persistenceManager, gridController, worldController, harvestController, featherSpawnSystem, gestureController, healController, actionController, objectRecipeController, regionMapSlotController, selectionPopupController, findOpponentDialogController, battleRewardPanelController, battleAIController, craftingPanelController, dungeonCampaignPanelController, shopPanelController);
@@ -204,6 +215,9 @@ public class MergeKingdomMain : MonoBehaviour
         gestureController.AddTapHandler(heroPedestalContextController);
         gestureController.AddTapHandler(expeditionBuildingUpgradeController);
         gestureController.AddTapHandler(expeditionItemContextController);
+        gestureController.AddTapHandler(battleUIPanelController);
+        gestureController.AddTapHandler(dungeonBattleUIPanelController);
+        gestureController.AddTapHandler(dungeonCampaignDailyRewardController);
         gestureController.AddDragHandler(selectionPopupController);
         gestureController.AddDragHandler(actionController);
         gestureController.AddDragHandler(healController);
@@ -274,6 +288,10 @@ public class MergeKingdomMain : MonoBehaviour
         systems.Add(featherSpawnSystem)
             .Add(tokenPanelController)
             .Add(pathFinderController);
+        systems.Add(dungeonCampaignPanelController)
+            .Add(dungeonCampaignDailyRewardController)
+            .Add(dungeonCampaignDailyRewardPanel)
+            .Add(dungeonCampaignLevelRewardPanel);
         SystemsAdapter.Add("camp", systems);
         Systems regionMapSystems = new Systems()
             .Add(regionMapSlotController)
@@ -281,6 +299,16 @@ public class MergeKingdomMain : MonoBehaviour
             .Add(new MembersContextUIController(contextUIController))
             .Add(new LiveEventController());
         SystemsAdapter.Add("region_map", regionMapSystems);
+        Systems battleSystems = new Systems()
+            .Add(battleFXController)
+            .Add(battleController)
+            .Add(battleAIController)
+            .Add(dungeonBattleAIController)
+            .Add(new TweenController());
+        battleSystems.Initialize();
+        battleSystems.Add(contextUIController)
+            .Add(gestureController);
+        SystemsAdapter.Add("battle_system", battleSystems);
         SystemsAdapter.SetCurrent("camp");
         SystemsAdapter.Initialise();
         regionMapSystems.Initialize();
@@ -304,6 +332,13 @@ public class MergeKingdomMain : MonoBehaviour
         }
         if (heroQuestPanelController != null)
             heroQuestPanelController.Update();
+        if (battleUIPanelController != null)
+        {
+            if (ServiceLocator.Instance.GetService<DraneDex>().currentState.state == "dungeon_battle")
+                dungeonBattleUIPanelController.Update();
+            else
+                battleUIPanelController.Update();
+        }
     }
 
     void OnApplicationPause(bool pauseStatus)
