@@ -24,7 +24,7 @@ namespace MergeKingdom.Tests
             "stone_1@10,15", "stone_1@11,15", "stone_1@13,15",
             "quest_camp_0@9,7", "quest_banner_0@12,7", "hero_quest_building_0@12,6",
             "hero_hut_1@1,4", "sword_1@2,4", "armor_1@3,4", "sword_2@4,4", "hero_xp_0@5,4",
-            "summoning_stone_0@6,4", "summoning_stone_0@7,4", "pedestal_0@9,5", "banner_1@10,5", "expedition_building_1@13,5", "banner_2@15,5"
+            "summoning_stone_0@6,4", "summoning_stone_0@7,4", "pedestal_0@9,5", "banner_1@10,5", "expedition_building_1@13,5", "banner_2@15,5",
             "lancer_hut_0@2,14", "archer_hut_0@4,14", "cleric_hut_0@6,14", "dungeon_campaign_0@9,14"
         }.OrderBy(s => s).ToList();
 
