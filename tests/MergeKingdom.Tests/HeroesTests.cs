@@ -90,11 +90,12 @@ namespace MergeKingdom.Tests
             Assert.Equal("sword_2", IdAt(4, 4));
             Assert.Equal("hero_hut_1", IdAt(1, 4));
 
+            int power = UIDataContext.instance.GetValue<int>("game.ui.heroPower.HUD.value");
             host.Command("drag cell 2 4 cell 1 4");
             host.Wait(0.5f);
             Assert.Equal(0, Count("sword_1"));
             Assert.Equal("sword_1", At(1, 4).gearHolder.gearSlots[0].gearId);
-            Assert.Equal(25, UIDataContext.instance.GetValue<int>("game.ui.heroPower.HUD.value"));
+            Assert.Equal(power + 5, UIDataContext.instance.GetValue<int>("game.ui.heroPower.HUD.value"));
 
             JObject save = Quit(host, saveDir);
             Assert.Equal("sword_1", (string)Saved(save, "hero_hut_1")["gearSlots"][0]["gearId"]);
