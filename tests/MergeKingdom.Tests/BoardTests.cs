@@ -13,27 +13,15 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
+using static MergeKingdom.Tests.GameRun;
+
 namespace MergeKingdom.Tests
 {
     public class BoardTests
     {
         private const string TopBar = "MergeKingdomMain/top_bar/";
 
-        private static Entity At(int row, int column)
-        {
-            return ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(row, column).GetOccupant();
-        }
 
-        private static string IdAt(int row, int column)
-        {
-            Entity entity = At(row, column);
-            return entity == null ? null : entity.gameObject.id;
-        }
-
-        private static int Count(string id)
-        {
-            return Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject).Count(e => e.hasGrid && e.gameObject.id == id);
-        }
 
         private static PlayerData Player()
         {

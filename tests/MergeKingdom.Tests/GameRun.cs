@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using BrataRen.Framework.DataBinding.Core;
+using BrataRen.Framework.Services;
 using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
@@ -42,6 +44,22 @@ namespace MergeKingdom.Tests
                 host.Frame();
             Assert.Equal("camp", SystemsAdapter.currentId);
             return host;
+        }
+
+        public static Entity At(int row, int column)
+        {
+            return ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(row, column).GetOccupant();
+        }
+
+        public static string IdAt(int row, int column)
+        {
+            Entity entity = At(row, column);
+            return entity == null ? null : entity.gameObject.id;
+        }
+
+        public static int Count(string id)
+        {
+            return Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject).Count(e => e.hasGrid && e.grid.cell != null && e.gameObject.id == id);
         }
 
         public static object Static(Type type, string field)

@@ -13,6 +13,8 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
+using static MergeKingdom.Tests.GameRun;
+
 namespace MergeKingdom.Tests
 {
     public class HeroesTests
@@ -21,21 +23,8 @@ namespace MergeKingdom.Tests
         private const string HeroCard = "MergeKingdomMain/hero_card/";
         private const string ExpeditionContext = "InGameUIRoot/ExpeditionBuilding(Clone)/";
 
-        private static Entity At(int row, int column)
-        {
-            return ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(row, column).GetOccupant();
-        }
 
-        private static string IdAt(int row, int column)
-        {
-            Entity entity = At(row, column);
-            return entity == null ? null : entity.gameObject.id;
-        }
 
-        private static int Count(string id)
-        {
-            return Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject).Count(e => e.hasGrid && e.grid.cell != null && e.gameObject.id == id);
-        }
 
         private static PlayerData Player()
         {
