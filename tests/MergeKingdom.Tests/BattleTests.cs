@@ -71,6 +71,7 @@ namespace MergeKingdom.Tests
         private static Host.Host StartWithTeam(string saveDir, params string[] team)
         {
             var host = GameRun.StartGame(saveDir);
+            Player().teamHeroes.Clear();
             Player().teamHeroes.AddRange(team);
             return host;
         }
@@ -236,7 +237,7 @@ namespace MergeKingdom.Tests
             var host = GameRun.StartGame(saveDir);
             OpenDungeon(host);
             Assert.Equal("dungeon_campaign", Dex().currentState.state);
-            Assert.Equal(3, Player().playerDungeonCampaignData.dungeonTeamHeroes.Count);
+            Assert.Equal(4, Player().playerDungeonCampaignData.dungeonTeamHeroes.Count);
 
             Assert.True(host.Click(DungeonPanel + "start_campaign"));
             host.Wait(1.1f);
@@ -326,7 +327,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(TeamItem + "4/selectButton"));
             Assert.Equal(new[] { "archer_0", "lancer_0" }, Player().teamHeroes);
 
-            Assert.True(host.Click(AvailableItem + "0/selectButton"));
+            Assert.True(host.Click(AvailableItem + "1/selectButton"));
             Assert.True(host.Click(TeamItem + "4/selectButton"));
             Assert.Equal(new[] { "cleric_0", "lancer_0" }, Player().teamHeroes);
 
