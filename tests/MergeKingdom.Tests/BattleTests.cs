@@ -204,6 +204,26 @@ namespace MergeKingdom.Tests
             Assert.Equal(coins + 10, (double)save["playerSoftCurrency"]);
         }
 
+        [Fact]
+        public void TheRewardScreenMovesThePlayerUpARankOnceTheTrophiesPassIt()
+        {
+            var host = StartWithTeam(GameRun.NewSaveDir(), "lancer_0", "archer_0", "cleric_0");
+            EnterCampaignBattle(host);
+            Assert.True(host.Click(BattlePanel + "battle"));
+            FightToTheEnd(host);
+            host.Wait(3.2f);
+            ServiceLocator.Instance.GetService<PersistenceManager>().CacheTrophyCount(15);
+
+            Assert.True(host.Click(RewardPanel + "bl_close"));
+            Assert.True(host.Click(RewardPanel + "bl_close"));
+            string log = LogOf(() => host.Click(RewardPanel + "bl_close"));
+
+            Assert.Contains("[REWARD SCREEN] change rank from rank_0 to rank_1", log);
+            Assert.Equal("rank_1", Player().rankId);
+            Assert.Contains("rank_1", Player().passedRanks);
+            Assert.Equal("rank", Dex().currentState.state);
+        }
+
         private static Entitas.Entity[] Spawned(string id)
         {
             return Entitas.Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject).Where(e => e.hasGrid && e.gameObject.id == id).ToArray();
