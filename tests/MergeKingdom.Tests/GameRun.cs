@@ -36,6 +36,7 @@ namespace MergeKingdom.Tests
             typeof(SystemsAdapter).GetProperty("currentId").SetValue(null, null);
             typeof(SystemsAdapter).GetField("OnSystemChange", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(ConnectionManager).GetField("isConnected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            typeof(GestureController).GetField("tapUpTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
             if (ContextManager.Inst[UIDataContext.CONTEXT_ID] != null)
                 ContextManager.Inst.DeregisterContext(UIDataContext.CONTEXT_ID);
             typeof(UIDataContext).GetField("uiDataContext", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
