@@ -52,22 +52,6 @@ namespace MergeKingdom.Tests
             return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
         }
 
-        private static string LogOf(Action run)
-        {
-            var log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(log);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         private static Host.Host StartWithTeam(string saveDir, params string[] team)
         {
             var host = GameRun.StartGame(saveDir);
@@ -112,7 +96,7 @@ namespace MergeKingdom.Tests
             Assert.Equal(3, Battle().GetNumSlotsOccupied(BattleSide.PLAYER));
             Assert.Equal(1, Battle().GetNumSlotsOccupied(BattleSide.ENEMY));
 
-            string log = LogOf(() =>
+            string log = GameRun.LogOf(() =>
             {
                 Assert.True(host.Click(BattlePanel + "battle"));
                 Assert.Equal(BattleController.BattleState.BATTLE, Battle().GetBattleState());
@@ -152,7 +136,7 @@ namespace MergeKingdom.Tests
             EnterCampaignBattle(host);
             Assert.True(host.Click(BattlePanel + "battle"));
             Assert.Equal(BattleController.BattleState.BATTLE, Battle().GetBattleState());
-            string log = LogOf(() => Assert.True(host.Click(PlayerSkill + "0/button")));
+            string log = GameRun.LogOf(() => Assert.True(host.Click(PlayerSkill + "0/button")));
             Assert.DoesNotContain("Starting skill with ID: charge", log);
             Assert.True(Battle().playerBattleMana < 5);
         }
@@ -216,7 +200,7 @@ namespace MergeKingdom.Tests
 
             Assert.True(host.Click(RewardPanel + "bl_close"));
             Assert.True(host.Click(RewardPanel + "bl_close"));
-            string log = LogOf(() => host.Click(RewardPanel + "bl_close"));
+            string log = GameRun.LogOf(() => host.Click(RewardPanel + "bl_close"));
 
             Assert.Contains("[REWARD SCREEN] change rank from rank_0 to rank_1", log);
             Assert.Equal("rank_1", Player().rankId);
@@ -351,7 +335,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(TeamItem + "4/selectButton"));
             Assert.Equal(new[] { "cleric_0", "lancer_0" }, Player().teamHeroes);
 
-            string log = LogOf(() => host.Click(TeamPanel + "close"));
+            string log = GameRun.LogOf(() => host.Click(TeamPanel + "close"));
             Assert.Equal("game", Dex().currentState.state);
             Assert.Contains("Saved team to the server", log);
             Assert.Equal(new[] { "cleric_0", "lancer_0" }, Save(host, saveDir)["teamHeroes"].Select(t => (string)t));

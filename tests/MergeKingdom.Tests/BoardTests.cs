@@ -174,21 +174,14 @@ namespace MergeKingdom.Tests
             Assert.Equal(10, Player().playerSoftCurrency);
             Assert.Equal(0, Count("coin_0"));
 
-            var log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(log);
-            try
+            string log = LogOf(() =>
             {
                 host.Command("tap cell 8 5");
                 host.Wait(3f);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
             Assert.Equal(60, Player().experience);
             Assert.Equal(1, Player().kingdomLevel);
-            Assert.Contains("Player leveled up to 1", log.ToString());
+            Assert.Contains("Player leveled up to 1", log);
         }
 
         [Fact]

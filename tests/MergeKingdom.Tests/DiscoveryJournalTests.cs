@@ -101,19 +101,9 @@ namespace MergeKingdom.Tests
             Assert.Equal("game", State());
             Assert.True(host.Click(Journal));
             host.Wait(0.2f);
-            TextWriter console = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                Assert.True(host.Click(Summary + "listComponentBindingRect/content/game.ui.discovery.chain_item.0/button"));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string log = GameRun.LogOf(() => Assert.True(host.Click(Summary + "listComponentBindingRect/content/game.ui.discovery.chain_item.0/button")));
             Assert.Equal("discovery_journal_chain_details", State());
-            Assert.Single(Regex.Matches(log.ToString(), "event discovery_ui"));
+            Assert.Single(Regex.Matches(log, "event discovery_ui"));
             Assert.True(host.Click(Chain + "back"));
             Assert.Equal("discovery_journal_summary", State());
         }

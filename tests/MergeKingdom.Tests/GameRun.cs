@@ -47,6 +47,22 @@ namespace MergeKingdom.Tests
             return host;
         }
 
+        public static string LogOf(Action run)
+        {
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
         public static Entity At(int row, int column)
         {
             return ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(row, column).GetOccupant();

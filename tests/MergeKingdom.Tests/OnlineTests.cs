@@ -200,7 +200,7 @@ namespace MergeKingdom.Tests
         {
             var host = Online(GameRun.NewSaveDir());
             host.Click(Main + "top_bar/inbox_button");
-            string log = QuestTests.LogOf(() =>
+            string log = GameRun.LogOf(() =>
             {
                 host.Click(Main + "chat_popup/combat");
                 host.Wait(0.2f);
@@ -214,7 +214,7 @@ namespace MergeKingdom.Tests
 
         private static string Send(Host.Host host, string message)
         {
-            return QuestTests.LogOf(() =>
+            return GameRun.LogOf(() =>
             {
                 host.Command("type " + Main + "chat_popup/inputField " + message);
                 host.Click(Main + "chat_popup/send");
@@ -262,7 +262,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("You finished 1st", Ui("game.ui.tournament.message"));
             Assert.Equal("game.ui.tournament.items_list.0", Ui("game.ui.tournament.items"));
             Assert.Equal("Timed Chest", Ui("game.ui.tournament.items_list.0.description"));
-            string log = QuestTests.LogOf(() => host.Click(Main + "tournament_end/goto_camp"));
+            string log = GameRun.LogOf(() => host.Click(Main + "tournament_end/goto_camp"));
             Assert.Contains(@"""gameActionType"":""collectPlayerAward"",""gameActionData"":{""awardId"":""award_1""}", log);
             Assert.Equal("game", State());
             host.Wait(1);

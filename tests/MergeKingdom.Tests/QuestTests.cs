@@ -56,22 +56,6 @@ namespace MergeKingdom.Tests
             return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
         }
 
-        internal static string LogOf(Action run)
-        {
-            var log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(log);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         [Fact]
         public void AQuestIsOfferedStartedWithTheActorsAndCollectedForItsReward()
         {
@@ -170,7 +154,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("0/" + ServiceLocator.Instance.GetService<DataProvider>().GetMissionData(id).goalCount, Ui<string>("game.ui.missions.details.progressText"));
             Assert.Equal(0f, Ui<float>("game.ui.missions.details.progress"));
 
-            string log = LogOf(() => host.Click("MergeKingdomMain/mission_details_popup/claim"));
+            string log = GameRun.LogOf(() => host.Click("MergeKingdomMain/mission_details_popup/claim"));
             Assert.Contains("Tryied to collect reward for a mission that is not active or complete: " + id, log);
             Assert.Equal("game", State());
             Assert.Equal(MissionState.New, Mission(id).mission.currentState);

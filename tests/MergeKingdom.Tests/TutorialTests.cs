@@ -210,14 +210,10 @@ namespace MergeKingdom.Tests
             var host = OpenKingdomName();
             host.Command("type " + Main + "kingdom_name/inputField Camelot");
 
-            var log = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(log);
-            host.Click(Main + "kingdom_name/setName");
-            Console.SetOut(console);
+            string log = GameRun.LogOf(() => host.Click(Main + "kingdom_name/setName"));
 
             Assert.Equal("Camelot", KingdomName());
-            Assert.Contains("Saving playerData json", log.ToString());
+            Assert.Contains("Saving playerData json", log);
             Assert.False(Open("kingdom_name"));
         }
 
