@@ -68,17 +68,10 @@ namespace MergeKingdom.Tests
 
         private static void EnterCampaignBattle(Host.Host host)
         {
-            CampaignData campaign = ServiceLocator.Instance.GetService<DataProvider>().GetCampaignDataForLevel(0);
-            Battle().memberToAttack = new MemberAttackDetails
-            {
-                id = campaign.id,
-                units = campaign.units,
-                difficultyMod = campaign.difficultyMod,
-                isAI = true,
-                combatData = campaign.units.Select(u => new RemoteCombatData { id = u, equipmentIds = new List<string>(), uniqueId = -1 }).ToList()
-            };
-            Dex().ChangeState("battle");
-            host.Frame();
+            Assert.True(host.Click("MergeKingdomMain/top_bar/region_map"));
+            Assert.True(host.Click(TeamPanel + "region_map"));
+            host.Wait(1.5f);
+            Assert.Equal("battle", Dex().currentState.state);
         }
 
         private static void FightToTheEnd(Host.Host host)
@@ -302,7 +295,7 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
-        public void TheTeamCombatLogShowsTheBackendsLogAndCloses()
+        public void TheTeamCombatLogShowsTheBackendsLogSwitchesToTheLeaderboardAndCloses()
         {
             string replies = Path.Combine(Path.GetTempPath(), "mk-replies-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(replies);
@@ -315,6 +308,10 @@ namespace MergeKingdom.Tests
             Assert.Equal("game.ui.combat_log.items_list.0", UIDataContext.instance.GetValue<string>("game.ui.combat_log.items"));
             Assert.Equal("Bob", UIDataContext.instance.GetValue<string>("game.ui.combat_log.items_list.0.opponentName"));
 
+            Assert.True(host.Click("MergeKingdomMain/team_combat_log/leaderboard"));
+            Assert.Contains("leaderboard_popup", Dex().stateActivePanels);
+            Assert.DoesNotContain("team_combat_log", Dex().stateActivePanels);
+            Assert.True(host.Click("MergeKingdomMain/leaderboard_popup/team_combat_log"));
             Assert.True(host.Click("MergeKingdomMain/team_combat_log/b_close"));
             Assert.DoesNotContain("team_combat_log", Dex().stateActivePanels);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using GameSparks.Core;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
@@ -68,6 +69,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 memberAttack.id = campaignDataForLevel.id;
                 memberAttack.towers = campaignDataForLevel.towers;
                 memberAttack.units = campaignDataForLevel.units;
+                memberAttack.combatData = campaignDataForLevel.units.ConvertAll(unitId => new RemoteCombatData { id = unitId, equipmentIds = new List<string>(), promotionLevel = 1, starLevel = 1, uniqueId = -1 });
                 memberAttack.difficultyMod = campaignDataForLevel.difficultyMod;
                 memberAttack.keepId = campaignDataForLevel.keepId;
                 memberAttack.kingdomLevel = campaignDataForLevel.kingdomLevel;
