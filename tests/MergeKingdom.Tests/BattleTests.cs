@@ -34,29 +34,16 @@ namespace MergeKingdom.Tests
             typeof(GestureController).GetField("tapUpTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
         }
 
-        private static PlayerData Player()
-        {
-            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
-        }
-
         private static DraneDex Dex()
         {
             return ServiceLocator.Instance.GetService<DraneDex>();
         }
 
-        private static JObject Save(Host.Host host, string saveDir)
-        {
-            host.Command("pause");
-            host.Wait(0.5f);
-            host.Command("resume");
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
-        }
-
         private static Host.Host StartWithTeam(string saveDir, params string[] team)
         {
             var host = GameRun.StartGame(saveDir);
-            Player().teamHeroes.Clear();
-            Player().teamHeroes.AddRange(team);
+            GameRun.Player().teamHeroes.Clear();
+            GameRun.Player().teamHeroes.AddRange(team);
             return host;
         }
 
@@ -124,7 +111,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(BattlePanel + "battle"));
             Assert.Equal(BattleController.BattleState.NONE, Battle().GetBattleState());
 
-            Player().teamHeroes.Add("lancer_0");
+            GameRun.Player().teamHeroes.Add("lancer_0");
             Dex().ChangeState("game");
             EnterCampaignBattle(host);
             Assert.True(host.Click(BattlePanel + "battle"));
@@ -158,25 +145,25 @@ namespace MergeKingdom.Tests
         {
             string saveDir = GameRun.NewSaveDir();
             var host = StartWithTeam(saveDir, "lancer_0", "archer_0", "cleric_0");
-            double coins = Player().playerSoftCurrency;
-            float experience = Player().experience;
+            double coins = GameRun.Player().playerSoftCurrency;
+            float experience = GameRun.Player().experience;
             EnterCampaignBattle(host);
             Assert.True(host.Click(BattlePanel + "battle"));
             FightToTheEnd(host);
             Assert.Equal(BattleSide.PLAYER, Battle().GetWinner());
             host.Wait(3.2f);
             Assert.Equal("battle_reward", Dex().currentState.state);
-            Assert.Equal(1, Player().campaignProgression);
+            Assert.Equal(1, GameRun.Player().campaignProgression);
 
             Assert.True(host.Click(RewardPanel + "bl_close"));
-            Assert.Equal(coins + 10, Player().playerSoftCurrency);
+            Assert.Equal(coins + 10, GameRun.Player().playerSoftCurrency);
             Assert.Equal("xp", UIDataContext.instance.GetValue<string>("ui.popup.region.battle_reward.state"));
-            Assert.Equal(experience + 10, Player().experience);
+            Assert.Equal(experience + 10, GameRun.Player().experience);
             Assert.True(host.Click(RewardPanel + "bl_close"));
             Assert.True(host.Click(RewardPanel + "bl_close"));
             Assert.Equal("game", Dex().currentState.state);
             Assert.Equal("camp", SystemsAdapter.currentId);
-            JObject save = Save(host, saveDir);
+            JObject save = GameRun.Save(host, saveDir);
             Assert.Equal(1, (int)save["campaignProgression"]);
             Assert.Equal(coins + 10, (double)save["playerSoftCurrency"]);
         }
@@ -196,8 +183,8 @@ namespace MergeKingdom.Tests
             string log = GameRun.LogOf(() => host.Click(RewardPanel + "bl_close"));
 
             Assert.Contains("[REWARD SCREEN] change rank from rank_0 to rank_1", log);
-            Assert.Equal("rank_1", Player().rankId);
-            Assert.Contains("rank_1", Player().passedRanks);
+            Assert.Equal("rank_1", GameRun.Player().rankId);
+            Assert.Contains("rank_1", GameRun.Player().passedRanks);
             Assert.Equal("rank", Dex().currentState.state);
         }
 
@@ -234,7 +221,7 @@ namespace MergeKingdom.Tests
             var host = GameRun.StartGame(saveDir);
             OpenDungeon(host);
             Assert.Equal("dungeon_campaign", Dex().currentState.state);
-            Assert.Equal(4, Player().playerDungeonCampaignData.dungeonTeamHeroes.Count);
+            Assert.Equal(4, GameRun.Player().playerDungeonCampaignData.dungeonTeamHeroes.Count);
 
             Assert.True(host.Click(DungeonPanel + "start_campaign"));
             host.Wait(1.1f);
@@ -251,13 +238,13 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(DungeonReward + "move_next"));
             Assert.Equal("dungeon_campaign", Dex().currentState.state);
             Assert.Empty(Spawned("dungeon_campaign_box"));
-            Assert.Equal(new[] { "dungeon_level_loot_0" }, Player().playerDungeonCampaignData.cachedLevelRewards);
+            Assert.Equal(new[] { "dungeon_level_loot_0" }, GameRun.Player().playerDungeonCampaignData.cachedLevelRewards);
 
             FreeTheLand(free);
             host.Wait(0.5f);
             host.Command("tap " + Dungeon);
             Assert.Equal(new[] { "coin_0", "coin_0" }, Spawned("dungeon_campaign_box").Single().lootContainer.loot);
-            Assert.Empty(Player().playerDungeonCampaignData.cachedLevelRewards);
+            Assert.Empty(GameRun.Player().playerDungeonCampaignData.cachedLevelRewards);
         }
 
         [Fact]
@@ -265,7 +252,7 @@ namespace MergeKingdom.Tests
         {
             var host = GameRun.StartGame(GameRun.NewSaveDir());
             OpenDungeon(host);
-            Player().playerDungeonCampaignData.dungeonCampaignLevel = 5;
+            GameRun.Player().playerDungeonCampaignData.dungeonCampaignLevel = 5;
             Assert.True(host.Click(DungeonPanel + "start_campaign"));
             host.Wait(1.1f);
             Assert.Equal("dungeon_campaign", Dex().currentState.state);
@@ -277,20 +264,20 @@ namespace MergeKingdom.Tests
         {
             var host = GameRun.StartGame(GameRun.NewSaveDir());
             host.Frame();
-            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignRefreshRemaining < 0);
-            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
+            Assert.True(GameRun.Player().playerDungeonCampaignData.dungeonCampaignRefreshRemaining < 0);
+            Assert.True(GameRun.Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
             List<Cell> free = FillTheLand();
             host.Command("tap " + Dungeon);
             Assert.Contains("No Space!", UnityEngine.GameObject.Find("FloatingTextRoot").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
             Assert.Empty(Spawned("dungeon_campaign_chest"));
-            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
+            Assert.True(GameRun.Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
 
             FreeTheLand(free);
             host.Wait(0.5f);
             host.Command("tap " + Dungeon);
             Assert.Equal(new[] { "coin_0" }, Spawned("dungeon_campaign_chest").Single().lootContainer.loot);
-            Assert.False(Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
-            Assert.True(Player().playerDungeonCampaignData.dungeonCampaignRefreshRemaining > 0);
+            Assert.False(GameRun.Player().playerDungeonCampaignData.dungeonCampaignCollectReward);
+            Assert.True(GameRun.Player().playerDungeonCampaignData.dungeonCampaignRefreshRemaining > 0);
             Assert.Equal("game", Dex().currentState.state);
         }
 
@@ -326,16 +313,16 @@ namespace MergeKingdom.Tests
 
             Assert.True(host.Click(TeamItem + "3/selectButton"));
             Assert.True(host.Click(TeamItem + "4/selectButton"));
-            Assert.Equal(new[] { "archer_0", "lancer_0" }, Player().teamHeroes);
+            Assert.Equal(new[] { "archer_0", "lancer_0" }, GameRun.Player().teamHeroes);
 
             Assert.True(host.Click(AvailableItem + "1/selectButton"));
             Assert.True(host.Click(TeamItem + "4/selectButton"));
-            Assert.Equal(new[] { "cleric_0", "lancer_0" }, Player().teamHeroes);
+            Assert.Equal(new[] { "cleric_0", "lancer_0" }, GameRun.Player().teamHeroes);
 
             string log = GameRun.LogOf(() => host.Click(TeamPanel + "close"));
             Assert.Equal("game", Dex().currentState.state);
             Assert.Contains("Saved team to the server", log);
-            Assert.Equal(new[] { "cleric_0", "lancer_0" }, Save(host, saveDir)["teamHeroes"].Select(t => (string)t));
+            Assert.Equal(new[] { "cleric_0", "lancer_0" }, GameRun.Save(host, saveDir)["teamHeroes"].Select(t => (string)t));
         }
 
         [Fact]
@@ -348,7 +335,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(TeamItem + "0/selectButton"));
             Assert.True(host.Click(AvailableItem + "0/selectButton"));
             Assert.True(host.Click(TeamItem + "0/selectButton"));
-            Assert.Equal(new[] { "lancer_0" }, Player().teamHeroes);
+            Assert.Equal(new[] { "lancer_0" }, GameRun.Player().teamHeroes);
             Assert.True(UIDataContext.instance.GetValue<bool>("game.ui.team_selection.heroes_item.0.selected"));
         }
     }

@@ -21,20 +21,6 @@ namespace MergeKingdom.Tests
     {
         private const string TopBar = "MergeKingdomMain/top_bar/";
 
-
-
-        private static PlayerData Player()
-        {
-            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
-        }
-
-        private static JObject Quit(Host.Host host, string saveDir)
-        {
-            host.Command("quit");
-            host.Wait(0.5f);
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
-        }
-
         private static bool Saved(JObject save, string id, int row, int column)
         {
             return save["playerMapData"][0]["playerMapObjects"].Any(o => (string)o["id"] == id && ((int?)o["row"] ?? 0) == row && ((int?)o["col"] ?? 0) == column);
@@ -57,7 +43,7 @@ namespace MergeKingdom.Tests
 
             Assert.Equal("pine_tree_1", IdAt(3, 0));
             Assert.Null(At(5, 2));
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.True(Saved(save, "pine_tree_1", 3, 0));
             Assert.False(Saved(save, "pine_tree_1", 5, 2));
         }
@@ -80,7 +66,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("pine_tree_3", IdAt(5, 5));
             Assert.Equal(0, Count("pine_tree_2"));
 
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.True(Saved(save, "pine_tree_3", 5, 5));
             Assert.Contains("pine_tree_2", save["discoveredObjectsId"].Values<string>());
             Assert.Contains("pine_tree_3", save["discoveredObjectsId"].Values<string>());
@@ -171,7 +157,7 @@ namespace MergeKingdom.Tests
 
             host.Command("tap cell 8 3");
             host.Wait(2f);
-            Assert.Equal(10, Player().playerSoftCurrency);
+            Assert.Equal(10, GameRun.Player().playerSoftCurrency);
             Assert.Equal(0, Count("coin_0"));
 
             string log = LogOf(() =>
@@ -179,8 +165,8 @@ namespace MergeKingdom.Tests
                 host.Command("tap cell 8 5");
                 host.Wait(3f);
             });
-            Assert.Equal(60, Player().experience);
-            Assert.Equal(1, Player().kingdomLevel);
+            Assert.Equal(60, GameRun.Player().experience);
+            Assert.Equal(1, GameRun.Player().kingdomLevel);
             Assert.Contains("Player leveled up to 1", log);
         }
 
@@ -190,12 +176,12 @@ namespace MergeKingdom.Tests
             var host = GameRun.StartGame(GameRun.NewSaveDir());
             host.Wait(1f);
             double full = ServiceLocator.Instance.GetService<DataProvider>().GetMaxSoftCurrCapacity();
-            Player().playerSoftCurrency = full;
+            GameRun.Player().playerSoftCurrency = full;
 
             host.Command("tap cell 8 3");
             host.Wait(0.5f);
 
-            Assert.Equal(full, Player().playerSoftCurrency);
+            Assert.Equal(full, GameRun.Player().playerSoftCurrency);
             Assert.Equal(1, Count("coin_0"));
             Assert.Contains("Treasury full!", GameObject.Find("FloatingTextRoot").GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
         }
@@ -207,28 +193,28 @@ namespace MergeKingdom.Tests
             host.Wait(1f);
 
             host.Click(TopBar + "sellSelectionPopup");
-            Assert.Equal(0, Player().playerSoftCurrency);
+            Assert.Equal(0, GameRun.Player().playerSoftCurrency);
             Assert.Equal(4, Count("pine_tree_1"));
 
             host.Command("tap cell 10 2");
             host.Click(TopBar + "sellSelectionPopup");
-            Assert.Equal(1, Player().playerSoftCurrency);
+            Assert.Equal(1, GameRun.Player().playerSoftCurrency);
             Assert.Null(At(10, 2));
 
             host.Wait(0.5f);
             host.Command("tap cell 14 1");
             host.Click(TopBar + "sellSelectionPopup");
             Assert.Equal("pine_tree_3", IdAt(14, 1));
-            Assert.Equal(1, Player().playerSoftCurrency);
+            Assert.Equal(1, GameRun.Player().playerSoftCurrency);
             host.Click(TopBar + "confirmSelectionPopup");
             Assert.Null(At(14, 1));
-            Assert.Equal(21, Player().playerSoftCurrency);
+            Assert.Equal(21, GameRun.Player().playerSoftCurrency);
 
             host.Wait(0.5f);
             host.Command("tap cell 5 5");
             host.Click(TopBar + "trashSelectionPopup");
             Assert.Null(At(5, 5));
-            Assert.Equal(21, Player().playerSoftCurrency);
+            Assert.Equal(21, GameRun.Player().playerSoftCurrency);
         }
 
         [Fact]

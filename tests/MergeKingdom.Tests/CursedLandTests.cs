@@ -21,13 +21,6 @@ namespace MergeKingdom.Tests
             return ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(row, column);
         }
 
-        private static JObject Quit(Host.Host host, string saveDir)
-        {
-            host.Command("quit");
-            host.Wait(0.5f);
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
-        }
-
         private static JToken SavedCell(JObject save, int row, int column)
         {
             return save["playerMapData"][0]["playerCellData"].First(c => (int?)c["row"] == row && (int?)c["column"] == column
@@ -66,7 +59,7 @@ namespace MergeKingdom.Tests
             host.Wait(1);
             host.Command("tap cell 3 9");
             host.Wait(2);
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
 
             Assert.Equal(1, (int)SavedCell(save, 3, 8)["typeId"]);
             Assert.Null(SavedCell(save, 3, 8)["deadHP"]);
@@ -122,7 +115,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("3", ContextUI<TextContextUI>("CloudLevel").text.text);
             Assert.True(host.Click("InGameUIRoot/CloudUnlockButton(Clone)"));
             host.Wait(1.5f);
-            int[] tiers = VisibleCloudTiers(Quit(host, saveDir));
+            int[] tiers = VisibleCloudTiers(GameRun.Quit(host, saveDir));
             Assert.DoesNotContain(1, tiers);
             Assert.Contains(2, tiers);
         }
@@ -170,7 +163,7 @@ namespace MergeKingdom.Tests
             Vector3 home = hut.GetPosition() + new Vector3(-0.5f, -0.25f, 0f);
             Assert.True((knight.GetPosition() - home).sqrMagnitude < 0.01f);
 
-            JToken saved = Quit(host, saveDir)["playerMapData"][0]["playerKnightObjects"].Single(k => (long)k["homeUniqueId"] == hut.gameObject.uniqueId);
+            JToken saved = GameRun.Quit(host, saveDir)["playerMapData"][0]["playerKnightObjects"].Single(k => (long)k["homeUniqueId"] == hut.gameObject.uniqueId);
             Assert.Equal("knight_1", (string)saved["id"]);
             Assert.Equal("HeroIdle", (string)saved["currState"]);
         }

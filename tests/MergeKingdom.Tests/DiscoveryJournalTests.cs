@@ -38,11 +38,6 @@ namespace MergeKingdom.Tests
             return GameObject.Find(path).GetComponent<Text>().text;
         }
 
-        private static string State()
-        {
-            return ServiceLocator.Instance.GetService<DraneDex>().currentState.state;
-        }
-
         private static PlayerData Player()
         {
             return ServiceLocator.Instance.GetService<PersistenceManager>().playerData;
@@ -75,17 +70,17 @@ namespace MergeKingdom.Tests
         {
             var host = StartGame(GameRun.NewSaveDir());
             Assert.True(host.Click(Journal));
-            Assert.Equal("discovery_journal_summary", State());
+            Assert.Equal("discovery_journal_summary", GameRun.State());
             host.Wait(0.2f);
             Assert.Equal("0/4", Shown(Summary + "listComponentBindingRect/content/game.ui.discovery.chain_item.0/progress"));
             Assert.True(host.Click(Summary + "close"));
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
 
             host.Command("drag cell 5 2 cell 2 2");
             host.Wait(1f);
             Assert.True(host.Click("MergeKingdomMain/top_bar/discoveryJournalDiscoverState"));
             host.Wait(0.2f);
-            Assert.Equal("discovery_journal_chain_details", State());
+            Assert.Equal("discovery_journal_chain_details", GameRun.State());
             Assert.Equal("Pine Trees", UIDataContext.GetSelectedDiscoveryChain().displayName);
             Assert.Equal("1/4", Shown(Chain + "count"));
             Assert.Equal(new[] { "Undiscovered", "Tap to discover", "Undiscovered", "Undiscovered" },
@@ -98,14 +93,14 @@ namespace MergeKingdom.Tests
             var host = StartGame(GameRun.NewSaveDir());
             Assert.True(host.Click(Journal));
             Assert.True(host.Click(Summary + "background"));
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
             Assert.True(host.Click(Journal));
             host.Wait(0.2f);
             string log = GameRun.LogOf(() => Assert.True(host.Click(Summary + "listComponentBindingRect/content/game.ui.discovery.chain_item.0/button")));
-            Assert.Equal("discovery_journal_chain_details", State());
+            Assert.Equal("discovery_journal_chain_details", GameRun.State());
             Assert.Single(Regex.Matches(log, "event discovery_ui"));
             Assert.True(host.Click(Chain + "back"));
-            Assert.Equal("discovery_journal_summary", State());
+            Assert.Equal("discovery_journal_summary", GameRun.State());
         }
 
         [Fact]
@@ -143,14 +138,14 @@ namespace MergeKingdom.Tests
             host.Wait(0.2f);
             Assert.True(host.Click(Element(1) + "selectionButton"));
             host.Wait(0.2f);
-            Assert.Equal("discovery_journal_object_details", State());
+            Assert.Equal("discovery_journal_object_details", GameRun.State());
             Assert.Equal("Pine Trees/Pine Tree", Shown(Details + "chainScrollContent/title"));
             Assert.Equal("Merge three to grow a Great Pine.",
                 UIDataContext.instance.GetValue<string>("game.ui.discovery.chain.element.property_item.0.description"));
             Assert.True(host.Click(Details + "back"));
-            Assert.Equal("discovery_journal_chain_details", State());
+            Assert.Equal("discovery_journal_chain_details", GameRun.State());
             Assert.True(host.Click(Chain + "close"));
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
         }
 
         [Fact]

@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using BrataRen.Framework.DataBinding.Core;
+using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
 using BrataRen.Framework.Tutorial;
 using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
 using BrataRen.MergeKingdom.Data;
 using Entitas;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -61,6 +63,31 @@ namespace MergeKingdom.Tests
                 Console.SetOut(console);
             }
             return log.ToString();
+        }
+
+        public static PlayerData Player()
+        {
+            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
+        }
+
+        public static string State()
+        {
+            return ServiceLocator.Instance.GetService<DraneDex>().currentState.state;
+        }
+
+        public static JObject Save(Host.Host host, string saveDir)
+        {
+            host.Command("pause");
+            host.Wait(0.5f);
+            host.Command("resume");
+            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
+        }
+
+        public static JObject Quit(Host.Host host, string saveDir)
+        {
+            host.Command("quit");
+            host.Wait(0.5f);
+            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
         }
 
         public static Entity At(int row, int column)

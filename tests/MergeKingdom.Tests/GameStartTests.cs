@@ -41,13 +41,6 @@ namespace MergeKingdom.Tests
                 .OrderBy(s => s).ToList();
         }
 
-        private static JObject Quit(Host.Host host, string saveDir)
-        {
-            host.Command("quit");
-            host.Wait(0.5f);
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
-        }
-
         private static List<string> Saved(JObject save)
         {
             return save["playerMapData"][0]["playerMapObjects"]
@@ -63,7 +56,7 @@ namespace MergeKingdom.Tests
             Assert.True(Persistence().WasFreshInstall);
             Assert.Equal("game", ServiceLocator.Instance.GetService<DraneDex>().currentState.state);
             Assert.Equal(FirstLevel, Entities());
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.Equal(FirstLevel, Saved(save));
             Assert.Equal(50, (int)save["playerHardCurrency"]);
             Assert.Equal(256, save["playerMapData"][0]["playerCellData"].Count());
@@ -77,7 +70,7 @@ namespace MergeKingdom.Tests
         public void OlderSaveIsMigratedByTheVersionBlocksAndBackedUp()
         {
             string saveDir = GameRun.NewSaveDir();
-            JObject old = Quit(GameRun.StartGame(saveDir), saveDir);
+            JObject old = GameRun.Quit(GameRun.StartGame(saveDir), saveDir);
             old["saveVersion"] = "1.21.0";
             ((JArray)old["playerMapData"][0]["playerMapObjects"]).Add(JObject.FromObject(new { id = "wizard_pedestal", row = 7, col = 7, uniqueId = 94 }));
             old["teamHeroes"] = new JArray("knight_0");
@@ -100,7 +93,7 @@ namespace MergeKingdom.Tests
         public void UnreadableSaveIsRecoveredFromTheBackup()
         {
             string saveDir = GameRun.NewSaveDir();
-            Quit(GameRun.StartGame(saveDir), saveDir);
+            GameRun.Quit(GameRun.StartGame(saveDir), saveDir);
             string savePath = Path.Combine(saveDir, "playerData.json");
             string backup = File.ReadAllText(Path.Combine(saveDir, "playerData_backup_1.24.0.json"));
             File.WriteAllBytes(savePath, new byte[new FileInfo(savePath).Length]);

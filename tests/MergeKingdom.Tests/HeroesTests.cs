@@ -23,14 +23,6 @@ namespace MergeKingdom.Tests
         private const string HeroCard = "MergeKingdomMain/hero_card/";
         private const string ExpeditionContext = "InGameUIRoot/ExpeditionBuilding(Clone)/";
 
-
-
-
-        private static PlayerData Player()
-        {
-            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
-        }
-
         private static DraneDex Gui()
         {
             return ServiceLocator.Instance.GetService<DraneDex>();
@@ -44,13 +36,6 @@ namespace MergeKingdom.Tests
         private static bool FloatingText(string text)
         {
             return GameObject.Find("FloatingTextRoot").GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text == text);
-        }
-
-        private static JObject Quit(Host.Host host, string saveDir)
-        {
-            host.Command("quit");
-            host.Wait(0.5f);
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
         }
 
         private static JToken Saved(JObject save, string id)
@@ -86,7 +71,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("sword_1", At(1, 4).gearHolder.gearSlots[0].gearId);
             Assert.Equal(power + 5, UIDataContext.instance.GetValue<int>("game.ui.heroPower.HUD.value"));
 
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.Equal("sword_1", (string)Saved(save, "hero_hut_1")["gearSlots"][0]["gearId"]);
         }
 
@@ -124,12 +109,12 @@ namespace MergeKingdom.Tests
 
             host.Command("tap cell 8 5");
             host.Wait(1f);
-            Assert.Equal(1, Player().kingdomLevel);
+            Assert.Equal(1, GameRun.Player().kingdomLevel);
             host.Command("drag cell 5 4 cell 1 4");
             host.Wait(0.5f);
             Assert.Equal(0, Count("hero_xp_0"));
 
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.Equal(100f, (float)Saved(save, "hero_hut_1")["experience"]);
         }
 
@@ -151,14 +136,14 @@ namespace MergeKingdom.Tests
             Assert.Equal(1, At(9, 5).heroPedestal.currentCharges);
             host.Command("tap cell 6 4");
             host.Wait(1f);
-            Assert.Equal(1, Player().cummulativeHeroStones.Find(s => s.stoneId == "hero_stone_0").amount);
+            Assert.Equal(1, GameRun.Player().cummulativeHeroStones.Find(s => s.stoneId == "hero_stone_0").amount);
 
             host.Command("tap cell 1 4");
             host.Wait(0.5f);
             Assert.True(host.Click(HeroContext + "Info"));
             Assert.True(host.Click(HeroCard + "promote"));
             Assert.Equal(1, At(1, 4).heroLevel.starLevel);
-            Assert.Equal(0, Player().cummulativeHeroStones.Find(s => s.stoneId == "hero_stone_0").amount);
+            Assert.Equal(0, GameRun.Player().cummulativeHeroStones.Find(s => s.stoneId == "hero_stone_0").amount);
 
             Assert.True(host.Click(HeroCard + "levelCap"));
             Assert.True(Shown("gear_explalation"));
@@ -176,9 +161,9 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(HeroCard + "levelCap"));
             host.Wait(0.5f);
             Assert.Equal("hero_hut_2", IdAt(1, 4));
-            Assert.Equal(new[] { "hero_2" }, Player().teamHeroes);
+            Assert.Equal(new[] { "hero_2" }, GameRun.Player().teamHeroes);
 
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             JToken hut = Saved(save, "hero_hut_2");
             Assert.Equal(1, (int)hut["promotionLevel"]);
             Assert.Equal(1, (int)hut["starLevel"]);
@@ -216,19 +201,19 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(ExpeditionContext + "Upgrade"));
             host.Wait(0.5f);
             Assert.Equal("expedition_building_2", IdAt(13, 5));
-            Assert.Equal(0, Player().playerSoftCurrency);
-            Assert.Equal(90, Player().experience);
+            Assert.Equal(0, GameRun.Player().playerSoftCurrency);
+            Assert.Equal(90, GameRun.Player().experience);
 
             host.Command("drag cell 10 5 cell 12 5");
             host.Wait(0.5f);
-            Assert.Equal(new[] { "banner_1" }, Player().expeditionItems);
+            Assert.Equal(new[] { "banner_1" }, GameRun.Player().expeditionItems);
             host.Command("drag cell 15 5 cell 14 5");
             host.Wait(0.5f);
-            Assert.Equal(new[] { "banner_2" }, Player().expeditionItems);
+            Assert.Equal(new[] { "banner_2" }, GameRun.Player().expeditionItems);
             Assert.True(FloatingText("Better Banner used"));
             Assert.NotEqual("banner_1", IdAt(12, 5));
 
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.Equal(new[] { "banner_2" }, save["expeditionItems"].Values<string>());
         }
 
@@ -237,7 +222,7 @@ namespace MergeKingdom.Tests
         {
             var host = Start(GameRun.NewSaveDir());
             Assert.True(Shown("hero_discovery_panel"));
-            Assert.Equal(new[] { "hero_1" }, Player().teamHeroes);
+            Assert.Equal(new[] { "hero_1" }, GameRun.Player().teamHeroes);
             Assert.True(host.Click("MergeKingdomMain/hero_discovery_panel/close"));
             Assert.False(Shown("hero_discovery_panel"));
 
@@ -247,8 +232,8 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click("MergeKingdomMain/levelup_popup/close"));
             Assert.False(Shown("levelup_popup"));
             Assert.False(Shown("kingdom_name"));
-            Assert.True(Player().hasShownStarterPack);
-            Assert.InRange(Player().starterPackRemainingTime, 86399f, 86400f);
+            Assert.True(GameRun.Player().hasShownStarterPack);
+            Assert.InRange(GameRun.Player().starterPackRemainingTime, 86399f, 86400f);
             Assert.True(host.Click("MergeKingdomMain/starter_pack_0/close_1"));
 
             host.Command("tap cell 8 3");
@@ -257,7 +242,7 @@ namespace MergeKingdom.Tests
             host.Wait(0.5f);
             Assert.True(host.Click(ExpeditionContext + "Upgrade"));
             host.Wait(3f);
-            Assert.Equal(2, Player().kingdomLevel);
+            Assert.Equal(2, GameRun.Player().kingdomLevel);
             Assert.True(host.Click("MergeKingdomMain/levelup_popup/close"));
             Assert.True(Shown("kingdom_name"));
             Assert.NotEqual("starter_pack_0", Gui().currentState.state);

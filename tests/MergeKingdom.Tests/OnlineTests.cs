@@ -43,30 +43,12 @@ namespace MergeKingdom.Tests
             File.WriteAllText(Path.Combine(replies, name + ".json"), "{\"scriptData\":{\"result\":{\"data\":" + data + "}}}");
         }
 
-        private static PlayerData Player()
-        {
-            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
-        }
-
-        private static string State()
-        {
-            return ServiceLocator.Instance.GetService<DraneDex>().currentState.state;
-        }
-
-        private static JObject Save(Host.Host host, string saveDir)
-        {
-            host.Command("pause");
-            host.Wait(0.5f);
-            host.Command("resume");
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
-        }
-
         private static void FindOpponent(Host.Host host)
         {
             host.Command("tap cell 9 8");
             host.Wait(2);
             host.Click(Main + "top_bar/region_map");
-            Assert.Equal("team_selection", State());
+            Assert.Equal("team_selection", GameRun.State());
             host.Click(Main + "team_selection_panel/region_map");
         }
 
@@ -76,11 +58,11 @@ namespace MergeKingdom.Tests
             string saveDir = GameRun.NewSaveDir();
             var host = Online(saveDir);
             FindOpponent(host);
-            Assert.Equal("find_opponent_panel", State());
+            Assert.Equal("find_opponent_panel", GameRun.State());
             host.Wait(1.5f);
-            Assert.Equal("battle", State());
+            Assert.Equal("battle", GameRun.State());
             Assert.Equal("Sir Bot", UIDataContext.instance.GetValue<string>("game.ui.find_opponent.opponent.name"));
-            Assert.Equal(4, (int)Save(host, saveDir)["currentTokens"]);
+            Assert.Equal(4, (int)GameRun.Save(host, saveDir)["currentTokens"]);
         }
 
         [Fact]
@@ -88,20 +70,20 @@ namespace MergeKingdom.Tests
         {
             string saveDir = GameRun.NewSaveDir();
             var host = Online(saveDir);
-            Player().currentTokens = 0;
+            GameRun.Player().currentTokens = 0;
             FindOpponent(host);
-            Assert.Equal("token_refill", State());
-            Assert.Equal(0, Player().currentTokens);
+            Assert.Equal("token_refill", GameRun.State());
+            Assert.Equal(0, GameRun.Player().currentTokens);
 
-            Player().currentTokens = 5;
-            Player().campaignProgression = 1;
+            GameRun.Player().currentTokens = 5;
+            GameRun.Player().campaignProgression = 1;
             host.Click(Main + "top_bar/region_map");
             GameObject.Find(Main + "team_selection_panel/region_map").GetComponent<Button>().onClick.Invoke();
-            Assert.Equal("find_opponent_panel", State());
+            Assert.Equal("find_opponent_panel", GameRun.State());
             host.Click(Main + "find_opponent_panel/cancelButton");
             host.Wait(1.5f);
-            Assert.Equal("game", State());
-            Assert.Equal(5, (int)Save(host, saveDir)["currentTokens"]);
+            Assert.Equal("game", GameRun.State());
+            Assert.Equal(5, (int)GameRun.Save(host, saveDir)["currentTokens"]);
         }
 
         private static string Ui(string path)
@@ -115,7 +97,7 @@ namespace MergeKingdom.Tests
             var host = Online(GameRun.NewSaveDir());
             host.Click(Main + "top_bar/rank");
             host.Wait(0.2f);
-            Assert.Equal("rank", State());
+            Assert.Equal("rank", GameRun.State());
             Assert.Equal("Wood", Ui("game.ui.rank.title"));
             host.Click(Main + "rank/left");
             host.Wait(0.6f);
@@ -130,7 +112,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("10 gems", Ui("game.ui.ranks_item.2.rewards_item.0.title"));
             Assert.Equal("game.ui.ranks_item.2.rewards_item.0", Ui("game.ui.ranks_item.2.rewards"));
             host.Click(Main + "rank/close");
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
         }
 
         private void ServerTrophies(Host.Host host, int trophies)
@@ -147,13 +129,13 @@ namespace MergeKingdom.Tests
         {
             string saveDir = GameRun.NewSaveDir();
             var host = Online(saveDir);
-            Player().enableOnlineHUD = true;
+            GameRun.Player().enableOnlineHUD = true;
             ServerTrophies(host, 15);
-            Assert.Equal("on_enter_rank", State());
+            Assert.Equal("on_enter_rank", GameRun.State());
             host.Click(Main + "on_enter_rank/close");
-            Assert.Equal("rank", State());
+            Assert.Equal("rank", GameRun.State());
             host.Click(Main + "rank/close");
-            JObject save = Save(host, saveDir);
+            JObject save = GameRun.Save(host, saveDir);
             Assert.Equal("rank_1", (string)save["rankId"]);
             Assert.Equal(new[] { "rank_1" }, save["passedRanks"].ToObject<string[]>());
             Assert.Equal(15, (int)save["cachedTrophies"]);
@@ -165,20 +147,20 @@ namespace MergeKingdom.Tests
         {
             string saveDir = GameRun.NewSaveDir();
             var host = Online(saveDir);
-            Player().enableOnlineHUD = true;
-            Player().rankId = "rank_2";
-            Player().cachedTrophies = 25;
+            GameRun.Player().enableOnlineHUD = true;
+            GameRun.Player().rankId = "rank_2";
+            GameRun.Player().cachedTrophies = 25;
             ServerTrophies(host, 15);
             host.Click(Main + "on_enter_rank/close");
-            Assert.Equal("rank", State());
-            Assert.Equal("rank_1", Player().rankId);
+            Assert.Equal("rank", GameRun.State());
+            Assert.Equal("rank_1", GameRun.Player().rankId);
             host.Click(Main + "rank/close");
 
             ServerTrophies(host, 5);
-            Assert.Equal("on_enter_rank", State());
+            Assert.Equal("on_enter_rank", GameRun.State());
             host.Click(Main + "on_enter_rank/close");
-            Assert.Equal("game", State());
-            Assert.Equal("rank_1", (string)Save(host, saveDir)["rankId"]);
+            Assert.Equal("game", GameRun.State());
+            Assert.Equal("rank_1", (string)GameRun.Save(host, saveDir)["rankId"]);
         }
 
         [Fact]
@@ -264,7 +246,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("Timed Chest", Ui("game.ui.tournament.items_list.0.description"));
             string log = GameRun.LogOf(() => host.Click(Main + "tournament_end/goto_camp"));
             Assert.Contains(@"""gameActionType"":""collectPlayerAward"",""gameActionData"":{""awardId"":""award_1""}", log);
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
             host.Wait(1);
             Assert.Equal(chests + 1, Count("gem_chest"));
         }
@@ -276,7 +258,7 @@ namespace MergeKingdom.Tests
             Reply("handleGameAction.getCurrentPlayerAwards", "{\"awards\":[]}");
             ServiceLocator.Instance.GetService<DraneDex>().ChangeState("tournament_end");
             host.Wait(0.2f);
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
         }
 
         private static string[] Members()
@@ -296,7 +278,7 @@ namespace MergeKingdom.Tests
             File.WriteAllText(Path.Combine(replies, "handleGameAction.getAllPlayerMapDetails.json"), details.ToString());
             SystemsAdapter.SetCurrent("region_map");
             host.Wait(1);
-            Assert.Equal("region_map", State());
+            Assert.Equal("region_map", GameRun.State());
             Assert.Equal(new[] { "1:You:keep_0@0,1", "2:Ann:keep_0@1,1", "3:Mystery Guest:loading_castle@2,1", "4:Mystery Guest:loading_castle@3,1" }, Members());
             TrophiesContextUI[] trophies = UnityEngine.Object.FindObjectsOfType<TrophiesContextUI>();
             Assert.Contains(trophies, ui => !(ui is ProtectionContextUI) && ui.memberName.text == "You" && ui.trophiesAmount.text == "15");

@@ -33,27 +33,9 @@ namespace MergeKingdom.Tests
             return Pools.sharedInstance.game.GetEntities(GameMatcher.Mission).FirstOrDefault(e => e.mission.id == id);
         }
 
-        private static PlayerData Player()
-        {
-            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
-        }
-
-        private static string State()
-        {
-            return ServiceLocator.Instance.GetService<DraneDex>().currentState.state;
-        }
-
         private static T Ui<T>(string path)
         {
             return UIDataContext.instance.GetValue<T>(path);
-        }
-
-        private static JObject Save(Host.Host host, string saveDir)
-        {
-            host.Command("pause");
-            host.Wait(0.5f);
-            host.Command("resume");
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
         }
 
         [Fact]
@@ -67,7 +49,7 @@ namespace MergeKingdom.Tests
             Assert.Equal("camp_quest", camp.quest.currQuestId);
 
             host.Command("tap cell 9 7");
-            Assert.Equal("quest", State());
+            Assert.Equal("quest", GameRun.State());
             Assert.False(Ui<bool>("game.ui.quest.canPerform"));
             host.Click(QuestPopup + "close");
             host.Wait(0.4f);
@@ -82,17 +64,17 @@ namespace MergeKingdom.Tests
             Assert.Equal("/Heroes/bard_0", Ui<string>("game.ui.quest.actors_item.0.imagePath"));
 
             host.Click(QuestPopup + "start_quest");
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
             Assert.Equal(QuestState.InProgress, camp.quest.questState);
             host.Wait(0.4f);
             Assert.Equal("Questing", bard.state.stateMachine.GetCurrStateName());
             Assert.False(bard.viewObject.activeSelf);
-            JToken saved = Save(host, saveDir)["playerMapData"][0]["playerQuestObjects"].Single();
+            JToken saved = GameRun.Save(host, saveDir)["playerMapData"][0]["playerQuestObjects"].Single();
             Assert.Equal("camp_quest", (string)saved["questId"]);
             Assert.Equal(bard.gameObject.uniqueId, (long)saved["currActors"][0]);
 
             host.Command("tap cell 9 7");
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
             Assert.Equal(QuestState.InProgress, camp.quest.questState);
 
             host.Wait(3.5f);
@@ -125,8 +107,8 @@ namespace MergeKingdom.Tests
             host.Command("drag cell 5 2 cell 2 2");
             host.Wait(1f);
             Assert.Equal(MissionState.Completed, Mission("merge_saplings").mission.currentState);
-            Assert.Equal(70, Player().experience);
-            Assert.Contains("merge_saplings", Player().completedMissions);
+            Assert.Equal(70, GameRun.Player().experience);
+            Assert.Contains("merge_saplings", GameRun.Player().completedMissions);
 
             host.Wait(2f);
             Assert.Equal(MissionState.Cooldown, Mission("merge_saplings").mission.currentState);
@@ -136,7 +118,7 @@ namespace MergeKingdom.Tests
             host.Wait(5f);
             Assert.Null(Mission("merge_saplings"));
             Assert.Equal(MissionState.New, Mission("create_pine_tree").mission.currentState);
-            JArray saved = (JArray)Save(host, saveDir)["playerMapData"][0]["playerMissionObjects"];
+            JArray saved = (JArray)GameRun.Save(host, saveDir)["playerMapData"][0]["playerMissionObjects"];
             Assert.Equal(new[] { "create_pine_tree", "create_saplings", "heal_land" }, saved.Select(m => (string)m["id"]).OrderBy(s => s));
         }
 
@@ -149,16 +131,16 @@ namespace MergeKingdom.Tests
             string id = Ui<string>("game.ui.missions.active_item.0.id");
 
             host.Click(MissionItem + "0/button");
-            Assert.Equal("mission_details", State());
+            Assert.Equal("mission_details", GameRun.State());
             Assert.Equal(id, Ui<string>("game.ui.missions.details.id"));
             Assert.Equal("0/" + ServiceLocator.Instance.GetService<DataProvider>().GetMissionData(id).goalCount, Ui<string>("game.ui.missions.details.progressText"));
             Assert.Equal(0f, Ui<float>("game.ui.missions.details.progress"));
 
             string log = GameRun.LogOf(() => host.Click("MergeKingdomMain/mission_details_popup/claim"));
             Assert.Contains("Tryied to collect reward for a mission that is not active or complete: " + id, log);
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
             Assert.Equal(MissionState.New, Mission(id).mission.currentState);
-            Assert.Equal(60, Player().experience);
+            Assert.Equal(60, GameRun.Player().experience);
         }
 
         [Fact]
@@ -176,17 +158,17 @@ namespace MergeKingdom.Tests
 
             host.Click(HeroQuestPanel + "heroListRect/content/game.ui.hero_quest.heroes_list.0/button");
             host.Click(BardQuest + "deployButton");
-            PlayerHeroQuestObject quest = Player().heroQuestObjects.Single(q => q.id == "bard_quest");
+            PlayerHeroQuestObject quest = GameRun.Player().heroQuestObjects.Single(q => q.id == "bard_quest");
             Assert.Equal("in_progress", quest.questState);
             Assert.Equal(1, quest.powerLevel);
-            JToken saved = Save(host, saveDir)["heroQuestObjects"].Single(q => (string)q["id"] == "bard_quest");
+            JToken saved = GameRun.Save(host, saveDir)["heroQuestObjects"].Single(q => (string)q["id"] == "bard_quest");
             Assert.Equal("in_progress", (string)saved["questState"]);
             Assert.True(quest.remainingTime < 600);
 
             host.Click(BardQuest + "inProgressButton");
             host.Wait(0.2f);
             Assert.Equal("completed", quest.questState);
-            Assert.Equal(41, Player().playerHardCurrency);
+            Assert.Equal(41, GameRun.Player().playerHardCurrency);
 
             host.Click(BardQuest + "completed");
             Entity chest = Entity("hero_quest_chest");

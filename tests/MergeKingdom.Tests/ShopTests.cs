@@ -24,11 +24,6 @@ namespace MergeKingdom.Tests
             return ServiceLocator.Instance.GetService<DataProvider>();
         }
 
-        private static PlayerData Player()
-        {
-            return Data().GetPlayerData();
-        }
-
         private static DraneDex Gui()
         {
             return ServiceLocator.Instance.GetService<DraneDex>();
@@ -52,13 +47,6 @@ namespace MergeKingdom.Tests
             host.Wait(0.2f);
         }
 
-        private static JObject QuitAndReadSave(Host.Host host, string saveDir)
-        {
-            host.Command("quit");
-            host.Wait(0.5f);
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
-        }
-
         private static Entity[] Dupes()
         {
             return Pools.sharedInstance.game.GetEntities(GameMatcher.Dupe);
@@ -69,7 +57,7 @@ namespace MergeKingdom.Tests
         {
             string saveDir = GameRun.NewSaveDir();
             var host = GameRun.StartGame(saveDir);
-            Player().playerSoftCurrency = 100;
+            GameRun.Player().playerSoftCurrency = 100;
             OpenShop(host, "itemGroupToggle");
             Assert.Equal("shop_popup", Gui().currentState.state);
             Assert.Equal("ITEM", Ui<string>("game.ui.shop.tab"));
@@ -77,14 +65,14 @@ namespace MergeKingdom.Tests
 
             Click(host, ShopItem + "0");
             Assert.Equal("canAfford", Ui<string>("game.ui.shop.item_list.0.itemState"));
-            Assert.Equal(100d, Player().playerSoftCurrency);
+            Assert.Equal(100d, GameRun.Player().playerSoftCurrency);
             Click(host, ShopItem + "0");
             Click(host, ShopItem + "1");
             Click(host, ShopItem + "1");
 
             Assert.Equal(55d, Ui<double>("game.ui.shop.item_list.0.cost"));
             Assert.Equal(6d, Ui<double>("game.ui.shop.item_list.1.cost"));
-            JObject save = QuitAndReadSave(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.Equal(50, (int)save["playerSoftCurrency"]);
             Assert.Equal(45, (int)save["playerHardCurrency"]);
             Assert.Equal(new[] { "stone_1", "stone_2" }, save["unlockedShopObjectsId"].Values<string>());
@@ -103,10 +91,10 @@ namespace MergeKingdom.Tests
             Click(host, ShopItem + "0");
             Click(host, ShopItem + "0");
             Assert.Equal("currency_shop_popup", Gui().currentState.state);
-            Assert.Empty(Player().objectPurchaseCount);
+            Assert.Empty(GameRun.Player().objectPurchaseCount);
 
             Click(host, "MergeKingdomMain/currency_shop_panel/close");
-            Player().playerSoftCurrency = 100;
+            GameRun.Player().playerSoftCurrency = 100;
             GridController grid = ServiceLocator.Instance.GetService<PersistenceManager>().gridController;
             for (int row = 0; row < grid.rows; row++)
                 for (int col = 0; col < grid.columns; col++)
@@ -114,8 +102,8 @@ namespace MergeKingdom.Tests
             OpenShop(host);
             Click(host, ShopItem + "0");
             Assert.Equal("shop_popup", Gui().currentState.state);
-            Assert.Equal(100d, Player().playerSoftCurrency);
-            Assert.Empty(Player().objectPurchaseCount);
+            Assert.Equal(100d, GameRun.Player().playerSoftCurrency);
+            Assert.Empty(GameRun.Player().objectPurchaseCount);
         }
 
         [Fact]
@@ -123,27 +111,27 @@ namespace MergeKingdom.Tests
         {
             var host = GameRun.StartGame(GameRun.NewSaveDir());
             host.Frame();
-            Assert.Equal(1, Player().refreshCountDilyShop);
+            Assert.Equal(1, GameRun.Player().refreshCountDilyShop);
             float before = Data().GetTimedShopItemsRemainingTime();
             host.Wait(1f);
             float remaining = Data().GetTimedShopItemsRemainingTime();
             Assert.InRange(before - remaining, 0.9f, 1.3f);
             Assert.Equal(MergeKingdomUtils.GetFormattedTime(remaining), Ui<string>("ui.timed_shop.remainTime"));
 
-            Player().playerSoftCurrency = 100;
+            GameRun.Player().playerSoftCurrency = 100;
             OpenShop(host);
             Assert.Equal("timed_stone_1", Ui<string>("game.ui.shop.timed_item_list.0.id"));
             Click(host, TimedItem + "0");
-            Assert.Equal(80d, Player().playerSoftCurrency);
+            Assert.Equal(80d, GameRun.Player().playerSoftCurrency);
             Assert.Equal(1, Data().GetNumTimedObjectRemaining(0));
-            Player().timedShopSlots[0].numRemaining = 0;
+            GameRun.Player().timedShopSlots[0].numRemaining = 0;
             Click(host, TimedItem + "0");
-            Assert.Equal(80d, Player().playerSoftCurrency);
-            Assert.Equal(1, Player().objectPurchaseCount["timed_stone_1"]);
+            Assert.Equal(80d, GameRun.Player().playerSoftCurrency);
+            Assert.Equal(1, GameRun.Player().objectPurchaseCount["timed_stone_1"]);
 
             Data().SetTimedShopItemsRemainingTime(0.01f);
             host.Wait(0.5f);
-            Assert.Equal(2, Player().refreshCountDilyShop);
+            Assert.Equal(2, GameRun.Player().refreshCountDilyShop);
             Assert.InRange(Data().GetTimedShopItemsRemainingTime(), 3599f, 3600f);
             Assert.Equal(2, Data().GetNumTimedObjectRemaining(0));
         }
@@ -161,23 +149,23 @@ namespace MergeKingdom.Tests
             Click(host, StoreItem + "0");
             Click(host, StoreItem + "2");
             Assert.Equal("currency_shop_popup", Gui().currentState.state);
-            Assert.Equal(50, Player().playerHardCurrency);
-            Assert.Empty(Player().packsPurchaseCount);
+            Assert.Equal(50, GameRun.Player().playerHardCurrency);
+            Assert.Empty(GameRun.Player().packsPurchaseCount);
 
             Click(host, StoreItem + "1");
             Assert.Equal("game", Gui().currentState.state);
-            Assert.Equal(40, Player().playerHardCurrency);
-            Assert.Equal(250d, Player().playerSoftCurrency);
-            Assert.Equal(1, Player().packsPurchaseCount["coin_pack_0"]);
+            Assert.Equal(40, GameRun.Player().playerHardCurrency);
+            Assert.Equal(250d, GameRun.Player().playerSoftCurrency);
+            Assert.Equal(1, GameRun.Player().packsPurchaseCount["coin_pack_0"]);
         }
 
         [Fact]
         public void StarterPackCountsDownAndIsRefusedUnpaid()
         {
             var host = GameRun.StartGame(GameRun.NewSaveDir());
-            float before = Player().starterPackRemainingTime;
+            float before = GameRun.Player().starterPackRemainingTime;
             host.Wait(1f);
-            Assert.InRange(before - Player().starterPackRemainingTime, 0.9f, 1.3f);
+            Assert.InRange(before - GameRun.Player().starterPackRemainingTime, 0.9f, 1.3f);
             Assert.True(Ui<bool>("game.ui.starter_pack.enabled"));
 
             Click(host, "MergeKingdomMain/top_bar/open_starter_pack");
@@ -186,8 +174,8 @@ namespace MergeKingdom.Tests
             Click(host, "MergeKingdomMain/starter_pack_0/buy");
 
             Assert.Equal("game", Gui().currentState.state);
-            Assert.False(Player().starterPackPurchase);
-            Assert.Equal(50, Player().playerHardCurrency);
+            Assert.False(GameRun.Player().starterPackPurchase);
+            Assert.Equal(50, GameRun.Player().playerHardCurrency);
         }
 
         [Fact]
@@ -200,7 +188,7 @@ namespace MergeKingdom.Tests
             Click(host, "MergeKingdomMain/starter_pack_0/buy");
 
             Assert.Equal("game", Gui().currentState.state);
-            JObject save = QuitAndReadSave(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.True((bool)save["starterPackPurchase"]);
             Assert.Equal(150, (int)save["playerHardCurrency"]);
         }
@@ -216,21 +204,21 @@ namespace MergeKingdom.Tests
             Assert.Equal(5, dupe.dupe.dupePrice);
             Assert.Equal(11, dupe.grid.cell.row);
 
-            Player().playerHardCurrency = 3;
+            GameRun.Player().playerHardCurrency = 3;
             host.Command("tap cell 11 15");
             Assert.Contains("dupe_popup", Gui().stateActivePanels);
             Assert.Equal(5, Ui<int>("ui.popup.dupe.price"));
             Click(host, "MergeKingdomMain/dupe_popup/buy");
             Assert.Equal("currency_shop_popup", Gui().currentState.state);
-            Assert.Equal(3, Player().playerHardCurrency);
+            Assert.Equal(3, GameRun.Player().playerHardCurrency);
             Assert.Single(Dupes());
 
-            Player().playerHardCurrency = 50;
+            GameRun.Player().playerHardCurrency = 50;
             Click(host, "MergeKingdomMain/currency_shop_panel/close");
             host.Wait(0.5f);
             host.Command("tap cell 11 15");
             Click(host, "MergeKingdomMain/dupe_popup/buy");
-            Assert.Equal(45, Player().playerHardCurrency);
+            Assert.Equal(45, GameRun.Player().playerHardCurrency);
             Assert.Empty(Dupes());
             Entity bought = ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(11, 15).GetOccupant();
             Assert.Equal("stone_2", bought.gameObject.id);

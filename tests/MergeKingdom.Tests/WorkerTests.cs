@@ -33,16 +33,6 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click("MergeKingdomMain/" + panel + "/refill"));
         }
 
-        private static PlayerData Player()
-        {
-            return ServiceLocator.Instance.GetService<DataProvider>().GetData<PlayerData>("playerData");
-        }
-
-        private static string State()
-        {
-            return ServiceLocator.Instance.GetService<DraneDex>().currentState.state;
-        }
-
         private static Entity[] Workers()
         {
             return Pools.sharedInstance.game.GetEntities(GameMatcher.Harvester).OrderBy(w => w.harvester.hutUniqueId).ToArray();
@@ -58,13 +48,6 @@ namespace MergeKingdom.Tests
             return worker.state.stateMachine.GetCurrStateName();
         }
 
-        private static JObject Quit(Host.Host host, string saveDir)
-        {
-            host.Command("quit");
-            host.Wait(0.5f);
-            return JObject.Parse(File.ReadAllText(Path.Combine(saveDir, "playerData.json")));
-        }
-
         [Fact]
         public void DraggedWorkerSpendsAnActionHarvestsTheBushAndWalksHome()
         {
@@ -72,14 +55,14 @@ namespace MergeKingdom.Tests
             var host = Start(saveDir);
             Entity worker = Workers()[0];
             Assert.Equal(2, Workers().Length);
-            Assert.Equal(2, Player().harvesterCurrentActions);
+            Assert.Equal(2, GameRun.Player().harvesterCurrentActions);
 
             host.Command("drag " + HutA + " " + Bush1);
-            Assert.Equal(1, Player().harvesterCurrentActions);
+            Assert.Equal(1, GameRun.Player().harvesterCurrentActions);
             Assert.Equal("bush_1", Target(worker));
 
             host.Wait(3.5f);
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.Equal(1, (int)save["harvesterCurrentActions"]);
             Assert.Equal(5, (double)save["playerSoftCurrency"]);
             Assert.Equal(5, (int)save["experience"]);
@@ -101,14 +84,14 @@ namespace MergeKingdom.Tests
             host.Command("tap " + Bush2);
             Assert.Equal("bush_2", Target(first));
             Assert.Equal("HarvesterOrder", StateOf(first));
-            Assert.Equal(1, Player().harvesterCurrentActions);
+            Assert.Equal(1, GameRun.Player().harvesterCurrentActions);
 
             host.Wait(0.6f);
             host.Command("drag " + HutB + " " + Bush2);
             Assert.Equal("bush_2", Target(second));
             Assert.Null(Target(first));
             Assert.Equal("HarvesterMoveToHut", StateOf(first));
-            Assert.Equal(1, Player().harvesterCurrentActions);
+            Assert.Equal(1, GameRun.Player().harvesterCurrentActions);
         }
 
         [Fact]
@@ -118,27 +101,27 @@ namespace MergeKingdom.Tests
             host.Command("drag " + HutA + " " + Bush1);
             host.Command("drag " + HutB + " " + Bush1);
             Assert.All(Workers(), w => Assert.Equal("bush_1", Target(w)));
-            Assert.Equal(0, Player().harvesterCurrentActions);
+            Assert.Equal(0, GameRun.Player().harvesterCurrentActions);
 
             host.Wait(0.5f);
             TapBeside(host, 5, 10);
             Assert.All(Workers(), w => Assert.Null(Target(w)));
             Assert.All(Workers(), w => Assert.Equal("HarvesterMoveToHut", StateOf(w)));
-            Assert.Equal(2, Player().harvesterCurrentActions);
+            Assert.Equal(2, GameRun.Player().harvesterCurrentActions);
         }
 
         [Fact]
         public void WorkerWithoutActionsIsNotSentAndTheRefillOpens()
         {
             var host = Start(GameRun.NewSaveDir());
-            Player().harvesterCurrentActions = 0;
-            Player().enabledShop = true;
+            GameRun.Player().harvesterCurrentActions = 0;
+            GameRun.Player().enabledShop = true;
 
             host.Command("drag " + HutA + " " + Bush1);
             Assert.Null(Target(Workers()[0]));
             Assert.Equal("HarvesterIdle", StateOf(Workers()[0]));
-            Assert.Equal(0, Player().harvesterCurrentActions);
-            Assert.Equal("refill_actions", State());
+            Assert.Equal(0, GameRun.Player().harvesterCurrentActions);
+            Assert.Equal("refill_actions", GameRun.State());
         }
 
         [Fact]
@@ -146,37 +129,37 @@ namespace MergeKingdom.Tests
         {
             var host = Start(GameRun.NewSaveDir());
             Assert.True(host.Click("MergeKingdomMain/top_bar/refill"));
-            Assert.Equal("refill_actions", State());
+            Assert.Equal("refill_actions", GameRun.State());
             Assert.True(host.Click("MergeKingdomMain/refill_worker_action/a_close"));
-            Assert.Equal("game", State());
+            Assert.Equal("game", GameRun.State());
 
             Refill(host, "refill", "refill_worker_action");
-            Assert.Equal(4, Player().harvesterCurrentActions);
-            Assert.Equal(40, Player().playerHardCurrency);
-            Assert.Equal("game", State());
+            Assert.Equal(4, GameRun.Player().harvesterCurrentActions);
+            Assert.Equal(40, GameRun.Player().playerHardCurrency);
+            Assert.Equal("game", GameRun.State());
 
-            Player().harvesterCurrentActions = 1;
-            Player().playerHardCurrency = 5;
+            GameRun.Player().harvesterCurrentActions = 1;
+            GameRun.Player().playerHardCurrency = 5;
             Refill(host, "refill", "refill_worker_action");
-            Assert.Equal("currency_shop_popup", State());
-            Assert.Equal(1, Player().harvesterCurrentActions);
-            Assert.Equal(5, Player().playerHardCurrency);
+            Assert.Equal("currency_shop_popup", GameRun.State());
+            Assert.Equal(1, GameRun.Player().harvesterCurrentActions);
+            Assert.Equal(5, GameRun.Player().playerHardCurrency);
         }
 
         [Fact]
         public void TokenRefillFillsTokensForGemsOrSendsToTheShop()
         {
             var host = Start(GameRun.NewSaveDir());
-            Player().currentTokens = 0;
+            GameRun.Player().currentTokens = 0;
             Refill(host, "refillTokens", "token_refill");
-            Assert.Equal(5, Player().currentTokens);
-            Assert.Equal(40, Player().playerHardCurrency);
+            Assert.Equal(5, GameRun.Player().currentTokens);
+            Assert.Equal(40, GameRun.Player().playerHardCurrency);
 
-            Player().currentTokens = 0;
-            Player().playerHardCurrency = 5;
+            GameRun.Player().currentTokens = 0;
+            GameRun.Player().playerHardCurrency = 5;
             Refill(host, "refillTokens", "token_refill");
-            Assert.Equal("currency_shop_popup", State());
-            Assert.Equal(0, Player().currentTokens);
+            Assert.Equal("currency_shop_popup", GameRun.State());
+            Assert.Equal(0, GameRun.Player().currentTokens);
         }
 
         [Fact]
@@ -184,10 +167,10 @@ namespace MergeKingdom.Tests
         {
             string saveDir = GameRun.NewSaveDir();
             var host = Start(saveDir);
-            Player().currentTokens = 3;
-            Player().currentFeatherQuantity = 1;
+            GameRun.Player().currentTokens = 3;
+            GameRun.Player().currentFeatherQuantity = 1;
             host.Wait(10.2f);
-            JObject save = Quit(host, saveDir);
+            JObject save = GameRun.Quit(host, saveDir);
             Assert.Equal(3, (int)save["harvesterCurrentActions"]);
             Assert.Equal(5, (int)save["currentTokens"]);
             Assert.Equal(2, (int)save["currentFeatherQuantity"]);
@@ -199,7 +182,7 @@ namespace MergeKingdom.Tests
             var host = Start(GameRun.NewSaveDir());
             host.Wait(8.5f);
             Assert.All(Workers(), w => Assert.Equal("bush_2", Target(w)));
-            Assert.Equal(3, Player().harvesterCurrentActions);
+            Assert.Equal(3, GameRun.Player().harvesterCurrentActions);
         }
 
         [Fact]
@@ -207,12 +190,12 @@ namespace MergeKingdom.Tests
         {
             var host = Start(GameRun.NewSaveDir());
             Entity feather = Pools.sharedInstance.game.GetEntities(GameMatcher.Floating).Single();
-            Assert.Equal(3, Player().currentFeatherQuantity);
+            Assert.Equal(3, GameRun.Player().currentFeatherQuantity);
 
             host.Tap(Camera.main.WorldToScreenPoint(feather.GetPosition()));
             Assert.Empty(Pools.sharedInstance.game.GetEntities(GameMatcher.Floating));
-            Assert.Equal(2, Player().currentFeatherQuantity);
-            Assert.Equal(51, Player().playerHardCurrency);
+            Assert.Equal(2, GameRun.Player().currentFeatherQuantity);
+            Assert.Equal(51, GameRun.Player().playerHardCurrency);
 
             host.Wait(5.2f);
             Assert.Single(Pools.sharedInstance.game.GetEntities(GameMatcher.Floating));
