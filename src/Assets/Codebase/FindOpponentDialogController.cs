@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using GameSparks.Core;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
@@ -69,7 +68,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 memberAttack.id = campaignDataForLevel.id;
                 memberAttack.towers = campaignDataForLevel.towers;
                 memberAttack.units = campaignDataForLevel.units;
-                memberAttack.combatData = campaignDataForLevel.units.ConvertAll(unitId => new RemoteCombatData { id = unitId, equipmentIds = new List<string>(), promotionLevel = 1, starLevel = 1, uniqueId = -1 });
+                memberAttack.SetCombatDataFromUnits(campaignDataForLevel.units);
                 memberAttack.difficultyMod = campaignDataForLevel.difficultyMod;
                 memberAttack.keepId = campaignDataForLevel.keepId;
                 memberAttack.kingdomLevel = campaignDataForLevel.kingdomLevel;

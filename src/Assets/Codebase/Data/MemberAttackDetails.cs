@@ -33,8 +33,13 @@ namespace BrataRen.MergeKingdom.Controllers
         public void SetDungeonData(DungeonCampaignData data)
         {
             dungeonCampaignData = data;
+            SetCombatDataFromUnits(dungeonCampaignData.units);
+        }
+
+        public void SetCombatDataFromUnits(List<string> unitIds)
+        {
             combatData = new List<RemoteCombatData>();
-            foreach (var unitId in dungeonCampaignData.units)
+            foreach (var unitId in unitIds)
             {
                 combatData.Add(new RemoteCombatData
                 {
