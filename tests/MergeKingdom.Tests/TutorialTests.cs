@@ -85,6 +85,25 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
+        public void AfterTheFirstLevelUpAndTheStarterPackATapAndADragWorkOnTheBoard()
+        {
+            var host = GameRun.StartGame(NewSaveDir(), true);
+            PlayFirstTutorial(host);
+            host.Command("tap cell 8 5");
+            host.Wait(3f);
+            Assert.True(host.Click(Main + "levelup_popup/close"));
+            Assert.True(host.Click(Main + "starter_pack_0/close_1"));
+
+            host.Command("tap cell 8 1");
+            host.Wait(1f);
+            host.Command("drag cell 10 2 cell 3 0");
+            host.Wait(1f);
+
+            Assert.Equal(2, GameRun.Count("pine_tree_1"));
+            Assert.Equal("pine_tree_1", GameRun.IdAt(3, 0));
+        }
+
+        [Fact]
         public void AnotherEventLeavesTheStepAndNothingIsSavedWhileItHolds()
         {
             string saveDir = NewSaveDir();
