@@ -161,7 +161,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(HeroCard + "levelCap"));
             host.Wait(0.5f);
             Assert.Equal("hero_hut_2", IdAt(1, 4));
-            Assert.Equal(new[] { "hero_2" }, GameRun.Player().teamHeroes);
+            Assert.Equal(new[] { "hero_2", "lancer_0", "archer_0", "cleric_0" }, GameRun.Player().teamHeroes);
 
             JObject save = GameRun.Quit(host, saveDir);
             JToken hut = Saved(save, "hero_hut_2");
@@ -222,7 +222,7 @@ namespace MergeKingdom.Tests
         {
             var host = Start(GameRun.NewSaveDir());
             Assert.True(Shown("hero_discovery_panel"));
-            Assert.Equal(new[] { "hero_1" }, GameRun.Player().teamHeroes);
+            Assert.Equal(new[] { "hero_1", "lancer_0", "archer_0", "cleric_0" }, GameRun.Player().teamHeroes);
             Assert.True(host.Click("MergeKingdomMain/hero_discovery_panel/close"));
             Assert.False(Shown("hero_discovery_panel"));
 
