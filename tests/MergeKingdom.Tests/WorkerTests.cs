@@ -128,6 +128,8 @@ namespace MergeKingdom.Tests
         public void RefillPanelFillsActionsForGemsOrSendsToTheShop()
         {
             var host = Start(GameRun.NewSaveDir());
+            GameRun.Player().harvesterCurrentActions = 0;
+            host.Frame();
             Assert.True(host.Click("MergeKingdomMain/top_bar/refill"));
             Assert.Equal("refill_actions", GameRun.State());
             Assert.True(host.Click("MergeKingdomMain/refill_worker_action/a_close"));
@@ -138,11 +140,12 @@ namespace MergeKingdom.Tests
             Assert.Equal(40, GameRun.Player().playerHardCurrency);
             Assert.Equal("game", GameRun.State());
 
-            GameRun.Player().harvesterCurrentActions = 1;
+            GameRun.Player().harvesterCurrentActions = 0;
             GameRun.Player().playerHardCurrency = 5;
+            host.Frame();
             Refill(host, "refill", "refill_worker_action");
             Assert.Equal("currency_shop_popup", GameRun.State());
-            Assert.Equal(1, GameRun.Player().harvesterCurrentActions);
+            Assert.Equal(0, GameRun.Player().harvesterCurrentActions);
             Assert.Equal(5, GameRun.Player().playerHardCurrency);
         }
 
@@ -151,15 +154,27 @@ namespace MergeKingdom.Tests
         {
             var host = Start(GameRun.NewSaveDir());
             GameRun.Player().currentTokens = 0;
+            host.Frame();
             Refill(host, "refillTokens", "token_refill");
             Assert.Equal(5, GameRun.Player().currentTokens);
             Assert.Equal(40, GameRun.Player().playerHardCurrency);
 
             GameRun.Player().currentTokens = 0;
             GameRun.Player().playerHardCurrency = 5;
+            host.Frame();
             Refill(host, "refillTokens", "token_refill");
             Assert.Equal("currency_shop_popup", GameRun.State());
             Assert.Equal(0, GameRun.Player().currentTokens);
+        }
+
+        [Fact]
+        public void TheRefillButtonsAreHiddenWhileActionsAndTokensAreLeft()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            Assert.False(host.Click("MergeKingdomMain/top_bar/refill"));
+            Assert.False(host.Click("MergeKingdomMain/top_bar/refillTokens"));
+            Assert.Equal("game", GameRun.State());
+            Assert.Equal(50, GameRun.Player().playerHardCurrency);
         }
 
         [Fact]
