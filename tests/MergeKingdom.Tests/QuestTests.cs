@@ -92,6 +92,19 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
+        public void AQuestWithTooLittlePowerCannotStart()
+        {
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            Entity camp = Entity("quest_camp_0");
+            host.Wait(3.5f);
+            host.Command("tap cell 9 7");
+            host.Wait(0.4f);
+            Assert.False(host.Click(QuestPopup + "start_quest"));
+            Assert.Equal("quest", GameRun.State());
+            Assert.Equal(QuestState.Available, camp.quest.questState);
+        }
+
+        [Fact]
         public void MergesCountTowardAMissionThatCompletesPaysAndMakesWayForTheNextInItsChain()
         {
             string saveDir = GameRun.NewSaveDir();
@@ -175,6 +188,22 @@ namespace MergeKingdom.Tests
             Assert.Equal(new[] { "pine_tree_2", "pine_tree_2" }, chest.lootContainer.loot);
             Assert.Equal("unlocked", quest.questState);
             Assert.Equal(600, quest.remainingTime);
+        }
+
+        [Fact]
+        public void AHeroQuestJustDeployedHasNoChestToCollect()
+        {
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            host.Command("tap cell 12 7");
+            host.Wait(0.5f);
+            host.Command("tap cell 12 6");
+            host.Wait(0.5f);
+            host.Click(HeroQuestPanel + "heroListRect/content/game.ui.hero_quest.heroes_list.0/button");
+            host.Click(BardQuest + "deployButton");
+
+            Assert.False(host.Click(BardQuest + "completed"));
+            Assert.Null(Entity("hero_quest_chest"));
+            Assert.Equal("in_progress", GameRun.Player().heroQuestObjects.Single(q => q.id == "bard_quest").questState);
         }
 
         [Fact]
