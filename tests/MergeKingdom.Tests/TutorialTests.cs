@@ -177,7 +177,7 @@ namespace MergeKingdom.Tests
             Assert.True(Open("settings_popup"));
 
             Assert.True(host.Click(Main + "settings_popup/sfx_on"));
-            Assert.True(host.Click(Main + "settings_popup/music_off"));
+            Assert.True(host.Click(Main + "settings_popup/music_on"));
             var audio = ServiceLocator.Instance.GetService<AudioService>();
             Assert.True(audio.IsMuted() && audio.IsMusicMuted());
             Assert.True(UIDataContext.instance.GetValue<bool>("game.ui.settings.sfx"));
