@@ -165,7 +165,14 @@ namespace MergeKingdom.Host
                 Console.WriteLine("host: no active button at " + path);
                 return false;
             }
-            button.onClick.Invoke();
+            try
+            {
+                button.onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             PlayerLoop.EndOfFrame();
             Frame();
             return true;
