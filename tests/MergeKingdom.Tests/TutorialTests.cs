@@ -293,18 +293,22 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
-        public void AListedSaveLoadsOnItsButton()
+        public void AListedSaveLoadsOnceWithItsGoldOnItsButton()
         {
             string saveDir = NewSaveDir();
             var host = GameRun.StartGame(saveDir);
+            GameRun.Player().playerSoftCurrency = 7;
             string copy = CreateSaves(host, saveDir);
             host.Command("drag cell 10 2 cell 3 0");
+            GameRun.Player().playerSoftCurrency = 100;
 
             ListedSave(copy).GetComponentInChildren<Button>().onClick.Invoke();
             host.Wait(1.5f);
 
             Assert.Equal(copy, PersistenceManager.TargetSaveFilename);
             Assert.Equal("pine_tree_1", ServiceLocator.Instance.GetService<PersistenceManager>().gridController.GetCell(10, 2).GetOccupant().gameObject.id);
+            Assert.Equal(7, GameRun.Player().playerSoftCurrency);
+            Assert.Equal(4, GameRun.Count("pine_tree_1"));
         }
 
         [Fact]

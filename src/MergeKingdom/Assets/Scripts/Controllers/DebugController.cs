@@ -72,6 +72,7 @@ namespace BrataRen.MergeKingdom.Controllers {
                 var items = listObject.GetComponentsInChildren<ListItemComponentBinding>();
                 foreach(var item in items)
                 {
+                    item.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
                     item.GetComponentInChildren<Button>().onClick.AddListener(()=>{
                         string levelToLoad = UIDataContext.instance.GetValue<string>(item.ContextPath);
                         isLoadingLevel = true;

@@ -460,7 +460,7 @@ namespace BrataRen.MergeKingdom.Data
         playerData.cachedTrophies = Mathf.Clamp(playerData.cachedTrophies, 1, int.MaxValue);
         playerData.playerSoftCurrency = Math.Ceiling(playerData.playerSoftCurrency);
 
-        DataProvider.AddData(TargetSaveFilename, playerData);
+        DataProvider.AddData(DataProvider.PLAYER_DATA, playerData);
 
         // checks if player save data needs to be updated
         foreach (var vub in versionUpdateBlocks)
@@ -486,7 +486,7 @@ namespace BrataRen.MergeKingdom.Data
             return playerData;
           }
 
-          DataProvider.AddData(TargetSaveFilename, playerData);
+          DataProvider.AddData(DataProvider.PLAYER_DATA, playerData);
         }
 
         isPlayerDataLoaded = true;
