@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
@@ -90,6 +92,18 @@ namespace MergeKingdom.Tests
             Assert.Equal(1, (int)saved["containedObjectCount"]);
             Assert.InRange((float)saved["currActionTime"], 0f, 5f);
             Assert.Null(saved["timeLoops"]);
+        }
+
+        [Fact]
+        public void TheTimeAwayIsCountedFromTheQuitAtTheNextStart()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            host.Wait(5f);
+            GameRun.Quit(host, saveDir);
+            string log = GameRun.LogOf(() => GameRun.StartGame(saveDir));
+            float away = float.Parse(Regex.Match(log, @"elapse time: (\S+) sec").Groups[1].Value, CultureInfo.InvariantCulture);
+            Assert.InRange(away, 0f, 3f);
         }
 
         [Fact]

@@ -344,11 +344,15 @@ public class MergeKingdomMain : MonoBehaviour
     void OnApplicationPause(bool pauseStatus)
     {
         if (pauseStatus)
+        {
             persistenceManager.SavePlayerData(true);
+            ServiceLocator.Instance.GetService<DataProvider>().SaveGameTime();
+        }
     }
 
     void OnApplicationQuit()
     {
         persistenceManager.SavePlayerData(true);
+        ServiceLocator.Instance.GetService<DataProvider>().SaveGameTime();
     }
 }
