@@ -149,6 +149,26 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
+        public void DamagedTowerReplyOnALaterStartSpawnsTheDestroyedTowerOnceSignedIn()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            GameRun.Quit(GameRun.StartGame(saveDir), saveDir);
+            GS.Reset();
+            try
+            {
+                var host = TimedTests.Connected(saveDir, replies => File.WriteAllText(Path.Combine(replies, "handleGameAction.getDamagedTowers.json"),
+                    "{\"scriptData\":{\"result\":{\"data\":{\"damagedTowers\":[\"tower_1\"]}}}}"));
+                host.Wait(0.5f);
+                Assert.Equal("destroyed_tower_1", Cell(7, 9).GetOccupant().gameObject.id);
+                Assert.Equal(new[] { "tower_1" }, GameRun.Quit(host, saveDir)["damagedTowers"].ToObject<string[]>());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
+            }
+        }
+
+        [Fact]
         public void RebuiltKnightHutSendsItsKnightHealedAndTheKnightWandersHomeAndIsSaved()
         {
             string saveDir = GameRun.NewSaveDir();

@@ -24,12 +24,13 @@ namespace MergeKingdom.Tests
             Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
         }
 
-        internal static Host.Host Connected(string saveDir)
+        internal static Host.Host Connected(string saveDir, Action<string> addReplies = null)
         {
             string replies = Path.Combine(Path.GetTempPath(), "mk-replies-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(replies);
             File.WriteAllText(Path.Combine(replies, "getGameData.playerData.json"), "{\"scriptData\":{\"result\":{\"data\":{\"playerData\":\"{}\"}}}}");
             File.WriteAllText(Path.Combine(replies, "handleGameAction.getNumPlayerTrophies.json"), "{\"scriptData\":{\"result\":{\"data\":{\"numTrophy\":1}}}}");
+            addReplies?.Invoke(replies);
             Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, replies);
             var host = GameRun.StartGame(saveDir);
             for (int i = 0; i < 100 && !ConnectionManager.IsConnected(); i++)

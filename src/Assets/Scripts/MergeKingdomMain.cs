@@ -68,7 +68,6 @@ public class MergeKingdomMain : MonoBehaviour
         TrackerPayload.Initialize();
         TutorialTracker.Initialize();
         MultiplayerTracker.Initialize();
-        StartCoroutine(connectionManager.SetupGame(null, null));
 
         persistenceManager.SetupPlayer();
         while (!persistenceManager.IsDataLoadComplete())
@@ -102,6 +101,7 @@ public class MergeKingdomMain : MonoBehaviour
         CloudController cloudController = new CloudController(contextUIController, gridController);
         SessionTracker.Initialize(gridController, cloudController);
         TowerHealController towerHealController = new TowerHealController(worldController, actionController, persistenceManager);
+        StartCoroutine(connectionManager.SetupGame(towerHealController.LoadDamagedTowers, null));
         KnightHealController knightHealController = new KnightHealController(contextUIController);
         TimedActionController timedActionController = new TimedActionController(actionController);
         UnlockTimedChestContextUIController unlockTimedChestContextUIController = new UnlockTimedChestContextUIController(contextUIController);
