@@ -161,11 +161,27 @@ namespace MergeKingdom.Tests
             Assert.Equal(experience + 10, GameRun.Player().experience);
             Assert.True(host.Click(RewardPanel + "bl_close"));
             Assert.True(host.Click(RewardPanel + "bl_close"));
-            Assert.Equal("game", Dex().currentState.state);
+            Assert.Equal("rank", Dex().currentState.state);
             Assert.Equal("camp", SystemsAdapter.currentId);
             JObject save = GameRun.Save(host, saveDir);
             Assert.Equal(1, (int)save["campaignProgression"]);
             Assert.Equal(coins + 10, (double)save["playerSoftCurrency"]);
+        }
+
+        [Fact]
+        public void AWonFightFromTheRegionMapWinsTrophiesAndSendsTheCombatResult()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = StartWithTeam(saveDir, "lancer_0", "archer_0", "cleric_0");
+            EnterCampaignBattle(host);
+            Assert.True(host.Click(BattlePanel + "battle"));
+            FightToTheEnd(host);
+            string log = GameRun.LogOf(() => host.Wait(3.2f));
+
+            Assert.Equal(29, ServiceLocator.Instance.GetService<PersistenceManager>().GetNumPlayerTrophies());
+            Assert.Equal("+29", UIDataContext.instance.GetValue<string>("ui.popup.attack.trophiesReward"));
+            Assert.Contains("\"gameActionType\":\"sendCombatResult\"", log);
+            Assert.Equal(29, (int)GameRun.Save(host, saveDir)["cachedTrophies"]);
         }
 
         [Fact]

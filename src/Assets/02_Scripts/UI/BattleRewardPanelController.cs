@@ -245,6 +245,7 @@ public class BattleRewardPanelController : IDraneDexController
         RankData oldRank = dataProvider.GetRankData(playerData.rankId);
         string playerId = GameBackendServiceUtils.GetGameSparksDeviceAuthPlayerID();
 		battleRemoteController.StartBattleTracker(battleController);
+		battleRemoteController.DoCombatEndAwards(battleController.GetWinner(), battleController.memberToAttack, battleController.GetStars(BattleSide.PLAYER), battleController.GetStars(BattleSide.ENEMY), battleController.GetTotalStars(BattleSide.PLAYER), battleController.GetTotalStars(BattleSide.ENEMY));
 		battleRemoteController.TrackBattleEnd(reward != null ? reward.id : "null", win, playerId, battleController.memberToAttack != null ? battleController.memberToAttack.id : "null", oldRank.xpReward);
 	}
 

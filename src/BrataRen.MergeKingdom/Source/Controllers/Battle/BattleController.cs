@@ -141,6 +141,16 @@ namespace BrataRen.MergeKingdom.Controllers
             return heroes.FindAll(h => h.BattleSide == side);
         }
 
+        public int GetStars(BattleSide side)
+        {
+            return deadHeroes.FindAll(h => h.BattleSide != side).Count;
+        }
+
+        public int GetTotalStars(BattleSide side)
+        {
+            return heroes.FindAll(h => h.BattleSide != side).Count + (side == BattleSide.PLAYER ? enemyReserves.Count : playerReserves.Count);
+        }
+
         public int GetNumSlotsOccupied(BattleSide side)
         {
             return allSlots.FindAll(s => s.battleSide == side && s.occupant != null).Count;
