@@ -177,11 +177,11 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
-        public void IdleWorkersHarvestTheHighestLevelBushOnTheirOwn()
+        public void IdleWorkersHarvestTheHighestLevelBushWithRoomOnTheirOwn()
         {
             var host = Start(GameRun.NewSaveDir());
             host.Wait(8.5f);
-            Assert.All(Workers(), w => Assert.Equal("bush_2", Target(w)));
+            Assert.Equal(new[] { "bush_1", "bush_2" }, Workers().Select(Target).OrderBy(t => t));
             Assert.Equal(3, GameRun.Player().harvesterCurrentActions);
         }
 

@@ -388,7 +388,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		public Entity GetHighestLevelHarvestable()
 		{
-			return GetHighestLevelHarvestable(o => true);
+			return GetHighestLevelHarvestable(o => HarvestController.HasHarvestableEmptySlots(o));
 		}
 
 		public Entity GetHighestLevelHarvestable(GameObjectType type)

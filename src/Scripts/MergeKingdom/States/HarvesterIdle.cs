@@ -27,6 +27,7 @@ namespace BrataRen.MergeKingdom.States {
 
                 if (!harvestController.IsTargetValid(owner.harvester.target)) {
                     owner.harvester.target = worldController.GetHighestLevelHarvestable();
+                    if (owner.harvester.target == null) return;
 					owner.harvester.target.harvestable.Assign(owner);
 				}
 

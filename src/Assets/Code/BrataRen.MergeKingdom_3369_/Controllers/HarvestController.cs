@@ -470,7 +470,7 @@ namespace BrataRen.MergeKingdom.Controllers
 		}
 
 		//Returns true if the amount of harvester assigned to the harvestable is less than its max working harvester
-		public bool HasHarvestableEmptySlots(Entity harvestable, Entity ignore = null)
+		public static bool HasHarvestableEmptySlots(Entity harvestable, Entity ignore = null)
 		{
 			return harvestable != null && harvestable.hasHarvestable && harvestable.harvestable.HarvesterCount(ignore) < harvestable.harvestable.maxWorkingHarvester;
 		}
