@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
@@ -22,12 +24,13 @@ namespace MergeKingdom.Tests
             Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, null);
         }
 
-        internal static Host.Host Connected(string saveDir)
+        internal static Host.Host Connected(string saveDir, Action<string> addReplies = null)
         {
             string replies = Path.Combine(Path.GetTempPath(), "mk-replies-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(replies);
             File.WriteAllText(Path.Combine(replies, "getGameData.playerData.json"), "{\"scriptData\":{\"result\":{\"data\":{\"playerData\":\"{}\"}}}}");
             File.WriteAllText(Path.Combine(replies, "handleGameAction.getNumPlayerTrophies.json"), "{\"scriptData\":{\"result\":{\"data\":{\"numTrophy\":1}}}}");
+            addReplies?.Invoke(replies);
             Environment.SetEnvironmentVariable(GSService.REPLIES_VARIABLE, replies);
             var host = GameRun.StartGame(saveDir);
             for (int i = 0; i < 100 && !ConnectionManager.IsConnected(); i++)
@@ -90,6 +93,18 @@ namespace MergeKingdom.Tests
             Assert.Equal(1, (int)saved["containedObjectCount"]);
             Assert.InRange((float)saved["currActionTime"], 0f, 5f);
             Assert.Null(saved["timeLoops"]);
+        }
+
+        [Fact]
+        public void TheTimeAwayIsCountedFromTheQuitAtTheNextStart()
+        {
+            string saveDir = GameRun.NewSaveDir();
+            var host = GameRun.StartGame(saveDir);
+            host.Wait(5f);
+            GameRun.Quit(host, saveDir);
+            string log = GameRun.LogOf(() => GameRun.StartGame(saveDir));
+            float away = float.Parse(Regex.Match(log, @"elapse time: (\S+) sec").Groups[1].Value, CultureInfo.InvariantCulture);
+            Assert.InRange(away, 0f, 3f);
         }
 
         [Fact]

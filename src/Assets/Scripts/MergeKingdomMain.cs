@@ -68,7 +68,6 @@ public class MergeKingdomMain : MonoBehaviour
         TrackerPayload.Initialize();
         TutorialTracker.Initialize();
         MultiplayerTracker.Initialize();
-        StartCoroutine(connectionManager.SetupGame(null, null));
 
         persistenceManager.SetupPlayer();
         while (!persistenceManager.IsDataLoadComplete())
@@ -102,6 +101,7 @@ public class MergeKingdomMain : MonoBehaviour
         CloudController cloudController = new CloudController(contextUIController, gridController);
         SessionTracker.Initialize(gridController, cloudController);
         TowerHealController towerHealController = new TowerHealController(worldController, actionController, persistenceManager);
+        StartCoroutine(connectionManager.SetupGame(towerHealController.LoadDamagedTowers, null));
         KnightHealController knightHealController = new KnightHealController(contextUIController);
         TimedActionController timedActionController = new TimedActionController(actionController);
         UnlockTimedChestContextUIController unlockTimedChestContextUIController = new UnlockTimedChestContextUIController(contextUIController);
@@ -344,11 +344,15 @@ public class MergeKingdomMain : MonoBehaviour
     void OnApplicationPause(bool pauseStatus)
     {
         if (pauseStatus)
+        {
             persistenceManager.SavePlayerData(true);
+            ServiceLocator.Instance.GetService<DataProvider>().SaveGameTime();
+        }
     }
 
     void OnApplicationQuit()
     {
         persistenceManager.SavePlayerData(true);
+        ServiceLocator.Instance.GetService<DataProvider>().SaveGameTime();
     }
 }
