@@ -65,7 +65,7 @@ namespace MergeKingdom.Tests
             Assert.Null(SavedCell(save, 3, 8)["deadHP"]);
             Assert.Equal(5f, (float)SavedCell(save, 2, 8)["deadHP"]);
             Assert.Empty(SavedObjectsAt(save, 3, 9));
-            Assert.Equal(new[] { "hero_1", "cursed_stump" }, save["discoveredObjectsId"].Select(t => (string)t));
+            Assert.Equal(new[] { "hero_1", "lancer_0", "archer_0", "cleric_0", "cursed_stump" }, save["discoveredObjectsId"].Select(t => (string)t));
             Assert.Equal(60, (int)save["experience"]);
         }
 
