@@ -43,12 +43,18 @@ namespace MergeKingdom.Tests
             return save["playerMapData"][0]["playerMapObjects"].First(o => (string)o["id"] == id);
         }
 
-        private static Host.Host Start(string saveDir)
+        private static Host.Host Start(string saveDir, bool tutorial = false)
         {
             typeof(TutorialSystem).GetField("currentTutorial", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(GestureController).GetField("tapUpTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1f);
-            var host = GameRun.StartGame(saveDir);
+            var host = GameRun.StartGame(saveDir, tutorial);
             host.Wait(0.5f);
+            if (tutorial)
+            {
+                host.Command("drag cell 5 2 cell 2 2");
+                host.Wait(0.5f);
+                Assert.True(host.Click("MergeKingdomMain/generic_popup/close"));
+            }
             return host;
         }
 
@@ -186,7 +192,7 @@ namespace MergeKingdom.Tests
         public void ExpeditionBuildingUpgradesForGoldAndKeepsTheBestItemOfAType()
         {
             string saveDir = GameRun.NewSaveDir();
-            var host = Start(saveDir);
+            var host = Start(saveDir, true);
 
             host.Command("tap cell 13 5");
             host.Wait(0.5f);
@@ -201,7 +207,7 @@ namespace MergeKingdom.Tests
             Assert.True(host.Click(ExpeditionContext + "Upgrade"));
             host.Wait(0.5f);
             Assert.Equal("expedition_building_2", IdAt(13, 5));
-            Assert.Equal(0, GameRun.Player().playerSoftCurrency);
+            Assert.Equal(5, GameRun.Player().playerSoftCurrency);
             Assert.Equal(90, GameRun.Player().experience);
 
             host.Command("drag cell 10 5 cell 12 5");

@@ -161,10 +161,10 @@ namespace MergeKingdom.Tests
 
             TutorialSystem.SkipCurrentTutorial();
             Assert.False(TutorialSystem.IsTutorialActive());
-            TutorialSystem.CompleteTutorial("level_up_2_tutorial");
+            TutorialSystem.CompleteTutorial("online_tutorial");
 
             TutorialSystem.Notify("hero_unlock_tutorial");
-            TutorialSystem.Notify("data_level_up_2");
+            TutorialSystem.Notify("enterRegionMap");
             Assert.False(TutorialSystem.IsTutorialActive());
             Assert.Equal(new[] { "look_at_type.KNIGHT" }, handler.actions);
             Assert.True(ServiceLocator.Instance.GetService<IPersistencyService>().GetBool("hero_unlock_tutorial", false));
