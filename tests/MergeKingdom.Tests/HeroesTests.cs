@@ -50,11 +50,7 @@ namespace MergeKingdom.Tests
             var host = GameRun.StartGame(saveDir, tutorial);
             host.Wait(0.5f);
             if (tutorial)
-            {
-                host.Command("drag cell 5 2 cell 2 2");
-                host.Wait(0.5f);
-                Assert.True(host.Click("MergeKingdomMain/generic_popup/close"));
-            }
+                TutorialTests.PlayFirstTutorial(host);
             return host;
         }
 

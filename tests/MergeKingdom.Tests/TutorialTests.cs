@@ -59,7 +59,7 @@ namespace MergeKingdom.Tests
             return File.ReadAllText(Path.Combine(saveDir, "playerData.json"));
         }
 
-        private static void PlayFirstTutorial(Host.Host host)
+        internal static void PlayFirstTutorial(Host.Host host)
         {
             host.Command("drag cell 5 2 cell 2 2");
             host.Wait(0.5f);
