@@ -59,14 +59,15 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		public void DisableContextUI(Transform anchor)
 		{
-			if (anchor == null)
+			if (ReferenceEquals(anchor, null))
 			{
 				return;
 			}
 
-			ContextUI contextUI = FindContextUI(anchor);
+			ContextUI contextUI;
+			assigned.TryGetValue(anchor, out contextUI);
 			assigned.Remove(anchor);
-			if (contextUI != null)
+			if (contextUI != null && contextUI.anchor == anchor && contextUI.gameObject.activeSelf)
 			{
 				contextUI.Detach();
 			}
