@@ -74,39 +74,18 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		~ObjectRecipeController()
 		{
-			HealController.OnHealEntity -= delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
-			GridController.OnPositionGridEntity -= delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
+			HealController.OnHealEntity -= OnRecipeHolderEventTriggered;
+			GridController.OnPositionGridEntity -= OnRecipeHolderEventTriggered;
 		}
 
 		public void Cleanup()
 		{
-			HealController.OnHealEntity -= delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
-			GridController.OnPositionGridEntity -= delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
-			CleanUpParticleSystems();
 		}
 
 		public void TearDown()
 		{
-			HealController.OnHealEntity -= delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
-			GridController.OnPositionGridEntity -= delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
+			HealController.OnHealEntity -= OnRecipeHolderEventTriggered;
+			GridController.OnPositionGridEntity -= OnRecipeHolderEventTriggered;
 			CleanUpParticleSystems();
 		}
 
@@ -132,14 +111,13 @@ namespace BrataRen.MergeKingdom.Controllers
 			draneDex = ServiceLocator.Instance.GetService<DraneDex>();
 			gameConfig = dataProvider.GetGameConfig();
 			tutorialEvents = dataProvider.GetData<TutorialEvents>("tutorial_events");
-			HealController.OnHealEntity += delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
-			GridController.OnPositionGridEntity += delegate (Entity entity)
-			{
-				UpdateAllRecipeHoldersState(true);
-			};
+			HealController.OnHealEntity += OnRecipeHolderEventTriggered;
+			GridController.OnPositionGridEntity += OnRecipeHolderEventTriggered;
+			UpdateAllRecipeHoldersState(true);
+		}
+
+		private void OnRecipeHolderEventTriggered(Entity entity)
+		{
 			UpdateAllRecipeHoldersState(true);
 		}
 
