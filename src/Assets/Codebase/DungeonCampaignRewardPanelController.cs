@@ -129,7 +129,7 @@ namespace BrataRen.MergeKingdom.Controllers
                     }
                 }
             }
-            else
+            else if (lootData != null)
             {
                 dataProvider.GetPlayerData().playerDungeonCampaignData.cachedLevelRewards.Add(lootData.id);
             }
