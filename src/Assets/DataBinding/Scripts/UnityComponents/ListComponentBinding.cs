@@ -154,6 +154,7 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
 				if (string.IsNullOrEmpty(newValue))
 				{
 					ClearListObjects();
+					oldValue = newValue;
 				}
 				else
 				{
