@@ -14,7 +14,7 @@ namespace BrataRen.MergeKingdom.Meta {
 
         public static int CalculateGemSpeedUpCost(string id, float remainingTime) {
             var dataProvider = ServiceLocator.Instance.GetService<DataProvider>();
-            int blocks = (int)(remainingTime / 600f) + 1;
+            int blocks = (int)(remainingTime / 60f) + 1;
             return (int)(dataProvider.GetHCPerMinuteCost(id) * blocks) + 1;
         }
 
