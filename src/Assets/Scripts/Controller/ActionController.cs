@@ -1174,8 +1174,8 @@ namespace BrataRen.MergeKingdom.Controllers
 					entity = objectFactory.CreateGridEntity(objectData, null, true, spawnCell);
 				}
 
-				// Add to our lootbubble if we have one.
-				if (lootBubble != null)
+				// Otherwise add to our lootbubble if we have one.
+				else if (lootBubble != null)
 				{
 					lootBubble.lootContainer.loot.Add(objectData.id);
 				}
@@ -1333,6 +1333,10 @@ namespace BrataRen.MergeKingdom.Controllers
 								objectFactory.CreateParticleFX(actionData.resultFX, initPos);
 								lootBubble.SetPosition(initPos);
 								lootBubble.MoveToPosition(initPos + (Vector3) UnityEngine.Random.insideUnitCircle * UnityEngine.Random.Range(1f, 3f), 1f, Easing.Functions.BackEaseOut);
+								for (int i = 0; i < clampDifference; i++)
+								{
+									lootBubble.lootContainer.loot.Add(objectData.id);
+								}
 							}
 							else
 							{
