@@ -101,6 +101,7 @@ namespace BrataRen.MergeKingdom.Controllers
             {
                 if(tapped.gemChest30Day.currentPackValue == 0)
                 {
+                    Unselect();
                     selected = tapped;
                     UpdateGemChestContextUI(selected);
                 }
