@@ -328,11 +328,12 @@ namespace BrataRen.MergeKingdom.Controllers
 				                                                   heroEntity.heroLevel.experience,
 				                                                   heroEntity.heroLevel.promotionLevel,
 				                                                   heroEntity.heroLevel.starLevel,
-				                                                            new List<string>());
+				                                                            heroEntity.gearHolder.GetAllGearsId());
 
 				float heroExpereince = heroEntity.heroLevel.experience;
 				int promotionLevel = heroEntity.heroLevel.promotionLevel;
 				int starLevel = heroEntity.heroLevel.starLevel;
+				List<string> gearIds = heroEntity.gearHolder.GetAllGearsId();
 
 				// replace the promoted hero in the saved teams
 				PlayerData playerData = dataProvider.GetData<PlayerData>("playerData");
@@ -381,7 +382,7 @@ namespace BrataRen.MergeKingdom.Controllers
 				                                                 gridObjects[0].heroLevel.experience,
 				                                                           gridObjects[0].heroLevel.promotionLevel,
 				                                                           gridObjects[0].heroLevel.starLevel,
-				                                                           heroEntity.gearHolder.GetAllGearsId());
+				                                                           gearIds);
 
 
 				int diffpower = finalpower - initialPower;
