@@ -247,7 +247,7 @@ namespace BrataRen.MergeKingdom.Controllers.Grid
                             else
                             {
                                 swappables.Clear();
-                                break;
+                                return false;
                             }
                         }
                     }
@@ -550,7 +550,7 @@ namespace BrataRen.MergeKingdom.Controllers.Grid
                 {
                     for (int i = 0; i < 3; i++)
                     {
-                        Cell neighburCell = GetCell(current.row + j, current.column + i);
+                        Cell neighburCell = GetCell(current.row + j - 1, current.column + i - 1);
                         if (neighburCell != null)
                         {
                             if (neighburCell.IsVoidCell())
