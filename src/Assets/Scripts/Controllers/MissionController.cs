@@ -407,7 +407,7 @@ namespace BrataRen.MergeKingdom.Controllers
             Entity[] entities = Pools.sharedInstance.game.GetEntities(GameMatcher.Mission);
             foreach (Entity entity in entities)
             {
-                if (entity.mission.currentState.Equals(MissionState.Cooldown) || entity.mission.currentState.Equals(MissionState.Completed)) continue;
+                if (!entity.mission.id.Equals(missionId) || entity.mission.currentState.Equals(MissionState.Cooldown) || entity.mission.currentState.Equals(MissionState.Completed)) continue;
                 
                 MissionDataVO missionData = dataProvider.GetMissionData(entity.mission.id);
                 entity.mission.currentGoalCount = missionData.goalCount;
@@ -422,6 +422,7 @@ namespace BrataRen.MergeKingdom.Controllers
         {
             Entity[] entities = Pools.sharedInstance.game.GetEntities(GameMatcher.Mission);
             Entity entity = entities[UnityEngine.Random.Range(0, entities.Length)];
+            missionsInCooldown.Remove(entity);
             objectFactory.DestroyGameEntity(entity);
             MissionDataVO missionData = dataProvider.GetMissionData(newMissionId);
             objectFactory.CreateMissionObject(missionData);
