@@ -20,6 +20,7 @@ namespace BrataRen.MergeKingdom.Controllers
         private DraneDexPanelView panelView;
         private TournamentTime tournamentTime;
         private LTDescr tournamentUpdate = null;
+        private bool isPanelShown = false;
 
         public LeaderboardPanelController()
         {
@@ -46,6 +47,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
         public override void OnAppear()
         {
+            isPanelShown = true;
             UpdateRemainingTime();
 
             RemoteMessageController.GetLeaderboardData(gsData =>
@@ -75,6 +77,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
         public override void OnDisappear()
         {
+            isPanelShown = false;
             if (tournamentUpdate != null)
             {
                 LeanTween.cancel(tournamentUpdate.uniqueId);
@@ -132,7 +135,10 @@ namespace BrataRen.MergeKingdom.Controllers
                 LeanTween.cancel(tournamentUpdate.uniqueId);
                 tournamentUpdate = null;
             }
-            tournamentUpdate = LeanTween.delayedCall(10f, UpdateRemainingTime);
+            if (isPanelShown)
+            {
+                tournamentUpdate = LeanTween.delayedCall(10f, UpdateRemainingTime);
+            }
         }
       
     }
