@@ -34,7 +34,7 @@ namespace BrataRen.MergeKingdom
           using (var sr = new StreamReader(logPath, Encoding.UTF8))
           {
               string json = sr.ReadToEnd();
-              versionLog = JsonConvert.DeserializeObject<VersionLog>(json);
+              versionLog = JsonConvert.DeserializeObject<VersionLog>(json) ?? new VersionLog();
           }
       }
 
