@@ -108,9 +108,9 @@ namespace BrataRen.MergeKingdom {
 			entity.AddGameObject(objectData.id, objectData.canMerge, objectData.canDrag, 
 				 0, objectData.level, objectData.objectType, false);
 			entity.AddTween(Vector3.zero, Vector3.zero, Easing.Functions.Linear, false, 0f, 0f);
-			entity.AddCloud(pco != null ? pco.castleLevel : 0, pco.row,pco.col, pco.isVisible, null);
+			entity.AddCloud(pco != null ? pco.castleLevel : 0, pco != null ? pco.row : coveredCell.row, pco != null ? pco.col : coveredCell.column, pco != null ? pco.isVisible : true, null);
 			entity.AddPosition(Vector3.zero);
-			entity.isDirtyCloud = pco.isVisible;
+			entity.isDirtyCloud = pco != null ? pco.isVisible : true;
 
 			entity.cloud.coveredCell = coveredCell;
 
