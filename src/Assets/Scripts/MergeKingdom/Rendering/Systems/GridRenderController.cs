@@ -552,7 +552,7 @@ namespace BrataRen.MergeKingdom.Rendering
                     {
                         Entity cloudEntity = worldController.GetCloudAt(cell.row, cell.column);
 
-                        e.viewObject.GetComponent<ObjectViewController>().gameObject.SetActive(cloudEntity == null || cloudEntity.cloud.isVisible && objData.activeAtStart);
+                        e.viewObject.GetComponent<ObjectViewController>().gameObject.SetActive(cloudEntity == null || !cloudEntity.cloud.isVisible && objData.activeAtStart);
                         e.isDirtyObject = false;
 
                         UpdateEntityColorOnCell(cell);
