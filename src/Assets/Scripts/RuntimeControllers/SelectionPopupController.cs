@@ -17,6 +17,7 @@ namespace BrataRen.MergeKingdom.Controllers {
         private Entity selectedEntity;
         private RectTransform selectionPopup;
         private GameObject selectedFX;
+        private bool confirmTrash;
 
         private AudioService audioService;
 
@@ -67,6 +68,7 @@ namespace BrataRen.MergeKingdom.Controllers {
             if(selectedEntity != null) {
                 ObjectDataVO objectVO = dataProvider.GetObject(selectedEntity.gameObject.id);
                 if(objectVO.requestSellConfirmation) {
+                    confirmTrash = false;
                     UIDataContext.SetSelectedPopupConfirmation(true);
                 }
                 else {
@@ -93,6 +95,7 @@ namespace BrataRen.MergeKingdom.Controllers {
             if(selectedEntity != null) {
                 ObjectDataVO objectVO = dataProvider.GetObject(selectedEntity.gameObject.id);
                 if(objectVO.requestSellConfirmation) {
+                    confirmTrash = true;
                     UIDataContext.SetSelectedPopupConfirmation(true);
                 }
                 else {
@@ -111,7 +114,7 @@ namespace BrataRen.MergeKingdom.Controllers {
 
         private void ConfirmAction() {
             ObjectDataVO objectVO = dataProvider.GetObject(selectedEntity.gameObject.id);
-            if(objectVO.goldValue > 0) {
+            if(!confirmTrash && objectVO.goldValue > 0) {
                 // give coins
                 dataProvider.AddSoftCurrency(objectVO.goldValue, true);
                 // spawn fx
