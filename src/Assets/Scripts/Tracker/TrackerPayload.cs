@@ -73,7 +73,7 @@ namespace BrataRen.MergeKingdom.Tracker
 
         public static string GetTimeStamp()
         {
-            return DateTime.UtcNow.Ticks.ToString();
+            return ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString();
         }
 
         public static void IncreaseGameIndex() 
