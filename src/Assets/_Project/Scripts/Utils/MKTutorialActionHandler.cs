@@ -167,6 +167,7 @@ namespace BrataRen.MergeKingdom
 				break;
 			case "createDungeon":
 				Cell spawnCell=worldController.GetClosestEmptyCell();
+				if(spawnCell==null) break;
 				ObjectDataVO dungeonO=dataProvider.GetObject("dungeon_0");
 				Entity dungeon=objectFactory.CreateGridEntity(dungeonO,null,false);
 				worldController.SetEntityPosition(dungeon,spawnCell.row,spawnCell.column,null,false,Easing.Functions.QuadraticEaseInOut,0.3f);
@@ -406,6 +407,7 @@ namespace BrataRen.MergeKingdom
 
 				} else if(string.Equals(actionParts[0],"look_at")) {
 					Entity entity=GetHighLevelEntity(Pools.sharedInstance.game.GetEntities(Matcher.AllOf(GameMatcher.Grid,GameMatcher.GameObject)),actionParts[1]);
+					if(entity==null) return;
 					cameraContainerController.activeController.Unlock();
 					cameraContainerController.activeController.LookAtPosition=entity.GetPosition();
 					SetGridLockStatus(true);
@@ -425,6 +427,7 @@ namespace BrataRen.MergeKingdom
 				} else if(string.Equals(actionParts[0],"unlock_type")) {
 					GameObjectType type=(GameObjectType)Enum.Parse(typeof(GameObjectType),actionParts[1]);
 					Entity entity=GetHighLevelEntity(Pools.sharedInstance.game.GetEntities(Matcher.AllOf(GameMatcher.Grid,GameMatcher.GameObject)),type);
+					if(entity==null) return;
 					List<Cell> cells=gridController.GetAllCellsInEntityFootprintByCell(entity.grid.cell);
 					foreach(Cell cell in cells) {
 						cell.IsLocked=false;
