@@ -397,7 +397,7 @@ namespace BrataRen.MergeKingdom.Battle
             ObjectDataVO objectData = dataProvider.GetObject(id);
             HeroEntity = objectFactory.CreateBattleHeroEntity(objectData, this, null, null,
                 combatData,
-                battleController.memberToAttack.IsDungeon() && this.BattleSide == BattleSide.ENEMY);
+                battleController.memberToAttack != null && battleController.memberToAttack.IsDungeon() && this.BattleSide == BattleSide.ENEMY);
             if (BattleSide == BattleSide.ENEMY)
             {
                 UniqueId = HeroEntity.gameObject.uniqueId;
@@ -486,7 +486,7 @@ namespace BrataRen.MergeKingdom.Battle
 
         public float GetPercentageHealth()
         {
-            return (currHealth / heroStats.maxHP);
+            return (currHealth / MaxHealth);
         }
 
         internal void OnSkillFinished(Skill skill)
