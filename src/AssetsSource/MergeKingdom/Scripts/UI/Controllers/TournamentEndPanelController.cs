@@ -126,8 +126,16 @@ namespace BrataRen.MergeKingdom.Controllers
 
 		private void CollectReward()
 		{
+			if (rewardDataRoot == null || rewardDataRoot.awards == null || rewardDataRoot.awards.Count == 0)
+			{
+				return;
+			}
 			RewardData data = rewardDataRoot.awards[0];
 			EventRewardTier rewardData = dataProvider.GetRewardDataLeaderboardPosition(data.score);
+			if (rewardData == null)
+			{
+				return;
+			}
 
 			Entity keep = GetKeepObject();
 			actionController.HandleAction(rewardData.rewardAction, keep.grid.cell, (Vector3)(isoTransform.CartToIsoCenter(keep.grid.cell.row, keep.grid.cell.column)), null, null);
