@@ -568,7 +568,9 @@ namespace BrataRen.MergeKingdom.Controllers
 
             if (battleState == BattleState.BATTLE)
             {
-                while (GetNumFreeSlots(side) > 0 && UseReserve(side))
+                while (GetNumFreeSlots(side) > 0
+                    && (side != BattleSide.ENEMY || GetNumSlotsOccupied(BattleSide.ENEMY) < gameConfig.maxEnemiesInBattle)
+                    && UseReserve(side))
                 {
                     moved = true;
                 }
