@@ -17,9 +17,10 @@ namespace BrataRen.Framework.DataBinding.Core
 		public T GetResource<T>(string path) where T : UnityEngine.Object
 		{
 			CacheData resource = null;
-			if (resourceCache.ContainsKey(path))
+			string key = path + "|" + typeof(T).FullName;
+			if (resourceCache.ContainsKey(key))
 			{
-				resource = resourceCache[path];
+				resource = resourceCache[key];
 			}
 
 			if (resource == null)
@@ -30,7 +31,7 @@ namespace BrataRen.Framework.DataBinding.Core
 					resource = new CacheData();
 					resource.data = resourceObject;
 					resource.path = path;
-					resourceCache.Add(path, resource);
+					resourceCache.Add(key, resource);
 				}
 			}
 			if (resource == null)
