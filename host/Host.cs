@@ -1,5 +1,5 @@
 // The host example: does Unity's part and no more. Builds the scene's few objects, adds the start
-// object, steps frames at a fixed rate in real time (as background saves take real time) and plays script commands as touches, clicks and app events.
+// object, steps frames at a fixed rate in real time and plays script commands as touches, clicks and app events.
 using System;
 using System.Globalization;
 using System.IO;

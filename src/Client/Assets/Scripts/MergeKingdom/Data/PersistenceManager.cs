@@ -186,6 +186,10 @@ namespace BrataRen.MergeKingdom.Data
     private void OnFetchCombatDataError(GameBackendServiceException gameBackendServiceException)
     {
       GGLogger.GetLogWriter().Warning("Failed to fetch combat data");
+      if (onFetchCombatDataFailure != null)
+      {
+        onFetchCombatDataFailure();
+      }
     }
 
     private void OnFetchCombatDataSuccess(string arg1, string arg2)
@@ -470,7 +474,7 @@ namespace BrataRen.MergeKingdom.Data
 
           bool didResetPlayerData = false;
           vub.Execute(DataProvider, this, out didResetPlayerData);
-          DidResetPlayerData = didResetPlayerData;
+          DidResetPlayerData = DidResetPlayerData || didResetPlayerData;
         }
 
         // reload player data after version update blocks have been executed
@@ -890,7 +894,7 @@ namespace BrataRen.MergeKingdom.Data
         LoadDefaultMap();
       }
 
-      await Task.Run(() => SerializeAndSavePlayerData(path, appSettingsPath, versionString));
+      SerializeAndSavePlayerData(path, appSettingsPath, versionString);
 
       return playerData;
     }
