@@ -487,10 +487,9 @@ namespace Game.Scripts.Controllers.UI.HeroQuest
             {
                 if (i < minFreeSlotIdx)
                 {
-                    minFreeSlotIdx = i;
-                    if (heroSlotData[i].type != GameObjectType.NONE)
+                    if (heroSlotData[i].type == GameObjectType.NONE)
                     {
-                        break;
+                        minFreeSlotIdx = i;
                     }
                 }
             }
