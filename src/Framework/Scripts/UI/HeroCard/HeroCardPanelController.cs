@@ -114,8 +114,9 @@ namespace BrataRen.MergeKingdom.Controllers
 
             UIDataContext.instance.SetValue("game.ui.hero.skillImage", skillData != null ? skillData.iconPathPlayer : null);
             UIDataContext.instance.SetValue("game.ui.hero.skillName", skillData != null ? skillData.displayName : "No skill");
-            UIDataContext.instance.SetValue("game.ui.hero.skillDescription", skillData.description);
-            UIDataContext.instance.SetValue("game.ui.hero.manaCost", skillData.manaCost);
+            UIDataContext.instance.SetValue("game.ui.hero.skillDescription", skillData != null ? skillData.description : string.Empty);
+            if (skillData != null)
+                UIDataContext.instance.SetValue("game.ui.hero.manaCost", skillData.manaCost);
 
             var playerData = dataProvider.GetData<PlayerData>("playerData");
 
@@ -263,7 +264,7 @@ namespace BrataRen.MergeKingdom.Controllers
             ObjectDataVO nextPromoHeroObjectData = dataProvider.GetObjectOfTypeAndLevel(gameObjType, upgradeObjectData.level + 1);
 
             ObjectDataVO heroObjectData = dataProvider.GetObjectOfTypeAndLevel(gameObjType, upgradeObjectData.level);
-            CombatData combatData = dataProvider.GetCombatData(heroEntity.hut.harvestersId);
+            CombatData combatData = dataProvider.GetCombatData(harvesterId);
             bool gearRequirmentFulfilled = combatData.promotionReqGear.Find(g => !heroEntity.gearHolder.HasGear(g)) == null;
             if (nextHeroObjectData != null)
             {
@@ -384,7 +385,7 @@ namespace BrataRen.MergeKingdom.Controllers
                 }
                 else if (dataProvider.IsCraftingEnabled())
                 {
-                    CombatData combat = dataProvider.GetCombatData(entity.hut.harvestersId);
+                    CombatData combat = dataProvider.GetCombatData(entity.hasHut ? entity.hut.harvestersId : entity.gameObject.id);
                     if (combat != null
                         && combat.promotionReqGear.Count > index
                         && !string.IsNullOrEmpty(combat.promotionReqGear[index]))
