@@ -51,6 +51,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
         private bool canCraft = true;
         private bool canCancelCrafting = true;
         private bool canSpeedUpCraftingGems = true;
+        private bool listItemsHandlerAdded;
 
         public CraftingPanelController(PersistenceManager persistenceManager, WorldController worldController, CraftingSlotManageController slotManageController, CraftingSlotCancelController craftingSlotCancelController, CraftingBuyResourcesController craftingBuyResourcesController, ActionController actionController)
         {
@@ -224,7 +225,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
                     this.categoryData.category = newData.category;
                     this.categoryData.type = newData.type;
 
-                    this.SetlUnSelectedState(this.selected);
+                    if (this.selected != null) this.SetlUnSelectedState(this.selected);
 
                     this.focusTarget = null;
 
@@ -249,7 +250,7 @@ namespace BrataRen.MergeKingdom.UI.Controller
                     CraftingToggleGroupCategoryData newData = active.GetComponent<CraftingToggleGroupCategoryData>();
                     this.categoryData.type = newData.type;
 
-                    this.SetlUnSelectedState(this.selected);
+                    if (this.selected != null) this.SetlUnSelectedState(this.selected);
 
                     this.focusTarget = null;
 
@@ -433,6 +434,8 @@ namespace BrataRen.MergeKingdom.UI.Controller
             UIDataContext.SetCraftingSubbar(category);
 
             var listItemComponent = this.mainCraftingPanelView.GetView("craftingItemListContent").GetComponent<ListComponentBinding>();
+            if (this.listItemsHandlerAdded) return;
+            this.listItemsHandlerAdded = true;
             listItemComponent.OnListItemsCreatedEvent += delegate
             {
                 this.SetDefaultSelected();
