@@ -145,7 +145,7 @@ namespace BrataRen.MergeKingdom.Controllers
                         }
                     );
 
-                if(track) {
+                if(track && expeditionBuilding != null) {
                     GameTracker.TrackExpeditionBuilding("fill", footprintCells.Count, -1, expeditionBuilding.gameObject.level, playerData.expeditionItems, -1);
                 }
             }
