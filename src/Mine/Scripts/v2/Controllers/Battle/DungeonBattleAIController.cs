@@ -28,6 +28,8 @@ namespace BrataRen.MergeKingdom.Controllers {
                 selectedHeroController = null;
             }
 
+            heroControllers.RemoveAll(h => h.HeroState == "BattleHeroDead");
+
             if (heroControllers.Count == 0) {
                 List<HeroController> assignedHeros = battleController.GetAllAssignedHeros(targetSide);
                 heroControllers.AddRange(assignedHeros);
