@@ -470,7 +470,7 @@ namespace BrataRen.MergeKingdom.Data {
         // -------------------------------------------------------------------
         public bool HasSavedLevel( int worldId, int levelId ) {
             foreach ( PlayerMapData data in playerMapData ) {
-                if ( data.levelId == levelId ) {
+                if ( data.worldId == worldId && data.levelId == levelId ) {
                     return true;
                 }
             }
