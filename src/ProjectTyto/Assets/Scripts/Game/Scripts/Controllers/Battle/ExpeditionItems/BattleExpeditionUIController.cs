@@ -95,7 +95,10 @@ namespace Game.Scripts.Controllers.Battle.ExpeditionItems
                 itemImageObject.expeditionItemImage.sprite =
                     BrataRenAtlasManager.GetSpriteWithImageBindPath(itemData.imagePath);
                 itemImageObject.itemData = expeditionItemData;
-                expeditionItemData.itemController = itemImageObject;
+                if (expeditionItemData != null)
+                {
+                    expeditionItemData.itemController = itemImageObject;
+                }
             }
 
             if (expeditionItemData != null)
