@@ -16,6 +16,7 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
 				// if smaller no tween
 				if (this.component.value > value)
 				{
+					if (tweenDescr != null) LeanTween.cancel(tweenDescr.uniqueId);
 					this.component.value = value;
 					return;
 				}
