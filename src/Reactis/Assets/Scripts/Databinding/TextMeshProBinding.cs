@@ -48,6 +48,10 @@ namespace BrataRen.Framework.DataBinding.UnityComponents
 				}
 				else
 				{
+					if (container != null)
+					{
+						container.gameObject.SetActive(true);
+					}
 					component.text = resourceValue;
 				}
 			}
