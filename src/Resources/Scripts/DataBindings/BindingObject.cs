@@ -38,7 +38,7 @@ namespace BrataRen.Framework.DataBinding.Core
 		{
 			targetContext.DeregisterListener(this.path, this.OnValueChanged);
 			this.targetContext = context;
-			targetContext.RegisterListener(this.path, this.OnValueChanged);
+			value = targetContext.RegisterListener(this.path, this.OnValueChanged);
 		}
 
 		public object GetValue()
