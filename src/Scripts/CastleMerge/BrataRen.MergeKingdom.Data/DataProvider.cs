@@ -1857,19 +1857,18 @@ namespace BrataRen.MergeKingdom.Data
                 try
                 {
                     now = GetNewTimerTime();
+                }
+                catch(Exception)
+                {
+                    GGLogger.GetLogWriter().Debug("Failed to get new time, trying old.");
                     try
                     {
                         now = GetOldTimerTime();
                     }
                     catch(Exception e)
                     {
-                        Console.WriteLine(e);
-                        throw;
+                        GGLogger.GetLogWriter().Fatal(e.Message);
                     }
-                }
-                catch(Exception)
-                {
-                    GGLogger.GetLogWriter("Failed to get old time, trying new.");
                 }
                 var diff = DateTime.Now.Subtract(now);
                 return (float)diff.TotalSeconds;
