@@ -50,6 +50,7 @@ namespace BrataRen.MergeKingdom.Controllers
 			}, delegate(GameBackendServiceException ex)
 			{
 				Debug.Log(ex);
+				onError(ex);
 			});
 		}
 
@@ -126,6 +127,10 @@ namespace BrataRen.MergeKingdom.Controllers
 					GGLogger.GetLogWriter("Global").Warning("Get inbox data failed.");
 					onError();
 				});
+			}
+			else
+			{
+				onError();
 			}
 		}
 
