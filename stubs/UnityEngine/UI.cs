@@ -152,6 +152,8 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_Text);
             }
         }
+
+        public void SetTextWithoutNotify(string input) { m_Text = input ?? ""; }
     }
 
     public class ScrollRect : MonoBehaviour

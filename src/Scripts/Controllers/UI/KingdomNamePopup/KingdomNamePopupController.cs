@@ -43,7 +43,7 @@ namespace BrataRen.MergeKingdom.Controllers
             {
                 var inputFieldView = this.panel.GetView<DraneDexRectView>("inputField");
                 var inputFieldComponent = inputFieldView.GetComponent<InputField>();
-                inputFieldComponent.text = "Contains invalid character";
+                inputFieldComponent.SetTextWithoutNotify("Contains invalid character");
                 this.name = string.Empty;
             }
             else
