@@ -116,6 +116,7 @@ namespace BrataRen.MergeKingdom.Controllers
         {
             if (id == "region_map")
             {
+                GameSparks.Api.GSMessageHandler._AllMessages += HandleGameSparksMessage;
                 LoadRegionMap();
             }
         }
