@@ -69,7 +69,7 @@ namespace Game.Scripts.Controllers.UI.HeroQuest
         {
             var val = currPowerIndex * 100f;
             float prevPowerVal = currPowerIndex > 0 ? powerTiers[Mathf.Clamp(currPowerIndex - 1, 0, powerTiers.Count - 1)] : 0;
-            val += ((currPower - prevPowerVal) / powerTiers[currPowerIndex]) * 100f;
+            val += ((currPower - prevPowerVal) / (powerTiers[currPowerIndex] - prevPowerVal)) * 100f;
             return val.ToString("##0") + "%";
         }
 
