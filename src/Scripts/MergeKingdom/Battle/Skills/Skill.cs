@@ -279,7 +279,7 @@ namespace BrataRen.MergeKingdom.Battle.Skills
 			OnEnterEffectors();
 			if (!string.IsNullOrEmpty(skillData.onSkillActivationEffect))
 			{
-				PlaySkillEffect(skillData.onSkillActivationEffect, "onActivation", heroController, null);
+				PlaySkillEffect(skillData.onSkillActivationEffect, "onActivation", heroController, this);
 			}
 
 			if (!skillData.isBaseAttack)
@@ -399,10 +399,7 @@ namespace BrataRen.MergeKingdom.Battle.Skills
 
 			foreach (var a in activeEffectors)
 			{
-				if (a.IsComplete)
-				{
-					a.OnCancel();
-				}
+				a.OnCancel();
 			}
 		}
 
@@ -477,7 +474,7 @@ namespace BrataRen.MergeKingdom.Battle.Skills
 
 			state = SkillState.EXECUTING;
 
-			PlaySkillEffect(skillData.onExecutionEffect, "onActivation", heroController, null);
+			PlaySkillEffect(skillData.onExecutionEffect, "onActivation", heroController, this);
 
 			battleController.BattleFxController.SetLayerAllEffects(heroController.UniqueId, "BattleParticleEffects", BattleFXType.PARTICLE);
 		}
