@@ -98,7 +98,7 @@ namespace BrataRen.MergeKingdom.Battle.Effectors {
         }
 
         public virtual void OnStart() {
-            endTime = effectorData.duration;
+            endTime = effectorData.duration + EffectorHelpers.GetModValueForParameter(ownerHero, this, "duration");
             AddEffectorsToTargets();
 
             hasStarted = true;
