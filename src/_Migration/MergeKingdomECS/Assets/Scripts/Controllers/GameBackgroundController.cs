@@ -111,7 +111,7 @@ namespace BrataRen.MergeKingdom.Controllers {
                 var loops = (int)(elapseTime / entity.timedAction.initTime);
                 loops = Mathf.Clamp(loops, 0, int.MaxValue);
 
-                var applyTime = elapseTime - loops * entity.timedAction.targetTime;
+                var applyTime = elapseTime - loops * entity.timedAction.initTime;
                 applyTime = Mathf.Clamp(applyTime, 0f, entity.timedAction.initTime);
 
                 if (entity.hasGrid && entity.grid.cell != null)
