@@ -571,7 +571,7 @@ namespace BrataRen.MergeKingdom.Data{
                     }
                 }
 
-                if (lowestLevel >= 0)
+                if (lowestLevel < int.MaxValue)
                 {
                     var findHeroes = allPlayerKnights.FindAll((o) => { return o.id.Contains(lowestHeroId); });
                     if (findHeroes.Count > 0)
@@ -582,6 +582,7 @@ namespace BrataRen.MergeKingdom.Data{
                 }
 
                 lowestLevel = int.MaxValue;
+                lowestHeroId = String.Empty;
             }
 
             foreach (var hutString in hutStrings)
