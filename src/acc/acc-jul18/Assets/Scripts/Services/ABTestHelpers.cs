@@ -63,7 +63,8 @@ namespace BrataRen.MergeKingdom.Helpers
 
         public static string GetABTestVariantDataKey()
         {
-            if (MergeKingdomServices.GetABTestService().IsInABTest() &&
+            if (MergeKingdomServices.GetABTestService() != null &&
+                MergeKingdomServices.GetABTestService().IsInABTest() &&
                 MergeKingdomServices.GetABTestService().IsABTestLoaded())
             {
                 JObject variantData = MergeKingdomServices.GetABTestService().GetRegisteredTest() != null
@@ -82,7 +83,8 @@ namespace BrataRen.MergeKingdom.Helpers
 
         public static string GetABTestVariantDataByKey(string key, string defaultValue)
         {
-            if (MergeKingdomServices.GetABTestService().IsInABTest() &&
+            if (MergeKingdomServices.GetABTestService() != null &&
+                MergeKingdomServices.GetABTestService().IsInABTest() &&
                 MergeKingdomServices.GetABTestService().IsABTestLoaded())
             {
                 JObject variantData = MergeKingdomServices.GetABTestService().GetRegisteredTest() != null
