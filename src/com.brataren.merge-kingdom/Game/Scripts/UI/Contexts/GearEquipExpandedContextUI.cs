@@ -94,7 +94,7 @@ namespace BrataRen.MergeKingdom.UI.Context
             }
 
             bool upgradeAvailable = dataProvider.GetObjectOfTypeAndLevel(gearHolder.gameObject.type, gearHolder.gameObject.level + 1) != null;
-            bool gearSet = combatData.promotionReqGear.Find(g => !gearHolder.gearHolder.HasGear(g)) == null;
+            bool gearSet = combatData != null && combatData.promotionReqGear.Find(g => !gearHolder.gearHolder.HasGear(g)) == null;
             UIDataContext.instance.SetValue("game.grid.gear.canIncreasePromotionLevel", gearSet && upgradeAvailable);
             UIDataContext.instance.SetValue("game.grid.gear.upgrade.text", upgradeAvailable ? "UPGRADE" : "MAX");
 
@@ -129,7 +129,7 @@ namespace BrataRen.MergeKingdom.UI.Context
         public static Entity GetPromotionItem(Entity gearHolder, int slotIdx, DataProvider dataProvider, WorldController worldController)
         {
             CombatData combatData = dataProvider.GetCombatData(gearHolder.hut.harvestersId);
-            for (int i = 0; i < combatData.promotionReqGear.Count; i++)
+            for (int i = 0; combatData != null && i < combatData.promotionReqGear.Count; i++)
             {
                 if (i == slotIdx)
                 {
