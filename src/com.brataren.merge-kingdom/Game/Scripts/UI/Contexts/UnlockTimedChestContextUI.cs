@@ -19,9 +19,9 @@ namespace BrataRen.MergeKingdom.UI.Context
 			{
 				if (!string.IsNullOrEmpty(previewData.previewIcon[i]))
 				{
-					string imagePathKey = "chest.unlock.items_list." + i + ".imagePath";
-					string descriptionKey = "chest.unlock.items_list." + i + ".description";
-					string amountKey = "chest.unlock.items_list." + i + ".amount";
+					string imagePathKey = "chest.unlock.items_list." + previewSlots + ".imagePath";
+					string descriptionKey = "chest.unlock.items_list." + previewSlots + ".description";
+					string amountKey = "chest.unlock.items_list." + previewSlots + ".amount";
 					UIDataContext.instance.SetValue(imagePathKey, previewData.previewIcon[i]);
 					UIDataContext.instance.SetValue(descriptionKey, previewData.previewDescription[i]);
 					UIDataContext.instance.SetValue(amountKey, previewData.previewAmount[i] > 0 ? string.Format("x{0}", previewData.previewAmount[i]) : string.Empty);
