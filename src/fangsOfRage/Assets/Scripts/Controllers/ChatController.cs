@@ -199,10 +199,6 @@ namespace BrataRen.MergeKingdom.Controllers
 						message.who = message.who.Substring(0, 10);
 					}
 					
-					var now = Math.Round((DateTime.Now - new DateTime(1970, 1, 1)).TotalMilliseconds) ;
-					var timeSinceLastSessionQuit = now - (persistenceManager.SavedTime * 1000);
-					message.when += timeSinceLastSessionQuit;
-					
 					DateTime d = new DateTime(1970, 1, 1, 0, 0, 0).AddMilliseconds(Convert.ToDouble(message.when));
 					string time = "";
 					time += string.Format("{0:D1}:", d.Hour);
