@@ -127,6 +127,7 @@ namespace BrataRen.MergeKingdom.Controllers
 			if (clouds.Count <= 0) { return; }
 			IntVector2 clampedPos = GetWorldPosForCloudUI (castleLevel);
 			Entity returned = GetCloudEntityAt (clampedPos.x, clampedPos.y);
+			if (returned == null) { return; }
 			contextUIController.DisableContextUI (returned.transform);
 			var nameplate = contextUIController.AssignContextUI<TextContextUI> ("cloudLevel", returned.transform);
 			nameplate.SetText ((castleLevel + 1).ToString ());
