@@ -74,8 +74,8 @@ namespace BrataRen.MergeKingdom.Controllers
             {
                 if (string.IsNullOrEmpty(lootData.item[i]) == false)
                 {
-                    string missionIconItemId = "game.ui.missions.details.loot_item." + i + ".imagePath";
-                    string missionQuantityItemId = "game.ui.missions.details.loot_item." + i + ".amount";
+                    string missionIconItemId = "game.ui.missions.details.loot_item." + actualItems + ".imagePath";
+                    string missionQuantityItemId = "game.ui.missions.details.loot_item." + actualItems + ".amount";
                     ObjectDataVO lootObject = dataProvider.GetObject(lootData.item[i]);
                     UIDataContext.SetMissionSelectionLoot(missionIconItemId, 
                         missionQuantityItemId,
