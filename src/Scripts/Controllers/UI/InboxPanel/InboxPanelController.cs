@@ -28,6 +28,7 @@ namespace BrataRen.MergeKingdom.Controllers
         private DraneDexPanelView panelView;
         private TournamentTime tournamentTime;
         private LTDescr tournamentUpdate = null;
+        private bool isPanelShown = false;
         private InboxMesssageDataRoot inboxMesssageDataRoot;
         private PersistenceManager persistenceManager;
 
@@ -112,6 +113,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
         public override void OnAppear()
         {
+            this.isPanelShown = true;
             this.UpdateRemainingTime();
             this.GetRemoteInboxData();
         }
@@ -129,6 +131,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
         public override void OnDisappear()
         {
+            this.isPanelShown = false;
             if (this.tournamentUpdate != null)
             {
                 LeanTween.cancel(this.tournamentUpdate.uniqueId);
@@ -175,10 +178,13 @@ namespace BrataRen.MergeKingdom.Controllers
                 LeanTween.cancel(this.tournamentUpdate.uniqueId);
                 this.tournamentUpdate = null;
             }
-            this.tournamentUpdate = LeanTween.delayedCall(10f, () =>
+            if (this.isPanelShown)
             {
-                this.UpdateRemainingTime();
-            });
+                this.tournamentUpdate = LeanTween.delayedCall(10f, () =>
+                {
+                    this.UpdateRemainingTime();
+                });
+            }
         }
     }
 }
