@@ -215,6 +215,16 @@ namespace MergeKingdom.Tests
             host.Click(TopBar + "trashSelectionPopup");
             Assert.Null(At(5, 5));
             Assert.Equal(21, GameRun.Player().playerSoftCurrency);
+
+            host.Command("option objectId pine_tree_3");
+            host.Command("option SpawnSingleObject");
+            host.Wait(0.5f);
+            Entity tree = Pools.sharedInstance.game.GetEntities(GameMatcher.GameObject).Single(e => e.hasGrid && e.gameObject.id == "pine_tree_3");
+            host.Command("tap cell " + tree.grid.cell.row + " " + tree.grid.cell.column);
+            host.Click(TopBar + "trashSelectionPopup");
+            host.Click(TopBar + "confirmSelectionPopup");
+            Assert.Equal(0, Count("pine_tree_3"));
+            Assert.Equal(21, GameRun.Player().playerSoftCurrency);
         }
 
         [Fact]

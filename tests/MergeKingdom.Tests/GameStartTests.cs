@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -64,6 +65,11 @@ namespace MergeKingdom.Tests
             GameRun.StartGame(saveDir);
             Assert.False(Persistence().WasFreshInstall);
             Assert.Equal(FirstLevel, Entities());
+
+            string versionLog = Path.Combine(saveDir, "version.log");
+            File.WriteAllText(versionLog, "");
+            GameRun.StartGame(saveDir);
+            Assert.Contains(VersionManager.APP_VERSION, File.ReadAllText(versionLog));
         }
 
         [Fact]

@@ -173,6 +173,21 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
+        public void TheHeroContextPromotesAHeroWithAllItsGearAndShowsThePowerItGains()
+        {
+            var host = Start(GameRun.NewSaveDir());
+            host.Command("drag cell 2 4 cell 1 4");
+            host.Wait(0.5f);
+            host.Command("drag cell 3 4 cell 1 4");
+            host.Wait(0.5f);
+            host.Command("tap cell 1 4");
+            host.Wait(0.5f);
+            string log = GameRun.LogOf(() => host.Click(HeroContext + "Promotion"));
+            Assert.Equal("hero_hut_2", IdAt(1, 4));
+            Assert.Matches(@"Added stats \(promotion\): .*, power \+7", log);
+        }
+
+        [Fact]
         public void TappingGearShowsItsDetails()
         {
             var host = Start(GameRun.NewSaveDir());

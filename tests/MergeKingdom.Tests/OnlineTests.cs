@@ -259,6 +259,16 @@ namespace MergeKingdom.Tests
             ServiceLocator.Instance.GetService<DraneDex>().ChangeState("tournament_end");
             host.Wait(0.2f);
             Assert.Equal("game", GameRun.State());
+
+            ServiceLocator.Instance.GetService<DraneDex>().ChangeState("tournament_end");
+            host.Click(Main + "tournament_end/goto_camp");
+            Assert.Equal("game", GameRun.State());
+
+            Reply("handleGameAction.getCurrentPlayerAwards", "{\"awards\":[{\"id\":\"award_9\",\"score\":11,\"numTrophy\":3}]}");
+            ServiceLocator.Instance.GetService<DraneDex>().ChangeState("tournament_end");
+            host.Wait(0.2f);
+            host.Click(Main + "tournament_end/goto_camp");
+            Assert.Equal("game", GameRun.State());
         }
 
         private static string[] Members()

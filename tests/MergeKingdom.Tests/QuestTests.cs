@@ -136,6 +136,18 @@ namespace MergeKingdom.Tests
         }
 
         [Fact]
+        public void TheMissionCheatCompletesTheNamedMission()
+        {
+            var host = GameRun.StartGame(GameRun.NewSaveDir());
+            host.Command("tap cell 8 5");
+            host.Wait(1f);
+            host.Command("option missionId create_saplings");
+            host.Command("option CompleteMissionById");
+            Assert.Equal(MissionState.Completed, Mission("create_saplings").mission.currentState);
+            Assert.Equal(MissionState.New, Mission("merge_saplings").mission.currentState);
+        }
+
+        [Fact]
         public void TheMissionDetailsShowProgressAndRefuseToPayForAMissionNotComplete()
         {
             var host = GameRun.StartGame(GameRun.NewSaveDir());

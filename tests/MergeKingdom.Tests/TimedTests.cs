@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -6,7 +7,9 @@ using System.Text.RegularExpressions;
 using BrataRen.Framework.DataBinding.UnityComponents;
 using BrataRen.Framework.GUI;
 using BrataRen.Framework.Services;
+using BrataRen.MergeKingdom;
 using BrataRen.MergeKingdom.Controllers;
+using BrataRen.MergeKingdom.Controllers.Grid;
 using BrataRen.MergeKingdom.Data;
 using BrataRen.MergeKingdom.UI.Context;
 using Entitas;
@@ -105,6 +108,11 @@ namespace MergeKingdom.Tests
             string log = GameRun.LogOf(() => GameRun.StartGame(saveDir));
             float away = float.Parse(Regex.Match(log, @"elapse time: (\S+) sec").Groups[1].Value, CultureInfo.InvariantCulture);
             Assert.InRange(away, 0f, 3f);
+
+            PlayerPrefs.SetString(DataProvider.QUIT_TIME_KEY, DateTime.Now.AddSeconds(-600).ToBinary().ToString());
+            log = GameRun.LogOf(() => GameRun.StartGame(saveDir));
+            away = float.Parse(Regex.Match(log, @"elapse time: (\S+) sec").Groups[1].Value, CultureInfo.InvariantCulture);
+            Assert.InRange(away, 600f, 610f);
         }
 
         [Fact]
@@ -176,6 +184,26 @@ namespace MergeKingdom.Tests
             Assert.Equal(new[] { second }, Objects("time_chest"));
             Assert.Contains(Objects("pine_tree_2"), e => e.grid.cell.row == 6 && e.grid.cell.column == 12);
             Assert.Equal(4, Objects("pine_tree_2").Length);
+        }
+
+        [Fact]
+        public void TimedChestOpeningOnAFullLandPutsOnlyWhatFoundNoCellInALootBubble()
+        {
+            var host = Connected(GameRun.NewSaveDir());
+            OpenGemChest(host);
+            var world = GameRun.Field<WorldController>(host.startObject.GetComponent<MergeKingdomMain>(), "worldController");
+            var factory = ServiceLocator.Instance.GetService<ObjectFactory>();
+            for (Cell cell = world.GetClosestEmptyCell(); cell != null; cell = world.GetClosestEmptyCell())
+                world.SetEntityPosition(factory.CreateGridEntity(ServiceLocator.Instance.GetService<DataProvider>().GetObject("stone_1"), null, false, cell), cell.row, cell.column);
+            GameRun.Field<List<Cell>>(ServiceLocator.Instance.GetService<PersistenceManager>().gridController, "emptyList").Clear();
+
+            Tap(host, Objects("time_chest").Single(c => c.grid.cell.row == 6 && c.grid.cell.column == 12));
+            host.Click("InGameUIRoot/UnlockTimedChest(Clone)/Button");
+            host.Wait(6f);
+
+            Assert.Contains(Objects("pine_tree_2"), e => e.grid.cell.row == 6 && e.grid.cell.column == 12);
+            Entity bubble = Pools.sharedInstance.game.GetEntities(GameMatcher.LootContainer).Single(e => e.lootContainer.loot.Contains("pine_tree_2"));
+            Assert.Equal(new[] { "pine_tree_2" }, bubble.lootContainer.loot);
         }
 
         [Fact]

@@ -248,7 +248,7 @@ namespace MergeKingdom.Tests
             host.Command("type " + Main + "kingdom_name/inputField Bad~Name");
             host.Click(Main + "kingdom_name/setName");
             Assert.Null(KingdomName());
-            Assert.StartsWith("Contains", GameObject.Find(Main + "kingdom_name/inputField").GetComponent<InputField>().text);
+            Assert.Equal("Contains invalid character", GameObject.Find(Main + "kingdom_name/inputField").GetComponent<InputField>().text);
 
             host.Command("type " + Main + "kingdom_name/inputField Avalonshire");
             host.Click(Main + "kingdom_name/setName");
