@@ -1020,9 +1020,9 @@ namespace BrataRen.MergeKingdom.Controllers
 			{
 				for (int i = 0; i < actionData.resultCount; i++)
 				{
-					bool takeCellBool = (cell != null && !cell.IsVoidCell() && cell.IsEmpty() && !cell.IsDead() && !cell.IsLocked);
-					bool determinedbool = actionData.destroyTrigger && takeCellBool;
-					var newCell = determinedbool ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
+					bool isCellFree = (cell != null && !cell.IsVoidCell() && cell.IsEmpty() && !cell.IsDead() && !cell.IsLocked);
+					bool useTriggerCell = actionData.destroyTrigger && isCellFree;
+					var newCell = useTriggerCell ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
 
 					// Create new object.
 					var entity = objectFactory.CreateGridDupeEntity(objectData);
@@ -1099,9 +1099,9 @@ namespace BrataRen.MergeKingdom.Controllers
 
 			for (int i = 0; i < actionData.resultCount; i++)
 			{
-				bool takeCellBool = (cell != null && !cell.IsVoidCell() && cell.GetOccupant() == null && !cell.IsDead() && !cell.IsLocked);
-				bool determinedbool = actionData.destroyTrigger && takeCellBool;
-				var newCell = determinedbool ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
+				bool isCellFree = (cell != null && !cell.IsVoidCell() && cell.GetOccupant() == null && !cell.IsDead() && !cell.IsLocked);
+				bool useTriggerCell = actionData.destroyTrigger && isCellFree;
+				var newCell = useTriggerCell ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
 
 				// Create new object.
 				var entity = SpawnEntity(initPos, home, objectData, newCell, lootBubble);
@@ -1215,9 +1215,9 @@ namespace BrataRen.MergeKingdom.Controllers
 			{
 				string lootId = loot[i];
 
-				bool takeCellBool = (cell != null && !cell.IsVoidCell() && cell.IsEmpty() && !cell.IsDead() && !cell.IsLocked);
-				bool determinedbool = actionData.destroyTrigger && takeCellBool;
-				var newCell = determinedbool ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
+				bool isCellFree = (cell != null && !cell.IsVoidCell() && cell.IsEmpty() && !cell.IsDead() && !cell.IsLocked);
+				bool useTriggerCell = actionData.destroyTrigger && isCellFree;
+				var newCell = useTriggerCell ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
 
 				// Create new object.
 				ObjectDataVO data = dataProvider.GetObject(lootId);
@@ -1343,9 +1343,9 @@ namespace BrataRen.MergeKingdom.Controllers
 								for (int i = 0; i < clampDifference; i++)
 								{
 									// If we already have a cell, try and take it.
-									bool takeCellBool = (cell != null && !cell.IsVoidCell() && cell.IsEmpty() && !cell.IsDead() && !cell.IsLocked);
-									bool determinedbool = actionData.destroyTrigger && takeCellBool;
-									var newCell = determinedbool ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
+									bool isCellFree = (cell != null && !cell.IsVoidCell() && cell.IsEmpty() && !cell.IsDead() && !cell.IsLocked);
+									bool useTriggerCell = actionData.destroyTrigger && isCellFree;
+									var newCell = useTriggerCell ? cell : (cell != null ? worldController.GetClosestEmptyCell(cell.row, cell.column) : null);
 									var entity = SpawnEntity(initPos, home, objectData, newCell, lootBubble);
 
 									// Only spawn if we've got an empty cell available to us.

@@ -179,9 +179,9 @@ namespace BrataRen.MergeKingdom.Controllers {
 
                 if(!cell.IsEmpty() && cell.GetOccupant().hasGameObject)
                 {
-                    Entitas.Entity mycelium = cell.GetOccupant();
-                    ObjectDataVO objectData = dataProvider.GetObject(mycelium.gameObject.id);                    
-                    actionController.HandleAction(objectData.actionOnHeal, cell, mycelium.GetPosition(), mycelium, mycelium, null, false);
+                    Entitas.Entity occupant = cell.GetOccupant();
+                    ObjectDataVO objectData = dataProvider.GetObject(occupant.gameObject.id);                    
+                    actionController.HandleAction(objectData.actionOnHeal, cell, occupant.GetPosition(), occupant, occupant, null, false);
                 }
             }
         }
