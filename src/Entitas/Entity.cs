@@ -77,9 +77,9 @@ namespace Entitas {
                 return;
             }
             bool shouldFaceRight = pathFinder.targetPos.x - GetPosition().x > 0f;
-            Vector3 ls = transform.localScale;
-            ls.x = Mathf.Abs(ls.x) * (shouldFaceRight ? 1 : -1);
-            transform.localScale = ls;
+            Vector3 scale = transform.localScale;
+            scale.x = Mathf.Abs(scale.x) * (shouldFaceRight ? 1 : -1);
+            transform.localScale = scale;
         }
 
         public void StopTween() {

@@ -55,7 +55,7 @@ namespace BrataRen.Framework.Context
 			if (i_token.Type == JTokenType.Array)
 			{
 				List<object> items = i_token.Select(ToValue).ToList();
-				List<Type> types = items.Select(item => item as string == null ? null : FindType((string)item)).ToList();
+				List<Type> types = items.Select(item => item is string name ? FindType(name) : null).ToList();
 				if (items.Count > 0 && types.All(type => type != null))
 				{
 					return types;
