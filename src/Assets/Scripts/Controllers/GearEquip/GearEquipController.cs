@@ -318,6 +318,7 @@ namespace BrataRen.MergeKingdom.Controllers
 
 			if(hasAllRequiredGear && newObject != null)
 			{
+				List<string> gearIds = heroEntity.gearHolder.GetAllGearsId();
 				var initialStats = dataProvider.CalculateHeroStats(harvester.objectType,
 				                                                   heroEntity.heroLevel.experience,
 				                                                   heroEntity.heroLevel.promotionLevel,
@@ -328,12 +329,11 @@ namespace BrataRen.MergeKingdom.Controllers
 				                                                   heroEntity.heroLevel.experience,
 				                                                   heroEntity.heroLevel.promotionLevel,
 				                                                   heroEntity.heroLevel.starLevel,
-				                                                            heroEntity.gearHolder.GetAllGearsId());
+				                                                            gearIds);
 
 				float heroExpereince = heroEntity.heroLevel.experience;
 				int promotionLevel = heroEntity.heroLevel.promotionLevel;
 				int starLevel = heroEntity.heroLevel.starLevel;
-				List<string> gearIds = heroEntity.gearHolder.GetAllGearsId();
 
 				// replace the promoted hero in the saved teams
 				PlayerData playerData = dataProvider.GetData<PlayerData>("playerData");
