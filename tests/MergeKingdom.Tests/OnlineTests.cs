@@ -59,6 +59,7 @@ namespace MergeKingdom.Tests
             var host = Online(saveDir);
             FindOpponent(host);
             Assert.Equal("find_opponent_panel", GameRun.State());
+            Assert.NotNull(GameObject.Find(Main + "find_opponent_panel/versusDialog"));
             host.Wait(1.5f);
             Assert.Equal("battle", GameRun.State());
             Assert.Equal("Sir Bot", UIDataContext.instance.GetValue<string>("game.ui.find_opponent.opponent.name"));

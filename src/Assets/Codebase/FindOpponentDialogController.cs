@@ -137,8 +137,8 @@ namespace BrataRen.MergeKingdom.Controllers
         {
             animator.SetTrigger("OnAppear");
             wasCanceled = false;
-            OnSearchOpponentClicked();
             versusDialog.gameObject.SetActive(false);
+            OnSearchOpponentClicked();
             ConnectionManager.OnConnectionLost += ConnectionManagerOnOnConnectionLost;
             ConnectionManager.OnConnectionFound += ConnectionManagerOnOnConnectionFound;
         }
