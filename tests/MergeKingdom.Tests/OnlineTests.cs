@@ -141,6 +141,11 @@ namespace MergeKingdom.Tests
             Assert.Equal(new[] { "rank_1" }, save["passedRanks"].ToObject<string[]>());
             Assert.Equal(15, (int)save["cachedTrophies"]);
             Assert.Equal(55, (int)save["playerHardCurrency"]);
+
+            File.WriteAllText(Path.Combine(replies, "handleGameAction.getNumPlayerTrophies.json"), "{\"error\":{\"message\":\"timeout\"}}");
+            ServiceLocator.Instance.GetService<PersistenceManager>().LoadServerTrophyData();
+            host.Wait(0.2f);
+            Assert.Equal("rank_1", (string)GameRun.Save(host, saveDir)["rankId"]);
         }
 
         [Fact]

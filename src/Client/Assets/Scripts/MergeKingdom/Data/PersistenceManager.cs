@@ -245,11 +245,6 @@ namespace BrataRen.MergeKingdom.Data
         }, (GameBackendServiceException exception) =>
         {
             GGLogger.GetLogWriter().Info($"<color=orange>{exception.GetBaseException()} Error on player data load 1");
-            GameTracker.TrackSaveFile("save_data_corrupt");
-            if (LoadBackupFile())
-            {
-                SetupPlayer();
-            }
         });
     }
 
