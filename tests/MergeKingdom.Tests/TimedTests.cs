@@ -213,9 +213,12 @@ namespace MergeKingdom.Tests
             Entity tree = Objects("seed_tree").Single();
             Assert.Equal("SeedTree_0(Clone)", tree.viewObject.name);
 
+            tree.timedAction.targetTime = 65;
             for (int i = 1; i <= 2; i++)
             {
                 Tap(host, tree);
+                if (i == 1)
+                    host.Wait(10);
                 Assert.Equal("3", UI<HCSpeedUpContextUI>("SpeedUpBig").costText.text);
                 host.Click("InGameUIRoot/SpeedUpBig(Clone)/Button");
                 host.Frame();

@@ -114,10 +114,9 @@ namespace BrataRen.MergeKingdom.Controllers
             if (entity != null)
             {
             	HCSpeedUpContextUI contextUI = contextUIController.AssignContextUI<HCSpeedUpContextUI>("speedUpBig", entity.transform);
-				int cost = MergeKingdomUtils.GetTimedCost(entity.timedAction.targetTime,dataProvider.GetHCPerMinuteCost(entity.gameObject.id));
-
 				contextUI.SetCallback(() =>
 				{
+					int cost = MergeKingdomUtils.GetTimedCost(entity.timedAction.targetTime,dataProvider.GetHCPerMinuteCost(entity.gameObject.id));
 					SpeedUpAction(entity, cost);
 				});
             }
